@@ -1,0 +1,122 @@
+using RenleLia.Models;
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+
+namespace RenleLia.Views
+{
+    public partial class GigPage : ContentPage
+    {
+        private Gig _gig;
+
+        /// <summary>
+        /// Fills the event labels. An exception on any line leaves the labels after it unchanged,
+        /// because the catch does nothing.
+        /// </summary>
+        private async Task GetGig(Gig gig)
+        {
+            #region try
+            try
+            {
+                EventImage.Source = (ImageSource)gig.image_medium;
+                TitleLabel.Text = gig.name;
+                DateLabel.Text = gig.formattedDate;
+                TimeLabel.Text = gig.start_time + " - " + gig.end_time;
+                Sl1Label.Text = gig.comedy_club.sl1 ?? "";
+                // String concatenation treats a null part as empty, so a missing sl2 still gives a
+                // leading ", ".
+                AddressLabel.Text = gig.comedy_club.sl2 + ", " + gig.comedy_club.city + ", " + gig.comedy_club.county;
+                DescriptionLabel.Text = gig.description;
+                MCLabel.Text = "MC: " + gig.mc;
+            }
+            #endregion
+            #region catch
+            catch (Exception ex)
+            {
+
+            }
+            #endregion
+        }
+
+        private async Task GetCC(Gig gig)
+        {
+            #region try
+            try
+            {
+                ComedyClubName.Text = gig.comedy_club.name;
+                ComedyClubCover.Source = (ImageSource)gig.comedy_club.logo;
+                ComedyClubCity.Text = gig.comedy_club.city;
+            }
+            #endregion
+            #region catch
+            catch (Exception ex)
+            {
+
+            }
+            #endregion
+        }
+
+        private async void CheckComedyClub(Gig gig)
+        {
+            #region try
+            try
+            {
+                // The checks run in order, so a null comedy_club stops the date and cancellation
+                // checks too.
+                if (String.IsNullOrEmpty(gig.comedy_club.sl1))
+                {
+                    AddressStack.IsVisible = false;
+                }
+                if (String.IsNullOrEmpty(gig.date))
+                {
+                    DateTimeStack.IsVisible = false;
+                }
+                // Both branches set both controls, so a cancelled notice and the Spots view are
+                // never shown together.
+                if (!String.IsNullOrEmpty(gig.date_cancelled))
+                {
+                    Spots.IsVisible = false;
+                    GigCancelledLabel.IsVisible = true;
+                }
+                else
+                {
+                    Spots.IsVisible = true;
+                    GigCancelledLabel.IsVisible = false;
+                }
+
+            }
+            #endregion
+            #region catch
+            catch (Exception ex)
+            {
+
+            }
+            #endregion
+        }
+
+        private async Task CheckTickets()
+        {
+            #region try
+            try
+            {
+                // Holds null when there are no tickets, so the lines below throw and
+                // TicketButtonStack is never made visible.
+                var firstTicket = _gig.tickets.FirstOrDefault();
+
+                // Always two decimals, e.g. 5 gives "£5.00" and 12.5 gives "£12.50".
+                FirstTicketPrice.Text = "£" + String.Format("{0:0.00}", firstTicket.Price);
+                FirstTicketTitle.Text = firstTicket.TicketTitle;
+
+                TicketButtonStack.IsVisible = true;
+            }
+            #endregion
+            #region catch
+            catch (Exception ex)
+            {
+
+            }
+            #endregion
+        }
+    }
+}

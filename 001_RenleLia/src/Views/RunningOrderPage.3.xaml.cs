@@ -1,0 +1,9 @@
+using Xamarin.Forms.Xaml;
+
+namespace RenleLia.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class RunningOrderPage
+    {
+    }
+}
