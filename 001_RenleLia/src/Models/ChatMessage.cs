@@ -1,6 +1,5 @@
 using System;
 using System.Text.RegularExpressions;
-using RenleLia.Helper;
 using System.ComponentModel;
 using Newtonsoft.Json;
 using Xamarin.Essentials;

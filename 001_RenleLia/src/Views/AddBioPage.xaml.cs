@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 using RenleLia.Models;
 using System.Net.Http.Headers;
 using Newtonsoft.Json;
-using RenleLia.Controllers;
 using Xamarin.Essentials;
 
 namespace RenleLia.Views

@@ -2,23 +2,576 @@ using RenleLia.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms.Internals;
-using RenleLia.ViewModels.Comedians;
-using RenleLia.ViewModels.Gigs;
-using RenleLia.Resources;
 using RenleLia.ViewModels;
-using RenleLia.Views.Messages;
 using Octane.Xamarin.Forms.VideoPlayer;
 using FFImageLoading.Forms;
+using RenleLia.CustomControls;
+using Xam.Plugin.TabView;
 
 namespace RenleLia.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     [XamlFilePath("Views/Comedians/ComedianProfilePage.xaml")]
     public partial class ComedianProfilePage : ContentPage
     {
+        ImageButton CloseButton;
+        CachedImage ComedianImage;
+        Label ComediansName;
+        Label PostCountLabel;
+        Label GigsCountLabel;
+        Label FollowersCountLabel;
+        Label FollowingCountLabel;
+        Grid ComedianFollowStack;
+        Button ComedianFollowButton;
+        Button ComedianMessageButton;
+        Label GigsWithRenleLia;
+        ScrollView BioScrollView;
+        SelectableLabel Bio;
+        StackLayout PerformanceVideoLinkStack;
+        Label PerformanceVideoLinkLabel;
+        StackLayout TagsStack;
+        FlexLayout tags;
+        StackLayout InstagramStack;
+        StackLayout TwitterStack;
+        StackLayout FacebookStack;
+        TabViewControl TabViewComedian;
+        StackLayout NoPosts;
+        ListView ComediansPosts;
+        StackLayout PostsActivityStack;
+        StackLayout NoImages;
+        Grid ComedianImageGalleryGrid;
+        StackLayout ImagesActivityStack;
+        StackLayout NoGigs;
+        ListView GigsList;
+        StackLayout ActivityStack;
+
         public ComedianProfilePage()
         {
             InitializeComponent();
+        }
+
+        private void InitializeComponent()
+        {
+            Color primaryTextLight = Color.FromHex("#323232");
+            Color primaryTextDark = Color.FromHex("#c2c6cb");
+            Color subtleText = Color.FromHex("#B3B3B3");
+
+            this.SetAppThemeColor(BackgroundColorProperty, Color.FromHex("#FFFFFF"), Color.FromHex("#282a2f"));
+
+            CloseButton = new ImageButton
+            {
+                Aspect = Aspect.AspectFit,
+                BackgroundColor = Color.Transparent,
+                HorizontalOptions = LayoutOptions.End,
+                WidthRequest = 20,
+                HeightRequest = 20
+            };
+            CloseButton.SetOnAppTheme<ImageSource>(ImageButton.SourceProperty, "close.png", "closeDarkMode.png");
+            CloseButton.Clicked += closePage;
+
+            ComedianImage = new CachedImage
+            {
+                HorizontalOptions = LayoutOptions.CenterAndExpand,
+                VerticalOptions = LayoutOptions.Center,
+                Aspect = Aspect.AspectFill,
+                HeightRequest = 60,
+                WidthRequest = 60,
+                DownsampleToViewSize = true,
+                Source = "renleliaBackgroundSmall.png",
+                BackgroundColor = Color.FromHex("#FF7A1D")
+            };
+
+            Frame profileImageFrame = new Frame
+            {
+                Padding = new Thickness(0),
+                HasShadow = false,
+                BorderColor = Color.White,
+                WidthRequest = 60,
+                HeightRequest = 60,
+                CornerRadius = 30,
+                IsClippedToBounds = true,
+                HorizontalOptions = LayoutOptions.Start,
+                VerticalOptions = LayoutOptions.Center,
+                Content = ComedianImage
+            };
+
+            ComediansName = new Label
+            {
+                FontAttributes = FontAttributes.Bold,
+                Margin = new Thickness(5, 0, 0, 0),
+                FontSize = 24
+            };
+            ComediansName.SetAppThemeColor(Label.TextColorProperty, primaryTextLight, primaryTextDark);
+
+            StackLayout headerStack = new StackLayout
+            {
+                Spacing = 0,
+                Padding = new Thickness(20, 0, 0, 0),
+                Margin = new Thickness(0),
+                HorizontalOptions = LayoutOptions.StartAndExpand,
+                Orientation = StackOrientation.Horizontal,
+                Children =
+                {
+                    profileImageFrame,
+                    new StackLayout
+                    {
+                        VerticalOptions = LayoutOptions.Center,
+                        Children = { ComediansName }
+                    }
+                }
+            };
+
+            Label createCountLabel()
+            {
+                Label countLabel = new Label
+                {
+                    Text = "0",
+                    HorizontalTextAlignment = TextAlignment.Center,
+                    FontAttributes = FontAttributes.Bold
+                };
+                countLabel.SetAppThemeColor(Label.TextColorProperty, primaryTextLight, primaryTextDark);
+                return countLabel;
+            }
+
+            StackLayout createCountStack(string title, Label countLabel, int column)
+            {
+                StackLayout countStack = new StackLayout
+                {
+                    Children =
+                    {
+                        new Label
+                        {
+                            Text = title,
+                            HorizontalTextAlignment = TextAlignment.Center,
+                            FontSize = 12,
+                            TextColor = subtleText
+                        },
+                        countLabel
+                    }
+                };
+                Grid.SetRow(countStack, 1);
+                Grid.SetColumn(countStack, column);
+                return countStack;
+            }
+
+            PostCountLabel = createCountLabel();
+            GigsCountLabel = createCountLabel();
+            FollowersCountLabel = createCountLabel();
+            FollowingCountLabel = createCountLabel();
+
+            StackLayout followersStack = createCountStack("Followers", FollowersCountLabel, 2);
+            TapGestureRecognizer followersTap = new TapGestureRecognizer();
+            followersTap.Tapped += showFollowers;
+            followersStack.GestureRecognizers.Add(followersTap);
+
+            StackLayout followingStack = createCountStack("Following", FollowingCountLabel, 3);
+            TapGestureRecognizer followingTap = new TapGestureRecognizer();
+            followingTap.Tapped += showFollowing;
+            followingStack.GestureRecognizers.Add(followingTap);
+
+            Grid countsGrid = new Grid
+            {
+                RowDefinitions =
+                {
+                    new RowDefinition { Height = 20 }
+                },
+                ColumnDefinitions =
+                {
+                    new ColumnDefinition { Width = GridLength.Star },
+                    new ColumnDefinition { Width = GridLength.Star },
+                    new ColumnDefinition { Width = GridLength.Star },
+                    new ColumnDefinition { Width = GridLength.Star }
+                }
+            };
+            countsGrid.Children.Add(createCountStack("Posts", PostCountLabel, 0));
+            countsGrid.Children.Add(createCountStack("Gigs", GigsCountLabel, 1));
+            countsGrid.Children.Add(followersStack);
+            countsGrid.Children.Add(followingStack);
+
+            StackLayout countsStack = new StackLayout
+            {
+                Padding = new Thickness(0, 0, 20, 0),
+                Margin = new Thickness(0, -15, 0, 0),
+                Children = { countsGrid }
+            };
+
+            ComedianFollowButton = new Button
+            {
+                Text = "Follow",
+                TextColor = Color.White,
+                FontAttributes = FontAttributes.Bold
+            };
+            ComedianFollowButton.SetDynamicResource(VisualElement.BackgroundColorProperty, "Primary");
+            ComedianFollowButton.Clicked += followComedian;
+            Grid.SetRow(ComedianFollowButton, 0);
+            Grid.SetColumn(ComedianFollowButton, 0);
+
+            ComedianMessageButton = new Button
+            {
+                BackgroundColor = Color.FromHex("#EFEFEF"),
+                Text = "Message",
+                TextColor = Color.Black,
+                FontAttributes = FontAttributes.Bold
+            };
+            ComedianMessageButton.Clicked += messageComedian;
+            Grid.SetRow(ComedianMessageButton, 0);
+            Grid.SetColumn(ComedianMessageButton, 1);
+
+            ComedianFollowStack = new Grid
+            {
+                RowDefinitions =
+                {
+                    new RowDefinition { Height = 35 }
+                },
+                ColumnDefinitions =
+                {
+                    new ColumnDefinition { Width = GridLength.Star },
+                    new ColumnDefinition { Width = GridLength.Star }
+                }
+            };
+            ComedianFollowStack.Children.Add(ComedianFollowButton);
+            ComedianFollowStack.Children.Add(ComedianMessageButton);
+
+            GigsWithRenleLia = new Label
+            {
+                IsVisible = false,
+                FontSize = 14,
+                Margin = new Thickness(0, 5, 0, 0)
+            };
+
+            Bio = new SelectableLabel
+            {
+                Margin = new Thickness(0, 5, 0, 0)
+            };
+            Bio.SetValue(SelectableLabel.TextTypeProperty, "Html");
+            Bio.SetAppThemeColor(SelectableLabel.TextColorProperty, primaryTextLight, primaryTextDark);
+            Bio.SetValue(SelectableLabel.FontFamilyProperty, "Helvetica");
+            Bio.SetValue(SelectableLabel.FontSizeProperty, 14d);
+
+            BioScrollView = new ScrollView
+            {
+                VerticalScrollBarVisibility = ScrollBarVisibility.Never,
+                HorizontalScrollBarVisibility = ScrollBarVisibility.Never,
+                IsClippedToBounds = true,
+                Content = Bio
+            };
+
+            PerformanceVideoLinkLabel = new Label
+            {
+                FontSize = 14,
+                VerticalTextAlignment = TextAlignment.Center,
+                VerticalOptions = LayoutOptions.Center
+            };
+            PerformanceVideoLinkLabel.SetDynamicResource(Label.TextColorProperty, "Primary");
+            TapGestureRecognizer performanceVideoLinkTap = new TapGestureRecognizer();
+            performanceVideoLinkTap.Tapped += launchPerformaceVideoLink;
+            PerformanceVideoLinkLabel.GestureRecognizers.Add(performanceVideoLinkTap);
+
+            PerformanceVideoLinkStack = new StackLayout
+            {
+                Padding = new Thickness(0),
+                Orientation = StackOrientation.Horizontal,
+                Children =
+                {
+                    new Image
+                    {
+                        Source = "performanceLinkIcon",
+                        WidthRequest = 20,
+                        HeightRequest = 20,
+                        VerticalOptions = LayoutOptions.Center
+                    },
+                    PerformanceVideoLinkLabel
+                }
+            };
+
+            tags = new FlexLayout
+            {
+                Direction = FlexDirection.Row,
+                Wrap = FlexWrap.Wrap,
+                AlignItems = FlexAlignItems.Start
+            };
+
+            TagsStack = new StackLayout
+            {
+                Spacing = 0,
+                IsVisible = false,
+                Padding = new Thickness(0, 5, 0, 5),
+                Children = { tags }
+            };
+
+            InstagramStack = new StackLayout
+            {
+                Orientation = StackOrientation.Horizontal,
+                Children = { new Image { Source = "instagram.png", WidthRequest = 20, HeightRequest = 20 } }
+            };
+            TapGestureRecognizer instagramTap = new TapGestureRecognizer();
+            instagramTap.Tapped += launchInstagram;
+            InstagramStack.GestureRecognizers.Add(instagramTap);
+
+            TwitterStack = new StackLayout
+            {
+                Orientation = StackOrientation.Horizontal,
+                Margin = new Thickness(10, 0, 10, 0),
+                Children = { new Image { Source = "twitter.png", WidthRequest = 20, HeightRequest = 20 } }
+            };
+            TapGestureRecognizer twitterTap = new TapGestureRecognizer();
+            twitterTap.Tapped += launchTwitter;
+            TwitterStack.GestureRecognizers.Add(twitterTap);
+
+            FacebookStack = new StackLayout
+            {
+                Orientation = StackOrientation.Horizontal,
+                Children = { new Image { Source = "facebook.png", WidthRequest = 20, HeightRequest = 20 } }
+            };
+            TapGestureRecognizer facebookTap = new TapGestureRecognizer();
+            facebookTap.Tapped += launchFacebook;
+            FacebookStack.GestureRecognizers.Add(facebookTap);
+
+            StackLayout socialStack = new StackLayout
+            {
+                Orientation = StackOrientation.Horizontal,
+                Margin = new Thickness(0, 10, 0, 0),
+                Children = { InstagramStack, TwitterStack, FacebookStack }
+            };
+
+            StackLayout detailsStack = new StackLayout
+            {
+                Spacing = 0,
+                Padding = new Thickness(20, 0, 20, 0),
+                Margin = new Thickness(0, 15, 0, 0),
+                Children =
+                {
+                    ComedianFollowStack,
+                    GigsWithRenleLia,
+                    BioScrollView,
+                    PerformanceVideoLinkStack,
+                    TagsStack,
+                    socialStack
+                }
+            };
+
+            NoPosts = new StackLayout
+            {
+                Padding = new Thickness(20, 0, 20, 0),
+                IsVisible = false,
+                VerticalOptions = LayoutOptions.CenterAndExpand,
+                Children =
+                {
+                    new Image { Source = "feather/home.png", HorizontalOptions = LayoutOptions.Center },
+                    new Label
+                    {
+                        Text = "No Posts",
+                        HorizontalTextAlignment = TextAlignment.Center,
+                        VerticalTextAlignment = TextAlignment.Center
+                    },
+                    new Label
+                    {
+                        Text = "This comedian has not posted yet, follow them to be notified of their first post.",
+                        HorizontalTextAlignment = TextAlignment.Center,
+                        VerticalTextAlignment = TextAlignment.Center,
+                        FontSize = 12,
+                        TextColor = subtleText
+                    }
+                }
+            };
+
+            ComediansPosts = new ListView
+            {
+                Margin = new Thickness(0, -1, 0, 0),
+                IsVisible = false,
+                HasUnevenRows = true,
+                VerticalOptions = LayoutOptions.FillAndExpand,
+                IsPullToRefreshEnabled = false,
+                SeparatorVisibility = SeparatorVisibility.None,
+                ItemTemplate = CreatePostTemplate()
+            };
+            ComediansPosts.SetAppThemeColor(VisualElement.BackgroundColorProperty, Color.FromHex("#FFFFFF"), Color.FromHex("#282a2f"));
+            ComediansPosts.ItemSelected += ComediansPosts_ItemSelected;
+            ComediansPosts.Refreshing += RefreshGigs;
+
+            PostsActivityStack = new StackLayout
+            {
+                VerticalOptions = LayoutOptions.CenterAndExpand,
+                Children =
+                {
+                    new ActivityIndicator { IsEnabled = true, IsRunning = true },
+                    new Label { Text = "Loading posts...", HorizontalTextAlignment = TextAlignment.Center }
+                }
+            };
+
+            TabItem postsTab = new TabItem
+            {
+                HeaderIcon = "feather/home.png",
+                HeaderIconSize = 18,
+                Content = new StackLayout
+                {
+                    Spacing = 0,
+                    Children = { NoPosts, ComediansPosts, PostsActivityStack }
+                }
+            };
+
+            NoImages = new StackLayout
+            {
+                Padding = new Thickness(20, 0, 20, 0),
+                IsVisible = false,
+                VerticalOptions = LayoutOptions.CenterAndExpand,
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                Children =
+                {
+                    new Image { Source = "feather/image.png", HorizontalOptions = LayoutOptions.Center, WidthRequest = 30 },
+                    new Label
+                    {
+                        Text = "No Images",
+                        HorizontalTextAlignment = TextAlignment.Center,
+                        VerticalTextAlignment = TextAlignment.Center
+                    },
+                    new Label
+                    {
+                        Text = "This comedian has not uploaded any images yet.",
+                        HorizontalTextAlignment = TextAlignment.Center,
+                        VerticalTextAlignment = TextAlignment.Center,
+                        FontSize = 12,
+                        TextColor = subtleText
+                    }
+                }
+            };
+
+            ComedianImageGalleryGrid = new Grid
+            {
+                ColumnSpacing = 1,
+                RowSpacing = 1,
+                ColumnDefinitions =
+                {
+                    new ColumnDefinition { Width = GridLength.Star },
+                    new ColumnDefinition { Width = GridLength.Star },
+                    new ColumnDefinition { Width = GridLength.Star }
+                }
+            };
+
+            ImagesActivityStack = new StackLayout
+            {
+                VerticalOptions = LayoutOptions.CenterAndExpand,
+                Children =
+                {
+                    new ActivityIndicator { IsEnabled = true, IsRunning = true },
+                    new Label { Text = "Loading images...", HorizontalTextAlignment = TextAlignment.Center }
+                }
+            };
+
+            TabItem imagesTab = new TabItem
+            {
+                HeaderIcon = "feather/imageTabIcon.png",
+                HeaderIconSize = 18,
+                Content = new StackLayout
+                {
+                    Children =
+                    {
+                        new StackLayout
+                        {
+                            Margin = new Thickness(0),
+                            VerticalOptions = LayoutOptions.FillAndExpand,
+                            Children =
+                            {
+                                NoImages,
+                                new ScrollView { Content = ComedianImageGalleryGrid },
+                                ImagesActivityStack
+                            }
+                        }
+                    }
+                }
+            };
+
+            NoGigs = new StackLayout
+            {
+                Padding = new Thickness(20, 0, 20, 0),
+                IsVisible = false,
+                VerticalOptions = LayoutOptions.CenterAndExpand,
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                Children =
+                {
+                    new Image { Source = "feather/smile.png", HorizontalOptions = LayoutOptions.Center },
+                    new Label
+                    {
+                        Text = "No Gigs",
+                        HorizontalTextAlignment = TextAlignment.Center,
+                        VerticalTextAlignment = TextAlignment.Center
+                    },
+                    new Label
+                    {
+                        Text = "This comedian has no upcoming gigs.",
+                        HorizontalTextAlignment = TextAlignment.Center,
+                        VerticalTextAlignment = TextAlignment.Center,
+                        FontSize = 12,
+                        TextColor = subtleText
+                    }
+                }
+            };
+
+            GigsList = new ListView
+            {
+                IsVisible = false,
+                HasUnevenRows = true,
+                VerticalOptions = LayoutOptions.FillAndExpand,
+                IsPullToRefreshEnabled = true,
+                ItemTemplate = new DataTemplate(CreateGigCell)
+            };
+            GigsList.SetAppThemeColor(VisualElement.BackgroundColorProperty, Color.FromHex("#FFFFFF"), Color.FromHex("#282a2f"));
+            GigsList.ItemSelected += GigsList_ItemSelected;
+            GigsList.Refreshing += RefreshGigs;
+
+            ActivityStack = new StackLayout
+            {
+                VerticalOptions = LayoutOptions.CenterAndExpand,
+                Children =
+                {
+                    new ActivityIndicator { IsEnabled = true, IsRunning = true },
+                    new Label { Text = "Loading upcoming gigs...", HorizontalTextAlignment = TextAlignment.Center }
+                }
+            };
+
+            TabItem gigsTab = new TabItem
+            {
+                HeaderIcon = "feather/smile.png",
+                HeaderIconSize = 18,
+                Content = new StackLayout
+                {
+                    Children =
+                    {
+                        new StackLayout
+                        {
+                            Margin = new Thickness(0),
+                            VerticalOptions = LayoutOptions.FillAndExpand,
+                            Children = { NoGigs, GigsList, ActivityStack }
+                        }
+                    }
+                }
+            };
+
+            TabViewComedian = new TabViewControl
+            {
+                VerticalOptions = LayoutOptions.FillAndExpand,
+                Margin = new Thickness(0, 5, 0, 0)
+            };
+            TabViewComedian.SetValue(TabViewControl.HeaderBackgroundColorProperty, Color.Transparent);
+            TabViewComedian.SetAppThemeColor(TabViewControl.HeaderSelectionUnderlineColorProperty, Color.FromHex("#000000"), primaryTextDark);
+            TabViewComedian.SetAppThemeColor(TabViewControl.HeaderTabTextColorProperty, Color.FromHex("#000000"), primaryTextDark);
+            TabViewComedian.SetValue(TabViewControl.HeaderSelectionUnderlineThicknessProperty, 1d);
+            TabViewComedian.SetValue(TabViewControl.HeaderTabTextFontSizeProperty, 12d);
+            TabViewComedian.ItemSource.Add(postsTab);
+            TabViewComedian.ItemSource.Add(imagesTab);
+            TabViewComedian.ItemSource.Add(gigsTab);
+
+            Content = new StackLayout
+            {
+                Spacing = 0,
+                Children =
+                {
+                    CloseButton,
+                    headerStack,
+                    countsStack,
+                    detailsStack,
+                    TabViewComedian
+                }
+            };
         }
 
         /// <summary>
@@ -37,7 +590,7 @@ namespace RenleLia.Views
                 // Each cell gets its own NameScope, so every row can register "LikeButton",
                 // "CommentButton" and "MoreButton". With one shared scope, the second row would
                 // try to register a name that is already taken.
-                var nameScope = new NameScope();
+                INameScope nameScope = new NameScope();
                 NameScope.SetNameScope(cell, nameScope);
 
                 var lightGrey = Color.FromHex("#F9F9F9");

@@ -12,6 +12,7 @@ using Xamarin.Forms.Xaml;
 
 namespace RenleLia.Views
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ComedyFestivalRegistrationPage : ContentPage
     {
         /// <summary>

@@ -9,6 +9,7 @@ using System.IO;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 using PickMediaOptions = Plugin.Media.Abstractions.PickMediaOptions;
 
 namespace RenleLia.Views

@@ -5,6 +5,7 @@ using Plugin.Media;
 using Plugin.Media.Abstractions;
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using Xamanimation;
 using Xamarin.Essentials;
@@ -18,6 +19,10 @@ namespace RenleLia.Views
         bool spinHeartOnce;
         List<Gig> rockClubBookedGigs;
         bool firstLoad;
+
+        ObservableCollection<Gig> _gigs = new ObservableCollection<Gig>();
+        ObservableCollection<Gig> _upcomingGigs = new ObservableCollection<Gig>();
+        Gig _gigTonight;
 
         private StackLayout MainStack;
         private StackLayout GotToMessagesStack;
@@ -55,18 +60,6 @@ namespace RenleLia.Views
             firstLoad = true;
 
             this.Padding = 0;
-
-            // Tell the App the client is in the app.
-            Settings.UserIsCurrentlyInTheApp = !IOS13_Fixes.IsBackgroundedMode; // To lessen triggering the notifications receiver task while the app is sleeping.
-
-            // The value of IsBackgroundedMode is read on the line above before it is cleared here;
-            // after this line the flag is always false.
-            IOS13_Fixes.IsBackgroundedMode = false;
-
-            RenleLiaSdk.RenleLiaSdk.SendTag("UserIsCurrentlyInTheApp", "Yes");
-            // Recomputed after the reset, so this always ends up setting UserIsCurrentlyInTheApp
-            // to true.
-            Settings.UserIsCurrentlyInTheApp = !IOS13_Fixes.IsBackgroundedMode;
         }
 
         private void InitializeComponent()
@@ -591,20 +584,12 @@ namespace RenleLia.Views
 
         public void gotToSearch(object sender, EventArgs e)
         {
-            // The "//" prefix makes this an absolute Shell route, which replaces the navigation
-            // stack.
-            Shell.Current.GoToAsync("//SearchPage");
+            goToSearch(sender, e);
         }
 
-        public void gotToMessagesPage(object sender, EventArgs e)
+        public async void gotToMessagesPage(object sender, EventArgs e)
         {
-            Shell.Current.GoToAsync("//MessagesPage");
-        }
-
-        private void StartStopActivityIndicator(GigsViewModel viewModel, bool isRunning)
-        {
-            // IsBusy on the view model is what drives the activity indicator.
-            viewModel.IsBusy = isRunning;
+            await Navigation.PushAsync(new ChatRooms());
         }
 
         async void updateGigs(object sender, EventArgs e)
@@ -616,19 +601,24 @@ namespace RenleLia.Views
             refresh.IsRefreshing = false;
         }
 
-        void goToSearch(System.Object sender, System.EventArgs e)
+        async void goToSearch(System.Object sender, System.EventArgs e)
         {
-            Shell.Current.GoToAsync("//SearchPage");
+            await Navigation.PushModalAsync(new NavigationPage(new SearchPage())
+            {
+                BarBackgroundColor = AppInfo.RequestedTheme == AppTheme.Dark ? Color.FromHex("282a2f") : Color.White,
+                BarTextColor = AppInfo.RequestedTheme == AppTheme.Dark ? Color.FromHex("c2c6cb") : Color.Black
+            });
         }
 
         // Launch the NotificationsPage.
         async void LaunchNotificationsPage(System.Object sender, System.EventArgs e)
         {
-            await Shell.Current.GoToAsync("//NotificationsPage");
+            await Navigation.PushModalAsync(new NotificationsPage());
         }
 
         async void RegisterComedyFestivalShow(System.Object sender, System.EventArgs e)
         {
+            await Navigation.PushAsync(new ComedyFestivalRegistrationPage());
         }
 
         async void InviteFriendsToRenleLia(object sender, EventArgs e)
@@ -643,47 +633,15 @@ namespace RenleLia.Views
 
             List<string> imagesToShare = new List<string>() { "invite_friends_to_renlelia_compressed.png " };
 
-            await App.ShareService.ShareAsyncImageOption(null, contentToShare, imagesToShare, "[WildFire] Invite Social Share");
-        }
-
-        public async Task RequestCameraPermission()
-        {
-
-            // The body runs on a pool thread, so the alert has to be marshalled back to the main
-            // thread.
-            await Task.Run(async () =>
-            {
-
-                var cameraStatus = await Permissions.RequestAsync<Camera>();
-
-                if (cameraStatus != PermissionStatus.Granted)
-                {
-
-                    await MainThread.InvokeOnMainThreadAsync(() => Application.Current.MainPage.DisplayAlert(
-                        "Error",
-                        "RenleLia login requires the camera" + RenleLia.Resources.Apple.PopupsHelper.AndroidMp4VideosUploadRequiresPhotosPermissionbecauseApple,
-                        "Accept on Apple"));
-
-                    // Asks once more after the alert; the second result is kept only in the local
-                    // variable.
-                    cameraStatus = await Permissions.RequestAsync<Camera>();
-                }
-
-            });  // end of Task.Run
-        }
-
-        async void LaunchSettingsDevelopmentPage(System.Object sender, System.Object e)
-        {
-            // Goes to the development settings page only when this flag is set; otherwise it goes
-            // to the login page.
-            if (Settings.IsClientCalbeLia)
-                await Application.Current.MainPage.Navigation.PushAsync(new SettingsDevelopmentPage());
-            else
-                await Application.Current.MainPage.Navigation.PushAsync(new RenleLiaLoginPage());
+            await Share.RequestAsync(new ShareTextRequest { Text = contentToShare, Title = "Invite Friends To RenleLia" });
         }
 
         async void gigTonightTapped(System.Object sender, System.EventArgs e)
         {
+            if (_gigTonight != null)
+            {
+                await Navigation.PushAsync(new GigPage(true, _gigTonight, false));
+            }
         }
 
         async void AnimateHeartFromBackground()

@@ -18,6 +18,8 @@ namespace RenleLia.Views {
 
         private sealed partial class wy {
 
+            internal FeedPage root;
+
             /// <summary>
             /// Each call builds a new, separate cell tree with its own name scope and handlers.
             /// Changing a view here changes every feed entry. Which parts show is decided only by

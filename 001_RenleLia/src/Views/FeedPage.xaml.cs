@@ -15,33 +15,8 @@ using Xamarin.Essentials;
 using System.Net.Http.Headers;
 using OneSignalSDK.Xamarin;
 
-[global::Xamarin.Forms.Xaml.XamlFilePath("Views/Tabs/FeedPage.xaml")]
 public partial class FeedPage : global::Xamarin.Forms.ContentPage
 {
-    [global::System.CodeDom.Compiler.GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-    private global::Xamarin.Forms.StackLayout MainStack;
-    [global::System.CodeDom.Compiler.GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-    private global::Xamarin.Forms.StackLayout GotToMessagesStack;
-    [global::System.CodeDom.Compiler.GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-    private global::Xamarin.Forms.Frame UnreadMessagesCountFrame;
-    [global::System.CodeDom.Compiler.GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-    private global::Xamarin.Forms.Label UnreadMessagesCountLabel;
-    [global::System.CodeDom.Compiler.GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-    private global::Xamarin.Forms.StackLayout NotificationBellStack;
-    [global::System.CodeDom.Compiler.GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-    private global::Xamarin.Forms.Image Icon;
-    [global::System.CodeDom.Compiler.GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-    private global::Xamarin.Forms.Frame NotificationCountFrame;
-    [global::System.CodeDom.Compiler.GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-    private global::Xamarin.Forms.Label NotificationCountLabel;
-    [global::System.CodeDom.Compiler.GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-    private global::Xamarin.Forms.StackLayout NoPosts;
-    [global::System.CodeDom.Compiler.GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-    private global::Xamarin.Forms.ListView Feed;
-    [global::System.CodeDom.Compiler.GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-    private global::Xamarin.Forms.ActivityIndicator bottomOfListActivity;
-    [global::System.CodeDom.Compiler.GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
-    private global::Xamarin.Forms.StackLayout FeedActivityStack;
     ISDKInterface _sdk = DependencyService.Get<ISDKInterface>();
     /// <summary>
     /// Bound to the ListView and replaced wholesale on first load and refresh, so any handler using
@@ -67,6 +42,7 @@ public partial class FeedPage : global::Xamarin.Forms.ContentPage
     public FeedPage()
     {
         InitializeComponent();
+        Feed.ItemTemplate = new DataTemplate(() => new wy { root = this }.LoadDataTemplate());
         platformSpecificStyle();
 
         Feed.ItemAppearing += async (sender, e) => {

@@ -1,5 +1,7 @@
 using RenleLia.Models;
 using System;
+using System.Collections.ObjectModel;
+using RenleLia.Services;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
@@ -9,6 +11,76 @@ namespace RenleLia.Views
     public partial class GigPage : ContentPage
     {
         private Gig _gig;
+        private ISDKInterface _sdk = DependencyService.Get<ISDKInterface>();
+        private ObservableCollection<UsersApplied> _comedians = new ObservableCollection<UsersApplied>();
+        private bool _applied;
+        private bool _withdrawn;
+        private bool _confirmed;
+        private bool _launchedAsModal;
+        private bool _isNotFirstView;
+        private string _savedBringerName;
+
+        /// <summary>
+        /// Shows the gig. No caller's first argument is read here; launchedAsModal says whether
+        /// the page was pushed modally, so the back button closes it the same way.
+        /// </summary>
+        public GigPage(bool fromList, Gig gig, bool launchedAsModal = false)
+        {
+            InitializeComponent();
+            _gig = gig;
+            _launchedAsModal = launchedAsModal;
+
+            if (Device.RuntimePlatform == Device.iOS)
+            {
+                adSection.AdUnitId = Global.iosAdId;
+            }
+            else if (Device.RuntimePlatform == Device.Android)
+            {
+                adSection.AdUnitId = Global.androidAdId;
+            }
+
+            GetGig(_gig);
+            CheckComedyClub(_gig);
+            CheckTickets();
+            getSpots();
+            showOwnerTools();
+        }
+
+        /// <summary>
+        /// The organiser (the gig's creator or a club admin) can edit and cancel the gig and sees
+        /// who applied.
+        /// </summary>
+        private async void showOwnerTools()
+        {
+            bool isOwner = false;
+            try
+            {
+                isOwner = _gig.isGigOwnedByUserOrAdmin;
+            }
+            catch (Exception)
+            {
+            }
+            EditGigButton.IsVisible = isOwner;
+            CancelGigButton.IsVisible = isOwner && !_gig.isGigCancelled;
+            if (isOwner)
+            {
+                await getAppliedComedians();
+                buildTabs();
+            }
+        }
+
+        /// <summary>
+        /// The club tile of the details tab.
+        /// </summary>
+        private Task buildPubTile(Gig gig)
+        {
+            return GetCC(gig);
+        }
+
+        public async void goToRunningOrder(object sender, EventArgs e)
+        {
+            await Navigation.PushModalAsync(new RunningOrderPage(_gig));
+        }
 
         /// <summary>
         /// Fills the event labels. An exception on any line leaves the labels after it unchanged,

@@ -7,6 +7,37 @@ namespace RenleLia.Views
 {
     public partial class GigPage : ContentPage
     {
+        private CachedImage EventImage;
+        private Button EditGigButton;
+        private Label TitleLabel;
+        private AdMobView adSection;
+        private Label DateLabel;
+        private Label TimeLabel;
+        private StackLayout DateTimeStack;
+        private Label Sl1Label;
+        private Label AddressLabel;
+        private StackLayout AddressStack;
+        private Label MCLabel;
+        private StackLayout MCStack;
+        private Button AddBringNameButton;
+        private Label BringerNameLabel;
+        private StackLayout AddBringNameStack;
+        private Label StatusLabel;
+        private ActivityIndicator SpotsActivityIndicator;
+        private StackLayout Spots;
+        private Label GigCancelledLabel;
+        private Label DescriptionLabel;
+        private StackLayout AboutStack;
+        private Image ComedyClubCover;
+        private Label ComedyClubName;
+        private Label ComedyClubCity;
+        private Button CancelGigButton;
+        private Button RunningOrderButton;
+        private TabViewControl TabView;
+        private Label FirstTicketPrice;
+        private Label FirstTicketTitle;
+        private StackLayout TicketButtonStack;
+
         /// <summary>
         /// Builds the page in code. The top bar's -250 margin lifts it over the 300-high cover
         /// image, and the content frame's -30 margin overlaps the cover so its rounded top corners
@@ -348,6 +379,15 @@ namespace RenleLia.Views
             };
             CancelGigButton.Clicked += cancelGig;
 
+            RunningOrderButton = new Button
+            {
+                Text = "Running Order",
+                TextColor = Color.White,
+                Margin = new Thickness(10, 0, 10, 20)
+            };
+            RunningOrderButton.SetDynamicResource(VisualElement.BackgroundColorProperty, "Primary");
+            RunningOrderButton.Clicked += goToRunningOrder;
+
             var detailsStack = new StackLayout
             {
                 Spacing = 0,
@@ -364,6 +404,7 @@ namespace RenleLia.Views
                     GigCancelledLabel,
                     AboutStack,
                     clubSection,
+                    RunningOrderButton,
                     CancelGigButton
                 }
             };

@@ -1,6 +1,5 @@
 using Xamarin.Forms;
 using FFImageLoading.Forms;
-using RenleLia.ViewModels.ComedyClubs;
 
 namespace RenleLia.Views
 {

@@ -4,7 +4,6 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Net;
 using Xamarin.Forms;
-using RenleLia.Controllers;
 using RenleLia.Models;
 using System.Collections.ObjectModel;
 using Plugin.Media.Abstractions;

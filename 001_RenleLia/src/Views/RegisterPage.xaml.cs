@@ -270,7 +270,7 @@ namespace RenleLia.Views
         }
 
         /// <summary>
-        /// Tap handlers are attached only to the iOS spans; the Android spans have no handlers.
+        /// The same tap handlers serve the iOS spans and their Android copies.
         /// </summary>
         public async void CreateTermsGestureRecognizers()
         {
@@ -283,6 +283,7 @@ namespace RenleLia.Views
                 Navigation.PushModalAsync(new NavigationPage(new TermsAndConditionsPage()));
             };
             TermsLabel.GestureRecognizers.Add(termsTaps);
+            AndroidTermsLabel.GestureRecognizers.Add(termsTaps);
 
             //show Privacy Policy
             TapGestureRecognizer privacyPolicyTaps = new TapGestureRecognizer();
@@ -291,6 +292,7 @@ namespace RenleLia.Views
                 Navigation.PushModalAsync(new NavigationPage(new PrivacyPolicyPage()));
             };
             PrivacyPolicyLabel.GestureRecognizers.Add(privacyPolicyTaps);
+            AndridPrivacyPolicyLabel.GestureRecognizers.Add(privacyPolicyTaps);
         }
     }
 }

@@ -1,9 +1,57 @@
+using System;
+using RenleLia.Effects;
+using RenleLia.Models;
+using RenleLia.Services;
+using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace RenleLia.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class RunningOrderPage
     {
+        private ISDKInterface _sdk = DependencyService.Get<ISDKInterface>();
+        private Gig _gig;
+
+        /// <summary>
+        /// The running order of a gig, section by section. Opened modally from GigPage.
+        /// </summary>
+        public RunningOrderPage(Gig gig) : this()
+        {
+            _gig = gig;
+            loadRunningOrder();
+        }
+
+        private void loadRunningOrder()
+        {
+            FirstSectionResults.ItemsSource = _sdk.createRunningOrder(_gig.id, 1);
+            SecondSectionResults.ItemsSource = _sdk.createRunningOrder(_gig.id, 2);
+        }
+
+        /// <summary>
+        /// Edit lets the rows be dragged into a new order; tapping again (Done) ends it.
+        /// </summary>
+        public void editButtonClicked(object sender, EventArgs e)
+        {
+            bool sortable = !Sorting.GetIsSortable(FirstSectionResults);
+            Sorting.SetIsSortable(FirstSectionResults, sortable);
+            Sorting.SetIsSortable(SecondSectionResults, sortable);
+            EditButton.Text = sortable ? "Done" : "Edit";
+        }
+
+        public async void CloseRunningOrder(object sender, EventArgs e)
+        {
+            await Navigation.PopModalAsync();
+        }
+
+        public void RunningOrderList_ItemSelected(object sender, SelectedItemChangedEventArgs e)
+        {
+            ((ListView)sender).SelectedItem = null;
+        }
+
+        public void RefreshNotifications(object sender, EventArgs e)
+        {
+            loadRunningOrder();
+            ((ListView)sender).IsRefreshing = false;
+        }
     }
 }

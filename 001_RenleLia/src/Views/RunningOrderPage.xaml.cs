@@ -120,7 +120,7 @@ namespace RenleLia.Views
             FirstSectionResults.SetAppThemeColor(BackgroundColorProperty, Color.FromHex("#FFFFFF"), Color.FromHex("#282a2f"));
             FirstSectionResults.Refreshing += RefreshNotifications;
             FirstSectionResults.SetBinding(Sorting.IsSortableProperty, "AllowOrdering");
-            FirstSectionResults.ItemTemplate = new DataTemplate(new ll { root = this }.LoadDataTemplate);
+            FirstSectionResults.ItemTemplate = CreateRunningOrderItemTemplate();
 
             var firstSectionStack = new StackLayout();
             firstSectionStack.Children.Add(FirstSectionResults);
@@ -143,7 +143,7 @@ namespace RenleLia.Views
             SecondSectionResults.SetAppThemeColor(BackgroundColorProperty, Color.FromHex("#FFFFFF"), Color.FromHex("#282a2f"));
             SecondSectionResults.Refreshing += RefreshNotifications;
             SecondSectionResults.SetBinding(Sorting.IsSortableProperty, "AllowOrdering");
-            SecondSectionResults.ItemTemplate = new DataTemplate(new lm { root = this }.LoadDataTemplate);
+            SecondSectionResults.ItemTemplate = CreateRunningOrderItemTemplate();
 
             var secondSectionStack = new StackLayout();
             secondSectionStack.Children.Add(SecondSectionResults);

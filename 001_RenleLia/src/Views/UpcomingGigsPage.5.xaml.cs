@@ -1,6 +1,4 @@
 using FFImageLoading.Forms;
-using RenleLia.Views.Events;
-using RenleLia.Views.Gigs;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -12,6 +10,10 @@ namespace RenleLia.Views
         public UpcomingGigsPage()
         {
             InitializeComponent();
+            _gigsFilter = new GigsFilter(this);
+            UpcomingGigs.IsGroupingEnabled = true;
+            UpcomingGigs.GroupHeaderTemplate = CreateGroupHeaderTemplate();
+            UpcomingGigs.ItemTemplate = Device.RuntimePlatform == Device.iOS ? new DataTemplate(LoadDataTemplate) : new DataTemplate(CreateGigCell);
         }
 
         private static DataTemplate CreateGroupHeaderTemplate()

@@ -1,7 +1,6 @@
 using FFImageLoading.Forms;
 using RenleLia.Models;
 using RenleLia.Services;
-using RenleLia.Views.Profile;
 using Octane.Xamarin.Forms.VideoPlayer;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -9,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace RenleLia.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class UpcomingGigsPage : ContentPage
     {
         private static readonly Color TextLight = Color.FromHex("#000000");

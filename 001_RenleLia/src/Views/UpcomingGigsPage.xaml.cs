@@ -18,12 +18,53 @@ using MediaManager.Player;
 using MediaManager;
 using FFImageLoading;
 using FFImageLoading.Forms;
-using RenleLia.ViewModels.HomePage;
 
 namespace RenleLia.Views
 {
     public partial class UpcomingGigsPage : ContentPage
     {
+        ISDKInterface _sdk = DependencyService.Get<ISDKInterface>();
+        GigsFilter _gigsFilter;
+        ObservableCollection<Grouping<string, Gig>> _gigs = new ObservableCollection<Grouping<string, Gig>>();
+        bool _isNotFirstView;
+        bool _isLoading;
+        int _nextPage = 1;
+
+        // This page has one layout for both platforms, so the Android names are the same controls.
+        Frame AndroidNotificationCountFrame => NotificationCountFrame;
+        Label AndroidNotificationCountLabel => NotificationCountLabel;
+        Frame AndroidUnreadMessagesCountFrame => UnreadMessagesCountFrame;
+        Label AndroidUnreadMessagesCountLabel => UnreadMessagesCountLabel;
+        StackLayout AndroidCountryFilter => CountryFilter;
+        Label AndroidCountrySet => CountrySet;
+        StackLayout AndroidCountyFilter => CountyFilter;
+        Label AndroidCountySet => CountySet;
+        StackLayout AndroidFromDateFilter => FromDateFilter;
+        Label AndroidFromDateSet => FromDateSet;
+
+        /// <summary>
+        /// Loads one page of upcoming gigs for the filter (null means any) and shows them grouped
+        /// by month.
+        /// </summary>
+        private async Task getGigs(string fromDate, string country, string county, int page)
+        {
+            try
+            {
+                _isLoading = true;
+                _nextPage = page;
+                _gigs.Clear();
+                var gigs = _sdk.getUpcomingGigs(fromDate, country, county, page);
+                // Loaded first: the grouping reads the result straight away.
+                await gigs;
+                await LoadGigsInGroupsByMonthAndYear(gigs);
+                UpcomingGigs.ItemsSource = _gigs;
+            }
+            catch (Exception)
+            {
+            }
+            UpcomingGigs.IsRefreshing = false;
+            _isLoading = false;
+        }
 
         /// <summary>
         /// Adds one Grouping to _gigs per calendar month from January 2024 through December 2026,

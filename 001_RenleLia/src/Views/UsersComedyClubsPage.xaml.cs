@@ -6,8 +6,6 @@ using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using RenleLia.Models;
 using Xamarin.Forms;
-using Xamarin.Forms.PlatformConfiguration;
-using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Newtonsoft.Json;
 
 namespace RenleLia.Views

@@ -1,13 +1,16 @@
 using FFImageLoading.Forms;
 using RenleLia.Models;
 using RenleLia.Services;
-using RenleLia.Utility;
 using RenleLia.ViewModels;
 using System;
+using System.Collections.ObjectModel;
+using System.Linq;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
 namespace RenleLia.Views
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class UsersGigsPage : ContentPage
     {
         public UsersGigsPage()
@@ -17,7 +20,7 @@ namespace RenleLia.Views
             (BindingContext as UsersGigsViewModel).OnChange = WhenTypeChanges;
             // The template is set in code after the binding context, so each cell binds against
             // its item rather than the page's view model.
-            ItemsList.ItemTemplate = LoadDataTemplate();
+            GigsList.ItemTemplate = LoadDataTemplate();
             // Called both here and on every status change, so whatever it does must tolerate
             // running more than once.
             OpenGagsPage();
@@ -27,6 +30,70 @@ namespace RenleLia.Views
         private void WhenTypeChanges(string status)
         {
             OpenGagsPage();
+        }
+
+        /// <summary>
+        /// The gigs the caller already loaded are shown at once; OnAppearing loads them when none
+        /// were given.
+        /// </summary>
+        public UsersGigsPage(ObservableCollection<Gig> gigs) : this()
+        {
+            (BindingContext as UsersGigsViewModel).Gigs = gigs ?? new ObservableCollection<Gig>();
+            OpenGagsPage();
+        }
+
+        /// <summary>
+        /// Shows the gigs of the chosen kind: upcoming ones soonest first, past ones latest first.
+        /// </summary>
+        private void OpenGagsPage()
+        {
+            var viewModel = BindingContext as UsersGigsViewModel;
+            var today = DateTime.Today;
+            var gigs = viewModel.Status == "Past"
+                ? viewModel.Gigs.Where(g => Convert.ToDateTime(g.date) < today).OrderByDescending(g => Convert.ToDateTime(g.date))
+                : viewModel.Gigs.Where(g => Convert.ToDateTime(g.date) >= today).OrderBy(g => Convert.ToDateTime(g.date));
+            GigsList.ItemsSource = gigs.ToList();
+            NoGigs.IsVisible = !gigs.Any();
+            bottomOfListActivity.IsVisible = false;
+        }
+
+        /// <summary>
+        /// Marks which of the two lists is open on the Upcoming / Past Gigs buttons.
+        /// </summary>
+        private void GigStatisticsTapped()
+        {
+            bool upcoming = (BindingContext as UsersGigsViewModel).Status != "Past";
+            FilterUpcoming.BackgroundColor = upcoming ? (Color)Application.Current.Resources["Primary"] : Color.FromHex("#FFD8BC");
+            FilterUpcoming.TextColor = upcoming ? Color.White : Color.Black;
+            FilterPassed.BackgroundColor = upcoming ? Color.FromHex("#FFD8BC") : (Color)Application.Current.Resources["Primary"];
+            FilterPassed.TextColor = upcoming ? Color.Black : Color.White;
+        }
+
+        public void filterGigsUpcoming(object sender, EventArgs e)
+        {
+            (BindingContext as UsersGigsViewModel).Status = "Upcoming";
+            GigStatisticsTapped();
+        }
+
+        public void filterGigsPassed(object sender, EventArgs e)
+        {
+            (BindingContext as UsersGigsViewModel).Status = "Past";
+            GigStatisticsTapped();
+        }
+
+        public async void GigsList_ItemSelected(object sender, SelectedItemChangedEventArgs e)
+        {
+            if (e.SelectedItem is Gig gig)
+            {
+                GigsList.SelectedItem = null;
+                await Navigation.PushAsync(new GigPage(true, gig, false));
+            }
+        }
+
+        public async void RefreshGigs(object sender, EventArgs e)
+        {
+            await (BindingContext as UsersGigsViewModel).Reload();
+            GigsList.IsRefreshing = false;
         }
 
         /// <summary>

@@ -22,7 +22,7 @@ namespace RenleLia.SDK.Payment
         /// Only purchaseTickets[0] is sent, so an empty list throws and returns the code "500"
         /// result. Raw card fields are posted as form data.
         /// </summary>
-        public async static Task<Charge> handlePayment(Gig gig, List<Ticket> purchaseTickets, Card card, int ticketCount)
+        public async static Task<Charge> handlePayment(Gig gig, List<Models.Ticket> purchaseTickets, Card card, int ticketCount)
         {
             using (HttpClient client = new HttpClient())
             {

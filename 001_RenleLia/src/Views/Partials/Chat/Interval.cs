@@ -1,0 +1,40 @@
+using System;
+using System.Threading;
+using Xamarin.Forms;
+
+namespace RenleLia.Views.Partials.Chat
+{
+    /// <summary>
+    /// Runs an action again and again on the UI thread, every so many milliseconds, until it is
+    /// stopped (like a script's setInterval). One interval runs at a time: _timer is the current
+    /// one, and setting a new one stops it.
+    /// </summary>
+    public static class Interval
+    {
+        public static CancellationTokenSource _timer;
+
+        public static CancellationTokenSource Set(Action action, int milliseconds)
+        {
+            Stop(_timer);
+            var timer = new CancellationTokenSource();
+            _timer = timer;
+            Device.StartTimer(TimeSpan.FromMilliseconds(milliseconds), () =>
+            {
+                if (timer.IsCancellationRequested)
+                    return false;
+                action();
+                return !timer.IsCancellationRequested;
+            });
+            return timer;
+        }
+
+        public static void Stop(CancellationTokenSource timer)
+        {
+            if (timer == null)
+                return;
+            timer.Cancel();
+            if (_timer == timer)
+                _timer = null;
+        }
+    }
+}

@@ -1,0 +1,85 @@
+// Stand-in for Xamarin.Forms.Maps (not served here): a View that keeps its pins and the region it
+// shows. No tiles are drawn; the text screen can list the pins.
+using System;
+using System.Collections.Generic;
+
+namespace Xamarin.Forms.Maps
+{
+    public enum MapType
+    {
+        Street,
+        Satellite,
+        Hybrid
+    }
+
+    public enum PinType
+    {
+        Generic,
+        Place,
+        SavedPin,
+        SearchResult
+    }
+
+    public struct Position
+    {
+        public Position(double latitude, double longitude)
+        {
+            Latitude = latitude;
+            Longitude = longitude;
+        }
+
+        public double Latitude { get; }
+        public double Longitude { get; }
+    }
+
+    public struct Distance
+    {
+        public Distance(double meters)
+        {
+            Meters = meters;
+        }
+
+        public double Meters { get; }
+        public double Kilometers => Meters / 1000;
+
+        public static Distance FromKilometers(double kilometers) => new Distance(kilometers * 1000);
+    }
+
+    public sealed class MapSpan
+    {
+        private MapSpan(Position center, Distance radius)
+        {
+            Center = center;
+            Radius = radius;
+        }
+
+        public Position Center { get; }
+        public Distance Radius { get; }
+
+        public static MapSpan FromCenterAndRadius(Position center, Distance radius) => new MapSpan(center, radius);
+    }
+
+    public class Pin
+    {
+        public string Label { get; set; }
+        public string Address { get; set; }
+        public PinType Type { get; set; }
+        public Position Position { get; set; }
+    }
+
+    public class Map : View
+    {
+        public MapType MapType { get; set; }
+        public bool HasScrollEnabled { get; set; } = true;
+        public bool HasZoomEnabled { get; set; } = true;
+        public IList<Pin> Pins { get; } = new List<Pin>();
+
+        /// <summary>The region last moved to.</summary>
+        public MapSpan VisibleRegion { get; private set; }
+
+        public void MoveToRegion(MapSpan mapSpan)
+        {
+            VisibleRegion = mapSpan ?? throw new ArgumentNullException(nameof(mapSpan));
+        }
+    }
+}

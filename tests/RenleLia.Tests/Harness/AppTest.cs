@@ -1,0 +1,80 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using Headless;
+using Server;
+using Xunit;
+
+namespace RenleLia.Tests
+{
+    /// <summary>
+    /// The web-service stand-in, started once in-process for all app tests: the app reads its
+    /// address (Global.baseDomain) only once per process.
+    /// </summary>
+    public sealed class ServiceFixture : IAsyncLifetime
+    {
+        public WebService Service { get; private set; }
+
+        public async Task InitializeAsync() => Service = await WebService.StartAsync("http://127.0.0.1:0");
+
+        public async Task DisposeAsync() => await Service.DisposeAsync();
+    }
+
+    [CollectionDefinition("App")]
+    public class AppCollection : ICollectionFixture<ServiceFixture>
+    {
+    }
+
+    /// <summary>A test that drives the app as a user would, started fresh through MainActivity.</summary>
+    [Collection("App")]
+    public abstract class AppTest : IDisposable
+    {
+        readonly string dataDir = Path.Combine(Path.GetTempPath(), "renlelia-test-" + Guid.NewGuid().ToString("N"));
+
+        protected AppTest(ServiceFixture fixture)
+        {
+            Service = fixture.Service;
+        }
+
+        protected WebService Service { get; }
+
+        /// <summary>The running app, after Launch.</summary>
+        protected Driver App { get; private set; }
+
+        /// <summary>Starts the app on a new phone (a second call in one test restarts it on the same phone).</summary>
+        protected Driver Launch(Action<LaunchOptions> configure = null)
+        {
+            var options = new LaunchOptions { DataDir = dataDir };
+            options.Prefs["env_url"] = Service.ApiUrl;
+            options.Prefs["env_giphy_url"] = Service.BaseUrl + "giphy/v1/gifs/";
+            options.Prefs["env_smtp_host"] = "127.0.0.1";
+            options.Prefs["env_smtp_port"] = Service.SmtpPort.ToString();
+            configure?.Invoke(options);
+            return App = Launcher.Start(typeof(Droid.MainActivity).Assembly, options);
+        }
+
+        /// <summary>Starts the app and logs in on LoginPage as a user would, putting off the bio and gigs questions.</summary>
+        protected Driver SignIn(Account account)
+        {
+            Launch();
+            App.Type("Username", account.Username);
+            App.Type("Password", account.Password);
+            App.Tap("submitLogin");
+            while (!(App.CurrentPage is Views.MainTabbedPage || App.CurrentPage?.Parent is Views.MainTabbedPage))
+                App.Tap("Remind me later");
+            return App;
+        }
+
+        public void Dispose()
+        {
+            Launcher.Stop();
+            try
+            {
+                Directory.Delete(dataDir, true);
+            }
+            catch (IOException)
+            {
+            }
+        }
+    }
+}
