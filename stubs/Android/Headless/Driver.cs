@@ -314,7 +314,7 @@ namespace Headless
                 nth = n;
                 target = target.Substring(0, hash);
             }
-            var items = new Screen(Renderer.Current).Items.Where(i => i.Element != null).ToList();
+            var items = new Screen(Renderer.Current).Items.Where(i => i.Element != null && i.Kind != "page").ToList();
             var found = items.Where(i => string.Equals(i.Name, target, StringComparison.OrdinalIgnoreCase)).ToList();
             if (found.Count == 0)
                 found = items.Where(i => string.Equals(i.Text?.Trim(), target.Trim(), StringComparison.OrdinalIgnoreCase)).ToList();
