@@ -430,8 +430,8 @@ public partial class FeedPage : global::Xamarin.Forms.ContentPage
         IsBusy = true;
         try
         {
-            // Pull to refresh reloads page 1 but does not reset _nextPage, so later scrolling
-            // continues from the page counter reached before the refresh.
+            // Pull to refresh reloads page 1, so later scrolling goes on from page 2.
+            _nextPage = 2;
             await _sdk.getAllPosts(1).ContinueWith(task =>
             {
                     _feed.Clear();

@@ -1,9 +1,12 @@
 // Stand-in for Xamarin.Forms' Android platform (FormsAppCompatActivity and its Platform): what its
 // renderers do for the app's pages, headless: enable each element, hold the modal stack, raise
-// Appearing/Disappearing, move focus, and keep alerts, action sheets and prompts open until answered.
+// Appearing/Disappearing and a list's ItemAppearing, move focus, and keep alerts, action sheets and
+// prompts open until answered.
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Headless;
 using Xamarin.Forms;
@@ -64,6 +67,7 @@ namespace Headless
     {
         readonly List<Page> modals = new List<Page>();
         readonly List<Dialog> dialogs = new List<Dialog>();
+        readonly ConditionalWeakTable<ListView, object> lists = new ConditionalWeakTable<ListView, object>();
         VisualElement focused;
 
         Renderer(Application app)
@@ -159,7 +163,25 @@ namespace Headless
                 tabs.CurrentPageChanged -= OnTabChanged;
                 tabs.CurrentPageChanged += OnTabChanged;
             }
+            if (element is ListView list && !lists.TryGetValue(list, out _))
+            {
+                lists.Add(list, null);
+                ((INotifyCollectionChanged)list.TemplatedItems).CollectionChanged += (sender, e) =>
+                    ShowRows(list, e.Action == NotifyCollectionChangedAction.Add ? e.NewItems.OfType<Cell>().ToList() : null);
+                ShowRows(list, null);
+            }
         }
+
+        // The text screen shows every row of a list, so each row appears (ItemAppearing) as it comes,
+        // once the loop has handled what added it, as Android's adapter lays a row out (grouped lists
+        // aside). Null: all the rows the list holds then.
+        static void ShowRows(ListView list, List<Cell> rows) => Phone.UiContext.Post(_ =>
+        {
+            if (list.IsGroupingEnabled)
+                return;
+            foreach (var cell in rows ?? list.TemplatedItems.ToList())
+                ((IListViewController)list).SendCellAppearing(cell);
+        }, null);
 
         void OnPushed(object sender, NavigationEventArgs e)
         {

@@ -170,6 +170,14 @@ namespace Headless
             }
         });
 
+        /// <summary>Pulls a list down, as a finger does to refresh it.</summary>
+        public void Pull(string name) => Do(() =>
+        {
+            var list = FindItem(name).Element as ListView ?? throw new ArgumentException("\"" + name + "\" is not a list.");
+            if (list.IsPullToRefreshEnabled && list.IsEnabled)
+                ((IListViewController)list).SendRefreshing();
+        });
+
         /// <summary>Answers the top alert or action sheet with one of its choices, or types a prompt's answer and accepts it.</summary>
         public void Answer(string text) => Do(() => Renderer.Current.Answer(text));
 
@@ -212,7 +220,7 @@ namespace Headless
             return task.GetAwaiter().GetResult();
         }
 
-        /// <summary>One command of the text screen: tap, type, pick, select, answer, back, screen.</summary>
+        /// <summary>One command of the text screen: tap, type, pick, select, pull, answer, back, screen.</summary>
         public void Execute(string command)
         {
             var verb = Next(ref command);
@@ -233,6 +241,9 @@ namespace Headless
                     if (at.Length == 2) Select(name, int.Parse(at[1]), int.Parse(at[0]));
                     else Select(name, int.Parse(command));
                     break;
+                case "pull":
+                    Pull(command);
+                    break;
                 case "answer":
                     Answer(command);
                     break;
@@ -243,7 +254,7 @@ namespace Headless
                     WaitIdle();
                     break;
                 default:
-                    throw new ArgumentException("Commands: tap NAME|TEXT, type NAME TEXT, pick NAME VALUE, select NAME N, answer TEXT, back, screen, quit.");
+                    throw new ArgumentException("Commands: tap NAME|TEXT, type NAME TEXT, pick NAME VALUE, select NAME N, pull NAME, answer TEXT, back, screen, quit.");
             }
         }
 

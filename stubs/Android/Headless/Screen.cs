@@ -133,8 +133,13 @@ namespace Headless
                         Add(spinner, "loading", name, null, depth);
                     return;
                 case Image image:
-                    if (tappable)
-                        Add(image, "image (tap)", name, Describe(image.Source), depth);
+                    // Icons show only where they take a touch; a picture from the web or a file shows always.
+                    if (tappable || image.Source is UriImageSource || image.Source is StreamImageSource)
+                        Add(image, "image" + tap, name, Describe(image.Source), depth);
+                    return;
+                case View player when player.GetType().Assembly != Forms && player.GetType().GetProperty("Source")?.PropertyType == typeof(string):
+                    // An outside package's video player: the source it plays.
+                    Add(player, "video" + tap, name, (string)player.GetType().GetProperty("Source").GetValue(player), depth);
                     return;
             }
             var children = ((IElementController)element).LogicalChildren;
