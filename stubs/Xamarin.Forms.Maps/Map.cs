@@ -2,6 +2,7 @@
 // shows. No tiles are drawn; the text screen can list the pins.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Xamarin.Forms.Maps
 {
@@ -67,7 +68,7 @@ namespace Xamarin.Forms.Maps
         public Position Position { get; set; }
     }
 
-    public class Map : View
+    public class Map : View, Headless.IShownAsText
     {
         public MapType MapType { get; set; }
         public bool HasScrollEnabled { get; set; } = true;
@@ -76,6 +77,8 @@ namespace Xamarin.Forms.Maps
 
         /// <summary>The region last moved to.</summary>
         public MapSpan VisibleRegion { get; private set; }
+
+        string Headless.IShownAsText.ScreenText => string.Join("; ", Pins.Select(p => "pin " + p.Label + " (" + p.Address + ")"));
 
         public void MoveToRegion(MapSpan mapSpan)
         {

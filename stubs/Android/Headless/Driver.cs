@@ -69,6 +69,7 @@ namespace Headless
                         gesture.SendTapped((View)item.Owner);
                     return;
                 case "toolbaritem":
+                case "menuitem":
                     var menu = (IMenuItemController)item.Element;
                     if (menu.IsEnabled)
                         menu.Activate();

@@ -27,6 +27,12 @@ namespace Headless
             new string(' ', Depth * 2) + Kind + (Name == null ? "" : " " + Name) + (string.IsNullOrEmpty(Text) ? "" : ": " + Text);
     }
 
+    /// <summary>A stand-in view the screen shows as one line of text (a map: its pins).</summary>
+    public interface IShownAsText
+    {
+        string ScreenText { get; }
+    }
+
     public sealed class Screen
     {
         static readonly ConcurrentDictionary<Type, FieldInfo[]> Fields = new ConcurrentDictionary<Type, FieldInfo[]>();
@@ -132,6 +138,9 @@ namespace Headless
                     if (spinner.IsRunning)
                         Add(spinner, "loading", name, null, depth);
                     return;
+                case IShownAsText shown:
+                    Add(element, element.GetType().Name.ToLowerInvariant(), name, shown.ScreenText, depth);
+                    return;
                 case Image image:
                     if (tappable)
                         Add(image, "image (tap)", name, Describe(image.Source), depth);
@@ -178,6 +187,9 @@ namespace Headless
         void WalkRow(Cell cell, string label, int depth)
         {
             var item = Add(cell, "row " + label, null, null, depth);
+            // A long press shows the row's context actions.
+            foreach (var action in cell.ContextActions)
+                Add(action, "menuitem", NameOf(action), action.Text, depth + 1);
             switch (cell)
             {
                 case ViewCell view:

@@ -54,9 +54,9 @@ namespace RenleLia.Tests
         }
 
         /// <summary>Starts the app and logs in on LoginPage as a user would, putting off the bio and gigs questions.</summary>
-        protected Driver SignIn(Account account)
+        protected Driver SignIn(Account account, Action<LaunchOptions> configure = null)
         {
-            Launch();
+            Launch(configure);
             App.Type("Username", account.Username);
             App.Type("Password", account.Password);
             App.Tap("submitLogin");
