@@ -96,6 +96,16 @@ namespace RenleLia.Tests
         }
 
         [Fact]
+        public void WithLocationOffNoClubsAreNear()
+        {
+            SignIn(Account.Register(Service, comedian: false));
+
+            App.Tap("Clubs");
+
+            Assert.Contains("label: 0 Comedy Clubs Near You", App.Screen());
+        }
+
+        [Fact]
         public void ClubPageShowsTheClubAndFollowsAndUnfollowsItAsTheServerReadsBack()
         {
             var owner = Account.Register(Service, "Olga");
@@ -123,6 +133,13 @@ namespace RenleLia.Tests
             App.Answer("Yes");
             Assert.Contains("button: Subscribe", App.Screen());
             Assert.DoesNotContain(Service.Store.ClubFollows, f => f.UserId == fan.Id && f.ClubId == clubId);
+
+            // The club is deleted meanwhile: the server refuses the follow and the page says so.
+            owner.Call(HttpMethod.Delete, "comedyclub/delete/" + clubId + "/{uid}");
+            App.Tap("Subscribe");
+            Assert.Equal("We could not subscribe you to Follow Cellar at this time.", App.Alerts.Single().Message);
+            App.Answer("Ok");
+            Assert.Contains("button: Subscribe", App.Screen());
         }
 
         [Fact]
