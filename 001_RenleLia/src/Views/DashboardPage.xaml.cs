@@ -23,6 +23,7 @@ namespace RenleLia.Views
         ObservableCollection<Gig> _gigs = new ObservableCollection<Gig>();
         ObservableCollection<Gig> _upcomingGigs = new ObservableCollection<Gig>();
         Gig _gigTonight;
+        ISDKInterface _sdk = DependencyService.Get<ISDKInterface>();
 
         private StackLayout MainStack;
         private StackLayout GotToMessagesStack;
@@ -595,10 +596,53 @@ namespace RenleLia.Views
         async void updateGigs(object sender, EventArgs e)
         {
             RefreshView refresh = sender as RefreshView;
-            // IsRefreshing is set and then cleared in the same pass, so the pull-down indicator
-            // stops straight away.
             refresh.IsRefreshing = true;
+            await loadGigs();
             refresh.IsRefreshing = false;
+        }
+
+        /// <summary>
+        /// The app's upcoming gigs (as on UpcomingGigsPage) and the user's own upcoming gigs feed
+        /// the gig tonight card.
+        /// </summary>
+        async Task loadGigs()
+        {
+            _gigs = await _sdk.getUpcomingGigs();
+            _upcomingGigs = await _sdk.getUpcomingAcceptedAndCreatedGigs();
+            await LoadGigTonightValuesAsync();
+        }
+
+        /// <summary>
+        /// Fills the badges as UpcomingGigsPage does, the greeting and the gig tonight card.
+        /// </summary>
+        protected override async void OnAppearing()
+        {
+            base.OnAppearing();
+            HelloLabel.Text = "Hello " + GlobalUser.FirstName;
+            try
+            {
+                NotificationCount nCount = await _sdk.undreadNotificationCountForUser(GlobalUser.Id);
+                if (nCount != null)
+                {
+                    NotificationCountFrame.IsVisible = nCount.notifications > 0;
+                    NotificationCountLabel.Text = nCount.notifications.ToString();
+                }
+            }
+            catch (Exception)
+            {
+                NotificationCountFrame.IsVisible = false;
+            }
+            try
+            {
+                UnreadMessagesCount unreadMessagesCount = await _sdk.getUnreadMessagesCountForUser(GlobalUser.Id);
+                UnreadMessagesCountFrame.IsVisible = unreadMessagesCount.UnreadMessageCount > 0;
+                UnreadMessagesCountLabel.Text = unreadMessagesCount.UnreadMessageCount.ToString();
+            }
+            catch (Exception e)
+            {
+                await DisplayAlert("Exception", e.ToString(), "Ok");
+            }
+            await loadGigs();
         }
 
         async void goToSearch(System.Object sender, System.EventArgs e)

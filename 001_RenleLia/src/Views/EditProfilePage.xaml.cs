@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using RenleLia.Models;
 using RenleLia.Services;
 using Newtonsoft.Json;
@@ -301,7 +302,7 @@ namespace RenleLia.Views
         {
             await Navigation.PushModalAsync(_manageTags);
         }
-        private async void updateTags(List<UserTag> tags)
+        private async Task updateTags(List<UserTag> tags)
         {
             // This iterates a copy because the caller clears the original list while these
             // requests are still pending.
@@ -328,6 +329,7 @@ namespace RenleLia.Views
             GlobalUser.FirstName = FirstName.Text;
             GlobalUser.LastName = LastName.Text;
             GlobalUser.StageName = StageName.Text;
+            GlobalUser.Email = EmailAddress.Text;
             GlobalUser.PhoneNumber = PhoneNumber.Text;
             GlobalUser.Bio = Bio.Text;
             GlobalUser.PerformanceVideoLink = PerformanceVideoLink.Text;
@@ -379,10 +381,11 @@ namespace RenleLia.Views
             // "Ignore" entries, so it is usually non-empty here. updateTags skips those entries.
             if (_manageTags._tags.Count() > 0)
             {
-                // This call is not awaited. It is safe to clear the list straight afterwards
-                // because updateTags iterates a ToList() snapshot taken before its first await.
-                updateTags(_manageTags._tags);
+                // It is safe to clear the list before the changes are sent because updateTags
+                // iterates a ToList() snapshot taken before its first await.
+                Task update = updateTags(_manageTags._tags);
                 _manageTags._tags.Clear();
+                await update;
             }
             getUsersTags();
         }

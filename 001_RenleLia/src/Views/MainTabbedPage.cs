@@ -7,7 +7,7 @@ namespace RenleLia.Views
 {
     /// <summary>
     /// The app's home once signed in (pushed by SplashScreenPage and LoginPage): a tab for each of
-    /// the app's main pages. Each time it shows, a comedian with no bio, then one with no number of
+    /// the app's main pages. Each time it shows, a user with no bio, then one with no number of
     /// gigs, is asked for it, unless they chose "remind me later" less than a week ago.
     /// </summary>
     public class MainTabbedPage : TabbedPage
@@ -28,7 +28,7 @@ namespace RenleLia.Views
         protected override async void OnAppearing()
         {
             base.OnAppearing();
-            if (GlobalUser.Id == 0 || GlobalUser.RoleId != 2)
+            if (GlobalUser.Id == 0)
             {
                 return;
             }

@@ -334,6 +334,7 @@ namespace RenleLia.Views
                 {
                     return _file.GetStream();
                 });
+                AndroidProfilePictureThumbnail.Source = ProfilePictureThumbnail.Source;
 
                 ProfilePictureThumbnail.WidthRequest = 100;
                 ProfilePictureThumbnail.HeightRequest = 100;
@@ -389,6 +390,7 @@ namespace RenleLia.Views
                 {
                     return _file.GetStream();
                 });
+                AndroidProfilePictureThumbnail.Source = ProfilePictureThumbnail.Source;
 
                 ProfilePictureThumbnail.WidthRequest = 100;
                 ProfilePictureThumbnail.HeightRequest = 100;

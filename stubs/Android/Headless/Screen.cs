@@ -133,8 +133,8 @@ namespace Headless
                         Add(spinner, "loading", name, null, depth);
                     return;
                 case Image image:
-                    if (tappable)
-                        Add(image, "image (tap)", name, Describe(image.Source), depth);
+                    if (tappable || name != null)
+                        Add(image, "image" + tap, name, Describe(image.Source), depth);
                     return;
             }
             var children = ((IElementController)element).LogicalChildren;
