@@ -300,7 +300,8 @@ namespace RenleLia.Tests
             var host = Account.Register(Service, name);
             MakeGig(host, name + " Night", DateTime.Today.AddDays(2), name + " Club");
             SignIn(Account.Register(Service, comedian: false));
-            App.Tap("search.png");
+            App.Tap("Clubs");
+            App.Tap("feather/search.png");
 
             App.Type("SearchBarEntry", name);
             var screen = App.Screen();
@@ -314,6 +315,8 @@ namespace RenleLia.Tests
             Assert.Contains("label: No results.", App.Screen());
             App.Type("SearchBarEntry", "");
             Assert.Contains("label: Enter the name of a comedian, comedy club or gig.", App.Screen());
+            App.Tap("Close");
+            Assert.IsType<NearestComedyClubs>(App.CurrentPage);
         }
 
         [Fact]

@@ -92,7 +92,7 @@ namespace RenleLia.Tests
             App.Type("Password", account.Password);
             App.Tap("submitLogin");
 
-            Assert.IsType<MainTabbedPage>(App.CurrentPage.Parent);
+            Assert.IsType<MainTabbedPage>(App.App.MainPage.Navigation.NavigationStack.Last());
             Assert.Equal(account.Id, Models.GlobalUser.Id);
         }
 

@@ -107,13 +107,13 @@ namespace RenleLia.Views
         async void goToSearch(object sender, EventArgs args)
         {
             ContentPage searchPage = new SearchPage();
-            await Navigation.PushAsync(searchPage);
+            await Navigation.PushModalAsync(new NavigationPage(searchPage));
         }
 
         async void goToSearchAndroid(object sender, EventArgs args)
         {
             ContentPage searchPage = new SearchPage();
-            await Navigation.PushAsync(searchPage);
+            await Navigation.PushModalAsync(new NavigationPage(searchPage));
         }
 
         async void gotToMessagesPage(object sender, EventArgs args)
