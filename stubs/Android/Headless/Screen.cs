@@ -142,8 +142,8 @@ namespace Headless
                     Add(element, element.GetType().Name.ToLowerInvariant(), name, shown.ScreenText, depth);
                     return;
                 case Image image:
-                    // Icons show only where they take a touch; a picture from the web or a file shows always.
-                    if (tappable || image.Source is UriImageSource || image.Source is StreamImageSource)
+                    // Icons show only where they take a touch or have a name; a picture from the web or a file shows always.
+                    if (tappable || name != null || image.Source is UriImageSource || image.Source is StreamImageSource)
                         Add(image, "image" + tap, name, Describe(image.Source), depth);
                     return;
                 case View player when player.GetType().Assembly != Forms && player.GetType().GetProperty("Source")?.PropertyType == typeof(string):
