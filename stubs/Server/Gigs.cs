@@ -355,10 +355,12 @@ namespace Server
                 return RunningOrder(store, gig.Id);
             });
 
-            api.MapGet("running-order/read/{gigId}/{uid}", (int gigId) => RunningOrder(store, gigId));
+            // One section of the order, or the whole when none is asked for.
+            api.MapGet("running-order/read/{gigId}/{uid}", (int gigId, int? section) => RunningOrder(store, gigId, section));
         }
 
-        static IResult RunningOrder(Store store, int gigId) => Api.Json(store.RunningOrders.Where(r => r.GigId == gigId).OrderBy(r => r.Section).ThenBy(r => r.Position)
+        static IResult RunningOrder(Store store, int gigId, int? section = null) => Api.Json(store.RunningOrders.Where(r => r.GigId == gigId && (section == null || r.Section == section))
+            .OrderBy(r => r.Section).ThenBy(r => r.Position)
             .Select(r => new
             {
                 r.Position,

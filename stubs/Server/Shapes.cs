@@ -75,7 +75,8 @@ namespace Server
             distance,
             follower_count = s.ClubFollows.Count(f => f.ClubId == c.Id),
             deleted_at = Api.Stamp(c.DeletedAt),
-            comedy_club_applicant_requirements = Requirement(s.Requirements.FirstOrDefault(r => r.ClubId == c.Id)),
+            // A club that requires nothing still has the object, its flags unset (GigPage reads them).
+            comedy_club_applicant_requirements = Requirement(s.Requirements.FirstOrDefault(r => r.ClubId == c.Id)) ?? new { },
             comedy_club_admins = s.ClubAdmins.Where(a => a.ClubId == c.Id).Select(a => Admin(s, a)).ToList(),
         };
 

@@ -65,10 +65,6 @@ namespace RenleLia.Views
                         //Get whatever the response is
                         var content = await response.Content.ReadAsStringAsync();
 
-                        // Clear empties the collection passed in by the caller before the
-                        // reference is swapped for the freshly deserialized one, so the caller's
-                        // copy ends up empty too.
-                        _comediansApplied.Clear();
                         _comediansApplied = JsonConvert.DeserializeObject<ObservableCollection<UsersApplied>>(content);
 
                         await loadComediansToList();

@@ -36,9 +36,9 @@ namespace RenleLia.Views
                 try 
                 {
                     //Send email fo gig hosts
-                    SmtpClient smtpClient = new SmtpClient("smtp.mailhost.example");
+                    SmtpClient smtpClient = new SmtpClient(Preferences.Get("env_smtp_host", "smtp.mailhost.example"));
                     smtpClient.EnableSsl = true;
-                    smtpClient.Port = 25;
+                    smtpClient.Port = Preferences.Get("env_smtp_port", 25);
 
                     MailAddress to = new MailAddress(GlobalUser.Email, GlobalUser.FirstName + " " + GlobalUser.LastName);
                     MailAddress from = new MailAddress(_gig.comedy_club.email, _gig.name);

@@ -270,25 +270,24 @@ namespace RenleLia.Views
                             // above, so a renamed gig changes the message being matched.
                             if (post.Message == "You have confirmed your spot at " + _gig.name)
                             {
-                                await Navigation.PushModalAsync(new NavigationPage(new EmailHostWithdrawReasonPage(_gig)));
-                                _withdrawn = true;
+                                _confirmed = true;
                             }
                         }
                         else if (response.StatusCode == System.Net.HttpStatusCode.BadRequest)
                         {
                             await DisplayAlert("400 Bad Request", "Something Went Wrong. Please try again or contact support.", "Ok");
-                            _withdrawn = false;
+                            _confirmed = false;
                         }
                         else
                         {
                             await DisplayAlert("Something Went Wrong", response.ToString(), "Ok");
-                            _withdrawn = false;
+                            _confirmed = false;
                         }
                     }
                     catch (Exception ex)
                     {
                         await DisplayAlert("Alert", ex.ToString(), "Ok");
-                        _withdrawn = false;
+                        _confirmed = false;
                     }
 
                 }
@@ -525,13 +524,13 @@ namespace RenleLia.Views
                         if (spot.users_applied.Count(x => x.user_id == GlobalUser.Id) > 0)
                         {
                             UsersApplied app = spot.users_applied.Find(x => x.user_id == GlobalUser.Id);
-                            if ((app.bringer_name == "" && app.bringer_name == null && _savedBringerName == "" && _savedBringerName == null))
+                            if ((app.bringer_name == "" || app.bringer_name == null) && (_savedBringerName == "" || _savedBringerName == null))
                             {
                                 bringerName = await DisplayPromptAsync("Bringer Name", "What is your bringer's name?", "Submit", "Cancel", null, -1, Keyboard.Text, "");
                             }
                             else
                             {
-                                if (_savedBringerName == "" && _savedBringerName == null)
+                                if (_savedBringerName != "" && _savedBringerName != null)
                                 {
                                     bringerName = await DisplayPromptAsync("Bringer Name", "What is your bringer's name?", "Submit", "Cancel", null, -1, Keyboard.Text, _savedBringerName);
                                 }

@@ -23,8 +23,16 @@ namespace RenleLia.Views
 
         private void loadRunningOrder()
         {
+            // The organiser's first look makes the order from the comedians on the bill.
+            if (_gig.isGigOwnedByUserOrAdmin && _sdk.createRunningOrder(_gig.id, 1).Count == 0)
+            {
+                _sdk.createRunningOrder(_gig.id);
+            }
             FirstSectionResults.ItemsSource = _sdk.createRunningOrder(_gig.id, 1);
-            SecondSectionResults.ItemsSource = _sdk.createRunningOrder(_gig.id, 2);
+            var secondSection = _sdk.createRunningOrder(_gig.id, 2);
+            SecondSectionResults.ItemsSource = secondSection;
+            // The second section's list, hidden as built, shows once it has comedians.
+            SecondSectionResults.IsVisible = secondSection.Count > 0;
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 
@@ -67,7 +68,8 @@ namespace RenleLia.Views
         }
 
         /// <summary>
-        /// Adds one Grouping to _gigs per calendar month from January 2024 through December 2026,
+        /// Adds one Grouping to _gigs per calendar month from January of this year through December
+        /// of the year after next,
         /// in that order, and only for months that have at least one gig. The order of the
         /// if-blocks is the display order; nothing here sorts groups afterwards, and gigs inside a
         /// group keep the order they have in tasks.Result.
@@ -78,249 +80,248 @@ namespace RenleLia.Views
 
 
 
-            // The "MMM" month name comes from the current culture, so the comparison to "Jan 2024"
-            // only matches under a culture whose abbreviated January is "Jan". Under another
-            // culture every test is false and _gigs gets no groups.
-            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Jan 2024").Count() > 0)
+            // The blocks cover this year and the next two, as upcoming gigs do; the "MMM" month
+            // name is the invariant culture's, so "Jan" and "Sep" match whatever the device's.
+            string thisYear = DateTime.Today.Year.ToString(), nextYear = (DateTime.Today.Year + 1).ToString(), yearAfter = (DateTime.Today.Year + 2).ToString();
+            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Jan " + thisYear).Count() > 0)
             {
 
-                // The group key is only the month name, so January 2024, January 2025 and January
-                // 2026 all carry the key "January"; the year is told apart only by the group's
+                // The group key is only the month name, so January of each of the three years
+                // carries the key "January"; the year is told apart only by the group's
                 // position in _gigs.
                 _gigs.Add(new Grouping<string, Gig>("January",
-             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Jan 2024")));
+             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Jan " + thisYear)));
             }
 
             // Each later block repeats the same test with the next month; a gig lands in exactly
             // one group because a date has one month and year.
-            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Feb 2024").Count() > 0)
+            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Feb " + thisYear).Count() > 0)
             {
 
                 _gigs.Add(new Grouping<string, Gig>("February",
-             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Feb 2024")));
+             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Feb " + thisYear)));
             }
 
 
-            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Mar 2024").Count() > 0)
+            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Mar " + thisYear).Count() > 0)
             {
 
                 _gigs.Add(new Grouping<string, Gig>("March",
-             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Mar 2024")));
+             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Mar " + thisYear)));
             }
-            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Apr 2024").Count() > 0)
+            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Apr " + thisYear).Count() > 0)
             {
 
                 _gigs.Add(new Grouping<string, Gig>("April",
-             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Apr 2024")));
+             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Apr " + thisYear)));
             }
-            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "May 2024").Count() > 0)
+            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "May " + thisYear).Count() > 0)
             {
 
                 _gigs.Add(new Grouping<string, Gig>("May",
-             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "May 2024")));
+             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "May " + thisYear)));
             }
-            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Jun 2024").Count() > 0)
+            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Jun " + thisYear).Count() > 0)
             {
 
                 _gigs.Add(new Grouping<string, Gig>("June",
-             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Jun 2024")));
+             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Jun " + thisYear)));
             }
-            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Jul 2024").Count() > 0)
+            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Jul " + thisYear).Count() > 0)
             {
 
                 _gigs.Add(new Grouping<string, Gig>("July",
-             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Jul 2024")));
+             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Jul " + thisYear)));
             }
-            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Aug 2024").Count() > 0)
+            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Aug " + thisYear).Count() > 0)
             {
 
                 _gigs.Add(new Grouping<string, Gig>("August",
-             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Aug 2024")));
+             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Aug " + thisYear)));
             }
-            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Sep 2024").Count() > 0)
+            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Sep " + thisYear).Count() > 0)
             {
 
                 _gigs.Add(new Grouping<string, Gig>("September",
-             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Sep 2024")));
+             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Sep " + thisYear)));
             }
-            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Oct 2024").Count() > 0)
+            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Oct " + thisYear).Count() > 0)
             {
 
                 _gigs.Add(new Grouping<string, Gig>("October",
-             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Oct 2024")));
+             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Oct " + thisYear)));
             }
-            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Nov 2024").Count() > 0)
+            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Nov " + thisYear).Count() > 0)
             {
 
                 _gigs.Add(new Grouping<string, Gig>("November",
-             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Nov 2024")));
+             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Nov " + thisYear)));
             }
-            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Dec 2024").Count() > 0)
+            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Dec " + thisYear).Count() > 0)
             {
 
                 _gigs.Add(new Grouping<string, Gig>("December",
-             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Dec 2024")));
+             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Dec " + thisYear)));
             }
 
 
 
-            // From here the blocks cover 2025, with month names reused from 2024, so a list
+            // From here the blocks cover next year, with month names reused from this year, so a list
             // spanning both years shows two groups labelled, for example, "March".
-            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Jan 2025").Count() > 0)
+            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Jan " + nextYear).Count() > 0)
             {
 
                 _gigs.Add(new Grouping<string, Gig>("January",
-             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Jan 2025")));
+             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Jan " + nextYear)));
             }
 
-            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Feb 2025").Count() > 0)
+            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Feb " + nextYear).Count() > 0)
             {
 
                 _gigs.Add(new Grouping<string, Gig>("February",
-             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Feb 2025")));
+             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Feb " + nextYear)));
             }
 
 
-            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Mar 2025").Count() > 0)
+            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Mar " + nextYear).Count() > 0)
             {
 
                 _gigs.Add(new Grouping<string, Gig>("March",
-             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Mar 2025")));
+             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Mar " + nextYear)));
             }
-            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Apr 2025").Count() > 0)
+            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Apr " + nextYear).Count() > 0)
             {
 
                 _gigs.Add(new Grouping<string, Gig>("April",
-             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Apr 2025")));
+             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Apr " + nextYear)));
             }
-            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "May 2025").Count() > 0)
+            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "May " + nextYear).Count() > 0)
             {
 
                 _gigs.Add(new Grouping<string, Gig>("May",
-             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "May 2025")));
+             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "May " + nextYear)));
             }
-            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Jun 2025").Count() > 0)
+            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Jun " + nextYear).Count() > 0)
             {
 
                 _gigs.Add(new Grouping<string, Gig>("June",
-             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Jun 2025")));
+             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Jun " + nextYear)));
             }
-            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Jul 2025").Count() > 0)
+            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Jul " + nextYear).Count() > 0)
             {
 
                 _gigs.Add(new Grouping<string, Gig>("July",
-             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Jul 2025")));
+             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Jul " + nextYear)));
             }
-            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Aug 2025").Count() > 0)
+            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Aug " + nextYear).Count() > 0)
             {
 
                 _gigs.Add(new Grouping<string, Gig>("August",
-             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Aug 2025")));
+             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Aug " + nextYear)));
             }
-            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Sep 2025").Count() > 0)
+            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Sep " + nextYear).Count() > 0)
             {
 
                 _gigs.Add(new Grouping<string, Gig>("September",
-             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Sep 2025")));
+             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Sep " + nextYear)));
             }
-            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Oct 2025").Count() > 0)
+            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Oct " + nextYear).Count() > 0)
             {
 
                 _gigs.Add(new Grouping<string, Gig>("October",
-             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Oct 2025")));
+             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Oct " + nextYear)));
             }
-            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Nov 2025").Count() > 0)
+            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Nov " + nextYear).Count() > 0)
             {
 
                 _gigs.Add(new Grouping<string, Gig>("November",
-             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Nov 2025")));
+             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Nov " + nextYear)));
             }
-            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Dec 2025").Count() > 0)
+            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Dec " + nextYear).Count() > 0)
             {
 
                 _gigs.Add(new Grouping<string, Gig>("December",
-             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Dec 2025")));
+             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Dec " + nextYear)));
             }
 
 
-            // The 2026 blocks end the range; a gig in January 2027 or later is left out until a
-            // block for it is added after December 2026.
-            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Jan 2026").Count() > 0)
+            // The year after next ends the range; a gig later than that is left out.
+            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Jan " + yearAfter).Count() > 0)
             {
 
                 _gigs.Add(new Grouping<string, Gig>("January",
-             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Jan 2026")));
+             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Jan " + yearAfter)));
             }
 
-            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Feb 2026").Count() > 0)
+            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Feb " + yearAfter).Count() > 0)
             {
 
                 _gigs.Add(new Grouping<string, Gig>("February",
-             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Feb 2026")));
+             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Feb " + yearAfter)));
             }
 
 
-            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Mar 2026").Count() > 0)
+            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Mar " + yearAfter).Count() > 0)
             {
 
                 _gigs.Add(new Grouping<string, Gig>("March",
-             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Mar 2026")));
+             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Mar " + yearAfter)));
             }
-            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Apr 2026").Count() > 0)
+            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Apr " + yearAfter).Count() > 0)
             {
 
                 _gigs.Add(new Grouping<string, Gig>("April",
-             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Apr 2026")));
+             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Apr " + yearAfter)));
             }
-            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "May 2026").Count() > 0)
+            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "May " + yearAfter).Count() > 0)
             {
 
                 _gigs.Add(new Grouping<string, Gig>("May",
-             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "May 2026")));
+             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "May " + yearAfter)));
             }
-            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Jun 2026").Count() > 0)
+            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Jun " + yearAfter).Count() > 0)
             {
 
                 _gigs.Add(new Grouping<string, Gig>("June",
-             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Jun 2026")));
+             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Jun " + yearAfter)));
             }
-            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Jul 2026").Count() > 0)
+            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Jul " + yearAfter).Count() > 0)
             {
 
                 _gigs.Add(new Grouping<string, Gig>("July",
-             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Jul 2026")));
+             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Jul " + yearAfter)));
             }
-            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Aug 2026").Count() > 0)
+            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Aug " + yearAfter).Count() > 0)
             {
 
                 _gigs.Add(new Grouping<string, Gig>("August",
-             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Aug 2026")));
+             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Aug " + yearAfter)));
             }
-            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Sep 2026").Count() > 0)
+            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Sep " + yearAfter).Count() > 0)
             {
 
                 _gigs.Add(new Grouping<string, Gig>("September",
-             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Sep 2026")));
+             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Sep " + yearAfter)));
             }
-            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Oct 2026").Count() > 0)
+            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Oct " + yearAfter).Count() > 0)
             {
 
                 _gigs.Add(new Grouping<string, Gig>("October",
-             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Oct 2026")));
+             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Oct " + yearAfter)));
             }
-            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Nov 2026").Count() > 0)
+            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Nov " + yearAfter).Count() > 0)
             {
 
                 _gigs.Add(new Grouping<string, Gig>("November",
-             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Nov 2026")));
+             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Nov " + yearAfter)));
             }
-            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Dec 2026").Count() > 0)
+            if (tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Dec " + yearAfter).Count() > 0)
             {
 
                 // _gigs is appended to and never cleared here, so calling this method twice adds
                 // each month's group a second time.
                 _gigs.Add(new Grouping<string, Gig>("December",
-             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy") == "Dec 2026")));
+             tasks.Result.Where(x => Convert.ToDateTime(x.date).ToString("MMM yyyy", CultureInfo.InvariantCulture) == "Dec " + yearAfter)));
             }
         }
     }

@@ -50,11 +50,13 @@ namespace Headless
         public string Message { get; }
         public IReadOnlyList<string> Choices { get; }
         internal Task Result { get; }
+        /// <summary>A prompt's text as it opens (its initial value).</summary>
+        public string Value { get; internal set; }
 
         internal void Answer(string text) => answer(text);
 
         /// <summary>The message and the choices, each in brackets.</summary>
-        public string Text => (string.IsNullOrEmpty(Message) ? "" : Message + " ") + string.Join(" ", Choices.Select(c => "[" + c + "]"));
+        public string Text => (string.IsNullOrEmpty(Message) ? "" : Message + " ") + (string.IsNullOrEmpty(Value) ? "" : "\"" + Value + "\" ") + string.Join(" ", Choices.Select(c => "[" + c + "]"));
 
         public override string ToString() => Kind + " \"" + Title + "\": " + Text;
     }
@@ -79,7 +81,7 @@ namespace Headless
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (page, a) =>
                 Open(new Dialog(page, "sheet", a.Title, null, a.Buttons.Concat(new[] { a.Destruction, a.Cancel }), a.Result.Task, a.SetResult)));
             MessagingCenter.Subscribe<Page, PromptArguments>(this, Page.PromptSignalName, (page, a) =>
-                Open(new Dialog(page, "prompt", a.Title, a.Message, new[] { a.Accept, a.Cancel }, a.Result.Task, a.SetResult)));
+                Open(new Dialog(page, "prompt", a.Title, a.Message, new[] { a.Accept, a.Cancel }, a.Result.Task, a.SetResult) { Value = a.InitialValue }));
         }
 
         public static Renderer Current { get; private set; }

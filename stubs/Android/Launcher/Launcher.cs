@@ -28,6 +28,9 @@ namespace Headless
 
         public static Driver Current { get; private set; }
 
+        // The user's own HOME, before a start sets it to the app's data folder.
+        static readonly string UserHome = Environment.GetEnvironmentVariable("HOME") ?? Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+
         /// <summary>The text screen: starts the app, prints the screen, then runs commands from stdin.</summary>
         public static int Run(string[] args, Assembly entry)
         {
@@ -104,6 +107,15 @@ namespace Headless
             Directory.CreateDirectory(Phone.DataDir);
             Directory.CreateDirectory(Phone.PicturesDir);
             Environment.SetEnvironmentVariable("HOME", Phone.DataDir);
+            // The phone trusts what its user trusts: the user's trusted root certificates (the folder .NET
+            // keeps them in on Linux) come along into the data folder's own store.
+            var roots = Path.Combine(".dotnet", "corefx", "cryptography", "x509stores", "root");
+            if (Directory.Exists(Path.Combine(UserHome, roots)))
+            {
+                Directory.CreateDirectory(Path.Combine(Phone.DataDir, roots));
+                foreach (var file in Directory.GetFiles(Path.Combine(UserHome, roots)))
+                    File.Copy(file, Path.Combine(Phone.DataDir, roots, Path.GetFileName(file)), true);
+            }
             Phone.Package = entry;
             Phone.CameraPayload = options.Camera;
             Phone.Latitude = options.Latitude;

@@ -74,8 +74,7 @@ namespace RenleLia.SDK.RunningOrders
         }
 
         /// <summary>
-        /// The sectionId argument is not used in the request; only the gig and user ids go into the
-        /// route.
+        /// The gig and user ids go into the route and the section into the query.
         /// </summary>
         public async static Task<ObservableListCollection<RunningOrder>> getFullRunningOrder(int gig, int sectionId)
         {
@@ -83,7 +82,7 @@ namespace RenleLia.SDK.RunningOrders
             {
                 try
                 {
-                    Uri u = new Uri(Global.baseDomain + "running-order/read/" + gig.ToString() + "/" + GlobalUser.Id.ToString());
+                    Uri u = new Uri(Global.baseDomain + "running-order/read/" + gig.ToString() + "/" + GlobalUser.Id.ToString() + "?section=" + sectionId.ToString());
                     client.Timeout = TimeSpan.FromSeconds(10);
                     client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", Global.token);
 
