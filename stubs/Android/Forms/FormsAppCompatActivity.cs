@@ -268,7 +268,7 @@ namespace Headless
             AsyncWork.Watch.WaitsForUser(dialog.Result, true);
         }
 
-        /// <summary>The user picks one of the top dialog's choices (or types a prompt's text and accepts).</summary>
+        /// <summary>The user picks one of the top dialog's choices (or types a prompt's text and accepts; its cancel button cancels).</summary>
         public void Answer(string text)
         {
             if (dialogs.Count == 0)
@@ -278,6 +278,10 @@ namespace Headless
             {
                 text = dialog.Choices.FirstOrDefault(c => string.Equals(c, text, StringComparison.OrdinalIgnoreCase))
                     ?? throw new ArgumentException("\"" + text + "\" is not a choice of " + dialog);
+            }
+            else if (string.Equals(text, dialog.Choices[1], StringComparison.OrdinalIgnoreCase))
+            {
+                text = null;
             }
             Close(dialog, text);
         }
