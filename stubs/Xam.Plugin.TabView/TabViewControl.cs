@@ -1,5 +1,5 @@
 // Stand-in for Xam.Plugin.TabView (not served here), built from Xamarin.Forms primitives: a row of
-// header Buttons, one per TabItem (its HeaderText), over the selected item's Content. Tapping a
+// header Buttons, one per TabItem (its HeaderText and HeaderIcon), over the selected item's Content. Tapping a
 // header shows that item's Content.
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
@@ -138,6 +138,7 @@ namespace Xam.Plugin.TabView
                 var header = new Button
                 {
                     Text = item.HeaderText,
+                    ImageSource = item.HeaderIcon,
                     FontSize = HeaderTabTextFontSize,
                     TextColor = HeaderTabTextColor,
                     BackgroundColor = HeaderBackgroundColor,

@@ -242,7 +242,7 @@ namespace RenleLia.Views
             {
                 Margin = new Thickness(0, 5, 0, 0)
             };
-            Bio.SetValue(SelectableLabel.TextTypeProperty, "Html");
+            Bio.SetValue(SelectableLabel.TextTypeProperty, TextType.Html);
             Bio.SetAppThemeColor(SelectableLabel.TextColorProperty, primaryTextLight, primaryTextDark);
             Bio.SetValue(SelectableLabel.FontFamilyProperty, "Helvetica");
             Bio.SetValue(SelectableLabel.FontSizeProperty, 14d);

@@ -213,10 +213,9 @@ namespace RenleLia.Views
                     ComedianFollowButton.Text = "Following";
                     ComedianFollowButton.BackgroundColor = Color.FromHex("#EFEFEF");
                     ComedianFollowButton.TextColor = Color.FromHex("#000000");
-                    // The count shown is FollowerCount + 1 but FollowerCount itself is not
-                    // changed, so the label is always derived from the value loaded with the page.
-                    // Following then unfollowing shows 10 -> 11 -> 9 for a loaded count of 10.
-                    FollowersCountLabel.Text = (_comedian.FollowerCount + 1).ToString();
+                    // FollowerCount keeps step with the server, so following again after an
+                    // unfollow shows 10 -> 11 -> 10 -> 11 for a loaded count of 10.
+                    FollowersCountLabel.Text = (++_comedian.FollowerCount).ToString();
                     _isFollowing = true;
                 }
                 else
@@ -238,9 +237,7 @@ namespace RenleLia.Views
                     ComedianFollowButton.BackgroundColor = Color.FromHex("#ff7a1d");
                     ComedianFollowButton.TextColor = Color.FromHex("#FFFFFF");
                     ComedianFollowButton.BorderWidth = 0;
-                    // Derived from the unchanged FollowerCount, like the follow path; it is not
-                    // the current label minus one.
-                    FollowersCountLabel.Text = (_comedian.FollowerCount - 1).ToString();
+                    FollowersCountLabel.Text = (--_comedian.FollowerCount).ToString();
                     _isFollowing = false;
                 }
                 else
@@ -404,7 +401,7 @@ namespace RenleLia.Views
         {
             try
             {
-                Button button = sender as Button;
+                ImageButton button = sender as ImageButton;
                 Post post = button.BindingContext as Post;
                 StackLayout stackLayout = button.Parent as StackLayout;
                 // The heart image and like count are updated before the server call so the tap
@@ -413,7 +410,7 @@ namespace RenleLia.Views
                 // the optimistic value.
                 if (post.HasUserLiked == false)
                 {
-                    button.ImageSource = "heartliked60.png";
+                    button.Source = "heartliked60.png";
                     // Relies on the like count label being the second child of the button's parent
                     // StackLayout in the item template; changing the template order breaks this
                     // cast or updates the wrong view.
@@ -425,9 +422,7 @@ namespace RenleLia.Views
                     if (post != null)
                     {
                         await Task.Delay(200);
-                        // .Result blocks until likePost completes; the 200 ms delay above lets the
-                        // scale animation finish before that wait.
-                        if (_sdk.likePost(post.Id).Result == false)
+                        if (await _sdk.likePost(post.Id) == false)
                         {
                             await this.DisplayAlert("Oops!", "Something went wrong liking this post.", "Ok");
                             return;
@@ -441,7 +436,7 @@ namespace RenleLia.Views
                 }
                 else
                 {
-                    button.ImageSource = "heart60.png";
+                    button.Source = "heart60.png";
                     Label label = (Label)stackLayout.Children[1];
                     // An empty label is shown instead of "0", so with LikesCount 1 an unlike shows
                     // nothing rather than "0".
@@ -449,7 +444,7 @@ namespace RenleLia.Views
                     if (post != null)
                     {
                         await Task.Delay(200);
-                        if (_sdk.unlikePost(post.Id).Result == false)
+                        if (await _sdk.unlikePost(post.Id) == false)
                         {
                             await this.DisplayAlert("Oops!", "Something went wrong liking this post.", "Ok");
                             return;

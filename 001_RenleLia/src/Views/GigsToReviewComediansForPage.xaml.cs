@@ -62,6 +62,7 @@ namespace RenleLia.Views
         {
             if (e.SelectedItem != null)
             {
+                await Navigation.PushAsync(new GigPage(true, e.SelectedItem as Gig));
                 (sender as ListView).SelectedItem = null;
             }
         }

@@ -4,8 +4,10 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
 using Xamarin.Forms;
 
 namespace Headless
@@ -94,7 +96,7 @@ namespace Headless
                     WalkList(list, name, depth);
                     return;
                 case Label label:
-                    var text = label.FormattedText?.ToString() ?? label.Text;
+                    var text = label.FormattedText?.ToString() ?? (label.TextType == TextType.Html ? Html(label.Text) : label.Text);
                     if (!string.IsNullOrEmpty(text) || name != null)
                         Add(label, "label" + tap, name, text, depth);
                     foreach (var span in label.FormattedText?.Spans.Where(s => s.GestureRecognizers.OfType<TapGestureRecognizer>().Any()) ?? Enumerable.Empty<Span>())
@@ -227,6 +229,10 @@ namespace Headless
                     names[element] = field.Name;
             }
         }
+
+        // An HTML label shows as Android draws it: line breaks kept, tags dropped, entities decoded.
+        static string Html(string html) => html == null ? null :
+            WebUtility.HtmlDecode(Regex.Replace(Regex.Replace(html, @"<br\s*/?>", "\n", RegexOptions.IgnoreCase), "<[^>]*>", ""));
 
         static string Quote(string text) => "\"" + (text ?? "") + "\"";
 
