@@ -93,6 +93,24 @@ namespace RenleLia.Tests
         }
 
         [Fact]
+        public void OnTheirOwnProfileAComedianCannotFollowThemselvesAndDeletesAPost()
+        {
+            var bob = Comedian("Bob");
+            bob.Call(HttpMethod.Post, "post/create/{uid}", "type_id", "1", "text", "Old joke");
+            bob.Call(HttpMethod.Post, "post/create/{uid}", "type_id", "1", "text", "New joke");
+            SignIn(bob);
+            OpenProfile(bob);
+            Assert.DoesNotContain("ComedianFollowButton", App.Screen());
+
+            App.Tap("MoreButton#2");
+            App.Answer("Delete");
+            App.Answer("Yes");
+            Assert.NotNull(Service.Store.Posts.Single(p => p.Text == "Old joke" && p.UserId == bob.Id).DeletedAt);
+            Assert.DoesNotContain("Old joke", App.Screen());
+            Assert.Contains("label: New joke", App.Screen());
+        }
+
+        [Fact]
         public void FollowAndUnfollowFollowTheServerAndTheListsShowTheUsers()
         {
             var bob = Comedian("Bob");
