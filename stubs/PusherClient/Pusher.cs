@@ -114,18 +114,18 @@ namespace PusherClient
         {
             var server = Options.Authorizer.AuthEndpoint;
             var uri = new Uri("ws://" + server.Authority + "/pusher/app/" + Uri.EscapeDataString(ApplicationKey ?? "") + "?protocol=7");
-            socket = new ClientWebSocket();
+            var current = socket = new ClientWebSocket();
             stop = new CancellationTokenSource();
             established = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
             try
             {
-                await socket.ConnectAsync(uri, stop.Token).ConfigureAwait(false);
+                await current.ConnectAsync(uri, stop.Token).ConfigureAwait(false);
             }
-            catch (Exception e) when (e is WebSocketException || e is HttpRequestException)
+            catch (Exception e) when (e is WebSocketException || e is HttpRequestException || e is OperationCanceledException)
             {
                 throw Fail(new PusherException("Could not connect to " + uri + ": " + e.Message));
             }
-            _ = Task.Run(ReceiveAsync);
+            _ = Task.Run(() => ReceiveAsync(current));
             if (await Task.WhenAny(established.Task, Task.Delay(Wait)).ConfigureAwait(false) != established.Task)
             {
                 throw Fail(new PusherException("The connection was not established"));
@@ -191,27 +191,31 @@ namespace PusherClient
             }
         }
 
+        // Another disconnect may come while this one closes the socket (the first one takes it), or
+        // while ConnectAsync still waits for the socket: that connect fails at once.
         public async Task DisconnectAsync()
         {
-            if (socket == null)
+            var current = socket;
+            if (current == null)
             {
                 return;
             }
-            try
-            {
-                if (socket.State == WebSocketState.Open)
-                {
-                    await socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None).ConfigureAwait(false);
-                }
-            }
-            catch (WebSocketException)
-            {
-            }
-            stop.Cancel();
-            socket.Dispose();
             socket = null;
             socketId = null;
             channels.Clear();
+            established?.TrySetCanceled();
+            try
+            {
+                if (current.State == WebSocketState.Open)
+                {
+                    await current.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None).ConfigureAwait(false);
+                }
+            }
+            catch (Exception e) when (e is WebSocketException || e is InvalidOperationException || e is ObjectDisposedException)
+            {
+            }
+            stop.Cancel();
+            current.Dispose();
         }
 
         async Task SendAsync(string eventName, JObject data)
@@ -232,9 +236,8 @@ namespace PusherClient
             }
         }
 
-        async Task ReceiveAsync()
+        async Task ReceiveAsync(ClientWebSocket current)
         {
-            var current = socket;
             var buffer = new byte[16 * 1024];
             try
             {

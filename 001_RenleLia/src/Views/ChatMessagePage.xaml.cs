@@ -228,12 +228,12 @@ namespace RenleLia.Views
         {
             try
             {
-                // Index 0 is the newest message, and the rotated list draws it at the bottom. It
-                // is inserted before the server call, so it shows even if the send then fails.
-                _chatMessages.Insert(0, message);
                 // A new outgoing message makes the previous "Read" mark out of date, so it is
                 // hidden.
                 hideReadIndicatorAfterSendingMessage();
+                // Index 0 is the newest message, and the rotated list draws it at the bottom. It
+                // is inserted before the server call, so it shows even if the send then fails.
+                _chatMessages.Insert(0, message);
                 await _sdk.createChatMessage(message.Message, _chatRoom.Id, message.ChatMessageType);
             }
             catch (Exception)
@@ -456,18 +456,25 @@ namespace RenleLia.Views
             await sendImageMessage();
 
             // When returning from the GIF picker, the list is not reloaded, so the GIF just
-            // inserted stays in the current list.
+            // inserted stays in the current list; later appearances reload again.
             if (!chatInput._cameFromGifSelectorPage)
             {
                 await getAllMessagesForChatRoom();
                 // Messages are marked read only after the first page has loaded.
                 await _sdk.markMessagesAsRead(_chatRoom.Id);
             }
+            chatInput._cameFromGifSelectorPage = false;
         }
 
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
+
+            // The GIF picker only covers the page: the room stays open, in focus and live.
+            if (chatInput._cameFromGifSelectorPage)
+            {
+                return;
+            }
 
             // Clearing the focused room lets other code treat messages for this room as arriving
             // while it is not open.

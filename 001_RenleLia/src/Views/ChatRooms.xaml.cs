@@ -71,6 +71,8 @@ namespace RenleLia.Views
                         AllChatRoomResults.ItemsSource = _chatRooms.OrderByDescending(cr => cr.LatestMessage.DateCreated); //assign the chatroom groups orderedby date to the list
                         ChatRoomsActivityIndicatorStack.IsVisible = false; //update visiblity of activity indicator
                         AllChatRoomResults.IsVisible = true; //update the visibility of all chatrooms
+                        NoNotificationsStack.IsVisible = false;
+                        subscribeToChatRoomSockets(); //subscribe to the pusher channels of the loaded chatrooms
                         // storeToDB is async void and not awaited, so the list is shown before the
                         // cache write finishes, and its errors show their own alert.
                         storeToDB(); //call the function to update the database

@@ -21,6 +21,8 @@ namespace RenleLia.Views
         public bool _gifSelected = false;
         GiphyData _giphyData= new GiphyData();
         string _lastAddedStack = "GridStack2";
+        // Giphy's address, read from the env_giphy_url setting as Global reads env_url.
+        string _giphyUrl => Preferences.Get("env_giphy_url", "https://api.giphy.com/v1/gifs/");
 
         public GifSelectorPage(ChatInputBarView chatInputBarView)
         {
@@ -51,7 +53,7 @@ namespace RenleLia.Views
                     GifsGrid1.Children.Clear(); GifsGrid2.Children.Clear();
                     var currentDateTime = DateTime.Today;
 
-                    Uri uri = new Uri($"https://api.giphy.com/v1/gifs/trending?api_key=YOUR_GIPHY_API_KEY&limit=25&rating=g");
+                    Uri uri = new Uri($"{_giphyUrl}trending?api_key=YOUR_GIPHY_API_KEY&limit=25&rating=g");
 
                     client.Timeout = TimeSpan.FromSeconds(10);
                     CancellationTokenSource source = new CancellationTokenSource();
@@ -209,7 +211,7 @@ namespace RenleLia.Views
 
                                 // The query is escaped so spaces and symbols reach the service as
                                 // a single q parameter.
-                                Uri uri = new Uri($"https://api.giphy.com/v1/gifs/search?api_key=YOUR_GIPHY_API_KEY&q={Uri.EscapeDataString(query ?? "")}&limit=25&offset=0&rating=r&lang=en");
+                                Uri uri = new Uri($"{_giphyUrl}search?api_key=YOUR_GIPHY_API_KEY&q={Uri.EscapeDataString(query ?? "")}&limit=25&offset=0&rating=r&lang=en");
 
                                 client.Timeout = TimeSpan.FromSeconds(10);
                                 CancellationTokenSource source = new CancellationTokenSource();

@@ -104,6 +104,8 @@ namespace Headless
             Directory.CreateDirectory(Phone.DataDir);
             Directory.CreateDirectory(Phone.PicturesDir);
             Environment.SetEnvironmentVariable("HOME", Phone.DataDir);
+            // MyDocuments (Personal) is the app's data folder on Android too; .NET reads it from here.
+            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Phone.DataDir);
             Phone.Package = entry;
             Phone.CameraPayload = options.Camera;
             Phone.Latitude = options.Latitude;

@@ -50,7 +50,12 @@ namespace RenleLia.Tests
             options.Prefs["env_smtp_host"] = "127.0.0.1";
             options.Prefs["env_smtp_port"] = Service.SmtpPort.ToString();
             configure?.Invoke(options);
-            return App = Launcher.Start(typeof(Droid.MainActivity).Assembly, options);
+            App = Launcher.Start(typeof(Droid.MainActivity).Assembly, options);
+            // Statics the app sets once per process (on a phone each start is a new process): the
+            // database path, and the typing interval a closed app leaves running.
+            Models.Global.localDBPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "RenleLiaLocalDB.db");
+            Views.Partials.Chat.Interval.Stop(Views.Partials.Chat.Interval._timer);
+            return App;
         }
 
         /// <summary>Starts the app and logs in on LoginPage as a user would, putting off the bio and gigs questions.</summary>

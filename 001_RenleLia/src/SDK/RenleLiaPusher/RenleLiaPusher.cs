@@ -42,8 +42,12 @@ namespace RenleLia.SDK.RenleLiaPusher
                     Encrypted = true
                 };
 
-                // Reassigning here drops the reference to any earlier connection without
-                // disconnecting it.
+                // The earlier connection is closed before it is replaced, so its channels stop
+                // delivering events twice.
+                if (_pusher != null)
+                {
+                    await _pusher.DisconnectAsync().ConfigureAwait(false);
+                }
                 _pusher = new PusherClient.Pusher(Global.pusherAppKey, options);
 
                 _pusher.Error += ErrorHandler;
