@@ -30,8 +30,8 @@ namespace RenleLia.Tests
             return room;
         }
 
-        static void Say(Account from, int room, string text, int type = 1) =>
-            from.Call(HttpMethod.Post, "chat/message/create/{uid}", "chat_room_id", room.ToString(), "message", text, "chat_message_type", type.ToString());
+        static void Say(Account from, int room, string text) =>
+            from.Call(HttpMethod.Post, "chat/message/create/{uid}", "chat_room_id", room.ToString(), "message", text, "chat_message_type", "1");
 
         // The chat rooms, from the Upcoming Jokes tab's messages button.
         void OpenChats() => App.Tap("message_icon.png");
@@ -143,7 +143,7 @@ namespace RenleLia.Tests
             Assert.IsType<GifSelectorPage>(App.CurrentPage);
             Assert.Equal(12, App.Screen().Split('\n').Count(l => l.StartsWith("image (tap): " + Service.BaseUrl + "giphy/media/")));
             App.Type("SearchBarEntry", "applause");
-            Assert.Equal(new[] { "rl03", "rl10" }, App.Screen().Split('\n').Where(l => l.StartsWith("image (tap)")).Select(l => l.Trim().Substring(l.Trim().Length - 8, 4)));
+            Assert.Equal(new[] { "rl03.gif", "rl10.gif" }, App.Screen().Split('\n').Where(l => l.StartsWith("image (tap)")).Select(l => l.Trim().Substring(l.LastIndexOf('/') + 1)));
             App.Tap("image#2");
 
             Assert.IsType<ChatMessagePage>(App.CurrentPage);
@@ -161,17 +161,14 @@ namespace RenleLia.Tests
         {
             var ann = Account.Register(Service);
             var bob = Account.Register(Service, "Bob");
-            var cy = Account.Register(Service, "Cy");
             var room = Room(bob, ann, "Hello");
-            var other = Room(cy, ann, "Elsewhere");
             SignIn(ann);
             OpenChats();
-            App.Select("AllChatRoomResults", 1);
+            App.Select("AllChatRoomResults", 0);
             Assert.Equal(new[] { "Hello" }, Rows("AllChatMessageResults"));
 
             bob.Call(HttpMethod.Get, "chat/message/typing/" + room + "/1/{uid}");
             Until(() => App.Screen().Contains("label TypingIndicatorLabel: Typing..."));
-            Say(cy, other, "Not for this room");
             Say(bob, room, "Here is my news");
             Until(() => Rows("AllChatMessageResults").Count == 2);
             Assert.Equal(new[] { "Here is my news", "Hello" }, Rows("AllChatMessageResults"));

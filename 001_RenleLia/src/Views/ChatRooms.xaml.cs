@@ -174,8 +174,8 @@ namespace RenleLia.Views
                         {
                             ObservableCollection<ChatRoom> list = new ObservableCollection<ChatRoom>(); //create a new collection of type chatroom
                             list.Add(createChatRoomResponse.ChatRoom); //add the new chatroom creaed into the list
-                            // Only the new room is subscribed, so live updates start for it
-                            // without resubscribing the existing rooms.
+                            // Only the new room is subscribed; the connection that held the
+                            // existing rooms is replaced by this one.
                             await _sdk.pusherSubscribe(list); //subscribe to the pusher channel for the new chatrooms
                         }
                         SearchResultsList.IsVisible = false; //update the search list window shiftyto false
