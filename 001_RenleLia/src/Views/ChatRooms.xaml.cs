@@ -71,6 +71,8 @@ namespace RenleLia.Views
                         AllChatRoomResults.ItemsSource = _chatRooms.OrderByDescending(cr => cr.LatestMessage.DateCreated); //assign the chatroom groups orderedby date to the list
                         ChatRoomsActivityIndicatorStack.IsVisible = false; //update visiblity of activity indicator
                         AllChatRoomResults.IsVisible = true; //update the visibility of all chatrooms
+                        NoNotificationsStack.IsVisible = false;
+                        subscribeToChatRoomSockets(); //subscribe to the pusher channels of the loaded chatrooms
                         // storeToDB is async void and not awaited, so the list is shown before the
                         // cache write finishes, and its errors show their own alert.
                         storeToDB(); //call the function to update the database
@@ -172,8 +174,8 @@ namespace RenleLia.Views
                         {
                             ObservableCollection<ChatRoom> list = new ObservableCollection<ChatRoom>(); //create a new collection of type chatroom
                             list.Add(createChatRoomResponse.ChatRoom); //add the new chatroom creaed into the list
-                            // Only the new room is subscribed, so live updates start for it
-                            // without resubscribing the existing rooms.
+                            // Only the new room is subscribed; the connection that held the
+                            // existing rooms is replaced by this one.
                             await _sdk.pusherSubscribe(list); //subscribe to the pusher channel for the new chatrooms
                         }
                         SearchResultsList.IsVisible = false; //update the search list window shiftyto false

@@ -107,6 +107,8 @@ namespace Headless
             Directory.CreateDirectory(Phone.DataDir);
             Directory.CreateDirectory(Phone.PicturesDir);
             Environment.SetEnvironmentVariable("HOME", Phone.DataDir);
+            // MyDocuments (Personal) is the app's data folder on Android too; .NET reads it from here.
+            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Phone.DataDir);
             // The phone trusts what its user trusts: the user's trusted root certificates (the folder .NET
             // keeps them in on Linux) come along into the data folder's own store.
             var roots = Path.Combine(".dotnet", "corefx", "cryptography", "x509stores", "root");
