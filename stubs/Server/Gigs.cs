@@ -9,6 +9,9 @@ namespace Server
     {
         const int PageSize = 10;
 
+        // The spot types the app sends by id (its pickers' 5 to 30 minutes), with their lengths.
+        static readonly Dictionary<int, int> SpotLengths = new Dictionary<int, int> { [1] = 5, [2] = 7, [3] = 10, [4] = 15, [5] = 20, [6] = 25, [9] = 30 };
+
         public static void Map(RouteGroupBuilder api, WebService web)
         {
             var store = web.Store;
@@ -236,14 +239,14 @@ namespace Server
                 return Api.Ok("Bringer name saved");
             });
 
-            // Create and update of a spot: 403 when the gig already has a spot of that length.
+            // Create and update of a spot (spotType is a spot type's id): 403 when the gig already has a spot of that length.
             async Task<IResult> SaveSpot(HttpContext ctx, int? spotId)
             {
                 var form = await Api.Form(ctx);
                 var spot = spotId == null ? new Spot { GigId = form.Int("gigId") ?? 0 } : store.Spots.FirstOrDefault(s => s.Id == spotId);
                 var gig = spot == null ? null : store.Gig(spot.GigId);
-                int? length = form.Int("spotType");
-                if (gig == null || length == null || length <= 0)
+                int? length = SpotLengths.TryGetValue(form.Int("spotType") ?? 0, out int minutes) ? minutes : null;
+                if (gig == null || length == null)
                 {
                     return Api.Reply(400, "Please give the spot a gig and a length");
                 }

@@ -177,7 +177,7 @@ namespace Server.Data
         public string Email { get; set; }
         public int CreatedUserId { get; set; }
         public string Logo { get; set; }
-        public int? CanSellTickets { get; set; }
+        public int? CanSellTickets { get; set; } = 0;
         public string Sl1 { get; set; }
         public string Sl2 { get; set; }
         public string Town { get; set; }

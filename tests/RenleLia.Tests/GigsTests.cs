@@ -342,7 +342,7 @@ namespace RenleLia.Tests
         /// <summary>Adds a spot of that length; flags: b bringer, s stayer, c must confirm.</summary>
         int AddSpot(Account host, int gig, int minutes, string flags = "")
         {
-            host.Call(HttpMethod.Post, "spot/create/{uid}", "gigId", gig.ToString(), "spotType", minutes.ToString(), "fee", "0", "applicantLimit", "3",
+            host.Call(HttpMethod.Post, "spot/create/{uid}", "gigId", gig.ToString(), "spotType", Array.IndexOf(new[] { 0, 5, 7, 10, 15, 20, 25, 0, 0, 30 }, minutes).ToString(), "fee", "0", "applicantLimit", "3",
                 "isBringer", flags.Contains('b') ? "1" : "0", "isStayer", flags.Contains('s') ? "1" : "0", "mustConfirm", flags.Contains('c') ? "1" : "0", "isPaid", "0");
             return Service.Store.Spots.Last(s => s.GigId == gig).Id;
         }

@@ -38,16 +38,16 @@ namespace RenleLia.Views
         }
 
         /// <summary>
-        /// Each date's run is started without being awaited, so the runs overlap rather than going
-        /// one after another. index is 1-based so that the run for the last date has index equal to
-        /// _gigDateTimes.Count; only that run changes the final state of the page.
+        /// Each date's run is awaited before the next starts, as spots and tickets go to the gig in
+        /// _gigId that its run created. index is 1-based so that the run for the last date has index
+        /// equal to _gigDateTimes.Count; only that run changes the final state of the page.
         /// </summary>
         public async void startCreatingMultipleGigs()
         {
             int index = 1;
             foreach( GigDateTime gigDateTime in _gigDateTimes )
             {
-                startCreating( index, gigDateTime.GigDate, gigDateTime.StartTime, gigDateTime.EndTime );
+                await startCreating( index, gigDateTime.GigDate, gigDateTime.StartTime, gigDateTime.EndTime );
                 index += 1;
             }
         }
@@ -59,7 +59,7 @@ namespace RenleLia.Views
         /// number of dates. For example, with 3 dates only the run with index 3 reaches the success
         /// animation, the auto-navigation or the Done button.
         /// </summary>
-        public async void startCreating(int index, string date, string start_time, string end_time)
+        public async Task startCreating(int index, string date, string start_time, string end_time)
         {
             // When tickets are skipped the whole ticket row is hidden up front, so no spinner is
             // left running for a step that never happens.
@@ -456,19 +456,15 @@ namespace RenleLia.Views
 
         /// <summary>
         /// Handler for the Done button. Each removal at Count - 2 takes the page directly under
-        /// this one. For example, with [A, B, C, D, this], D and C are removed, then B too when the
-        /// club can sell tickets (can_sell_tickets == 1), and PopAsync returns to B or A. This
-        /// assumes the creation flow pushed two pages, or three when the club sells tickets,
-        /// directly under this page; with fewer pages below, the index goes out of range.
+        /// this one. For example, with [A, B, C, D, this], D, C and B (the ticket, spot and gig
+        /// pages, which every club goes through) are removed, and PopAsync returns to A. With
+        /// fewer pages below, the index goes out of range.
         /// </summary>
         public async void finished(object sender, EventArgs e)
         {
             this.Navigation.RemovePage(this.Navigation.NavigationStack[this.Navigation.NavigationStack.Count - 2]);
             this.Navigation.RemovePage(this.Navigation.NavigationStack[this.Navigation.NavigationStack.Count - 2]);
-            if (_comedyClub.can_sell_tickets == 1)
-            {
-                this.Navigation.RemovePage(this.Navigation.NavigationStack[this.Navigation.NavigationStack.Count - 2]);
-            }
+            this.Navigation.RemovePage(this.Navigation.NavigationStack[this.Navigation.NavigationStack.Count - 2]);
             await this.Navigation.PopAsync();
         }
 
@@ -480,10 +476,7 @@ namespace RenleLia.Views
         {
             this.Navigation.RemovePage(this.Navigation.NavigationStack[this.Navigation.NavigationStack.Count - 2]);
             this.Navigation.RemovePage(this.Navigation.NavigationStack[this.Navigation.NavigationStack.Count - 2]);
-            if (_comedyClub.can_sell_tickets == 1)
-            {
-                this.Navigation.RemovePage(this.Navigation.NavigationStack[this.Navigation.NavigationStack.Count - 2]);
-            }
+            this.Navigation.RemovePage(this.Navigation.NavigationStack[this.Navigation.NavigationStack.Count - 2]);
             await this.Navigation.PopAsync();
         }
     }

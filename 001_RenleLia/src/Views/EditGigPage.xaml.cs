@@ -66,17 +66,16 @@ namespace RenleLia.Views
                         client.BaseAddress = new Uri(Global.baseDomain);
                         client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", Global.token);
 
-                        // Dates and times go as DateTime and TimeSpan ToString output, which
-                        // follows the device culture for the date, so the server must accept that
-                        // text. The comedy club id comes from the gig loaded at start, not from
-                        // the page.
+                        // The date goes as yyyy-MM-dd whatever the device culture, the times as
+                        // TimeSpan ToString output (hh:mm:ss). The comedy club id comes from the
+                        // gig loaded at start, not from the page.
                         var values = new[]
                         {
                             new KeyValuePair<string, string>("name", Name.Text),
                             new KeyValuePair<string, string>("comedy_club_id", _gig.comedy_club.id.ToString()),
                             new KeyValuePair<string, string>("fee", Fee.Text),
                             new KeyValuePair<string, string>("description", GigDescription.Text),
-                            new KeyValuePair<string, string>("date", Date.Date.ToString()),
+                            new KeyValuePair<string, string>("date", Date.Date.ToString("yyyy-MM-dd")),
                             new KeyValuePair<string, string>("start_time", StartTime.Time.ToString()),
                             new KeyValuePair<string, string>("end_time", EndTime.Time.ToString()),
                         };

@@ -121,7 +121,7 @@ namespace RenleLia.Views
 						else if (response.StatusCode == System.Net.HttpStatusCode.Forbidden)
 						{
 							// A 403 is read as a second spot of the same length on this gig.
-							await DisplayAlert("403 Forbidden", "You already have a spot of " + selectedSpotType().ToString() + "mins for this gig", "Ok");
+							await DisplayAlert("403 Forbidden", "You already have a spot of " + _spot.spotType.length + "mins for this gig", "Ok");
 							SumbitGig.IsVisible = true;
 							CreatingGigFrame.IsVisible = false;
 						}
