@@ -18,6 +18,7 @@ namespace ZXing.Net.Mobile.Forms
 
         private bool _watching;
         private string _lastPayload;
+        private bool _shown;
 
         public bool IsScanning
         {
@@ -30,26 +31,46 @@ namespace ZXing.Net.Mobile.Forms
             if (!scanning || _watching)
                 return;
             _watching = true;
-            // The camera is looked at on the UI loop until scanning stops.
+            // The camera is looked at once at the start (on the UI loop, so a code already in front of it
+            // is read before the app is idle), then every 100 ms until scanning stops or the view has left
+            // the screen.
+            Device.BeginInvokeOnMainThread(Look);
             Device.StartTimer(TimeSpan.FromMilliseconds(100), () =>
             {
-                if (!IsScanning)
+                if (!IsScanning || _shown && !OnScreen())
                 {
                     _watching = false;
                     return false;
                 }
-                var payload = Headless.Phone.CameraPayload;
-                if (payload != null && payload != _lastPayload)
-                {
-                    _lastPayload = payload;
-                    OnScanResult?.Invoke(new Result(payload, null, null, BarcodeFormat.QR_CODE));
-                }
-                else if (payload == null)
-                {
-                    _lastPayload = null;
-                }
+                Look();
                 return true;
             });
+        }
+
+        private void Look()
+        {
+            if (!IsScanning || !OnScreen())
+                return;
+            _shown = true;
+            var payload = Headless.Phone.CameraPayload;
+            if (payload != null && payload != _lastPayload)
+            {
+                _lastPayload = payload;
+                OnScanResult?.Invoke(new Result(payload, null, null, BarcodeFormat.QR_CODE));
+            }
+            else if (payload == null)
+            {
+                _lastPayload = null;
+            }
+        }
+
+        // Under the app (its page pushed or shown modally), not on a page that was closed.
+        private bool OnScreen()
+        {
+            Element top = this;
+            while (top.Parent != null)
+                top = top.Parent;
+            return top is Application;
         }
     }
 }

@@ -1,14 +1,16 @@
 // Stand-in for Xamarin.Forms' Android platform (FormsAppCompatActivity and its Platform): what its
 // renderers do for the app's pages, headless: enable each element, hold the modal stack, raise
-// Appearing/Disappearing and a list's ItemAppearing, move focus, and keep alerts, action sheets and
-// prompts open until answered.
+// Appearing/Disappearing and a list's ItemAppearing, move focus, load a WebView's page, show a button's
+// new text, and keep alerts, action sheets and prompts open until answered.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
+using System.Net.Http;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Headless;
+using Newtonsoft.Json;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
@@ -68,6 +70,8 @@ namespace Headless
         readonly List<Page> modals = new List<Page>();
         readonly List<Dialog> dialogs = new List<Dialog>();
         readonly ConditionalWeakTable<ListView, object> lists = new ConditionalWeakTable<ListView, object>();
+        readonly ConditionalWeakTable<WebView, string[]> webPages = new ConditionalWeakTable<WebView, string[]>();
+        static readonly HttpClient Http = new HttpClient();
         VisualElement focused;
 
         Renderer(Application app)
@@ -170,6 +174,77 @@ namespace Headless
                     ShowRows(list, e.Action == NotifyCollectionChangedAction.Add ? e.NewItems.OfType<Cell>().ToList() : null);
                 ShowRows(list, null);
             }
+            if (element is Button button)
+            {
+                button.PropertyChanged -= OnButtonChanged;
+                button.PropertyChanged += OnButtonChanged;
+            }
+            if (element is WebView web && !webPages.TryGetValue(web, out _))
+            {
+                var page = new string[1];
+                webPages.Add(web, page);
+                web.EvaluateJavaScriptRequested += script => Task.FromResult(Evaluate(page[0], script));
+                web.PropertyChanged += (sender, e) =>
+                {
+                    if (e.PropertyName == WebView.SourceProperty.PropertyName && !(web.Source is LoadedSource))
+                        Load(web, page);
+                };
+                Load(web, page);
+            }
+        }
+
+        // A button's new text is drawn at once; the text screen prints it, as a step may change it back
+        // before it ends (a payment button showing "Card Declined!" for a moment).
+        void OnButtonChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            Element page = (Button)sender;
+            while (page != null && !(page is Page))
+                page = page.Parent;
+            if (e.PropertyName == Button.TextProperty.PropertyName && ((Button)sender).IsVisible && IsShown((Page)page))
+                Phone.Show("[button] " + ((Button)sender).Text);
+        }
+
+        // Android's WebView: loads the source URL, raises Navigating and Navigated, and, once the page is
+        // finished, sets Source to the URL loaded (as its WebViewClient does).
+        async void Load(WebView web, string[] page)
+        {
+            var url = (web.Source as UrlWebViewSource)?.Url;
+            if (url == null)
+                return;
+            var controller = (IWebViewController)web;
+            var navigating = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, web.Source, url);
+            controller.SendNavigating(navigating);
+            if (navigating.Cancel)
+                return;
+            var result = WebNavigationResult.Success;
+            try
+            {
+                page[0] = await Http.GetStringAsync(url);
+            }
+            catch (Exception)
+            {
+                page[0] = "";
+                result = WebNavigationResult.Failure;
+            }
+            controller.SendNavigated(new WebNavigatedEventArgs(WebNavigationEvent.NewPage, web.Source, url, result));
+            ((IElementController)web).SetValueFromRenderer(WebView.SourceProperty, new LoadedSource { Url = url });
+        }
+
+        sealed class LoadedSource : UrlWebViewSource
+        {
+        }
+
+        // What Android's evaluateJavascript answers (a JSON value) for the scripts a page asks: the
+        // document's body; anything else is null.
+        static string Evaluate(string html, string script)
+        {
+            if (script.Trim().TrimEnd(';') != "document.body.innerHTML")
+                return "null";
+            html = html ?? "";
+            var start = html.IndexOf("<body", StringComparison.OrdinalIgnoreCase);
+            start = start < 0 ? 0 : html.IndexOf('>', start) + 1;
+            var end = html.LastIndexOf("</body>", StringComparison.OrdinalIgnoreCase);
+            return JsonConvert.SerializeObject(html.Substring(start, (end < start ? html.Length : end) - start));
         }
 
         // The text screen shows every row of a list, so each row appears (ItemAppearing) as it comes,
