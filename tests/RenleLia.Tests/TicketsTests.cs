@@ -48,8 +48,8 @@ namespace RenleLia.Tests
         }
 
         // The QR code of an issued ticket: Base64 of its JSON.
-        string QrOf(Server.Data.TicketIssued ticket) =>
-            Convert.ToBase64String(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new { id = ticket.Id, token = ticket.Token, isScanned = 0 })));
+        string QrOf(Server.Data.TicketIssued ticket, string token = null) =>
+            Convert.ToBase64String(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new { id = ticket.Id, token = token ?? ticket.Token, isScanned = 0 })));
 
         // The buyer finds the gig among the upcoming gigs in Vermont and opens its tickets.
         void OpenTickets(Account buyer, string gig)
@@ -339,7 +339,7 @@ namespace RenleLia.Tests
         }
 
         [Fact]
-        public void AValidTicketIsMarkedScannedAtTheDoorOnceOnlyAndAnotherGigsTicketIsRefused()
+        public void AValidTicketIsMarkedScannedAtTheDoorOnceOnlyAndAForgedOrAnotherGigsTicketIsRefused()
         {
             var owner = Account.Register(Service, "Dora");
             var gigId = NewTicketedGig(owner, "Door Night");
@@ -348,13 +348,20 @@ namespace RenleLia.Tests
             Buy(buyer, gigId, 1);
             Buy(buyer, otherGigId, 1);
             var ticket = Service.Store.TicketsIssued.Single(t => t.GigId == gigId);
-            SignIn(owner, o => o.Camera = QrOf(ticket));
+            SignIn(owner, o => o.Camera = QrOf(ticket, "forged"));
             App.Tap("Profile");
             App.Tap("SettingsFrame");
             App.Tap("Ticket QR Scanner");
             Assert.Contains("label: Door Night", App.Screen());
             Assert.DoesNotContain("label: Other Night", App.Screen());
 
+            App.Tap("Door Night");
+            Assert.Equal("Ticket not valid", App.Alerts.Single().Message);
+            App.Answer("Ok");
+            Assert.Equal(0, ticket.IsScanned);
+
+            App.Back();
+            Phone.CameraPayload = QrOf(ticket);
             App.Tap("Door Night");
             Assert.Contains("[plays] https://media.example/sounds/ticketScannedSuccess.mp3", App.Shown);
             Assert.Empty(App.Alerts);
