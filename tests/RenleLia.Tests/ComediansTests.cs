@@ -25,7 +25,7 @@ namespace RenleLia.Tests
                 "sl2", "1 High St", "town", "Leeds", "city", "Leeds", "county", "W. Yorkshire", "country", "United Kingdom", "postcode", "LS1 1AA")["ClubId"];
             var gig = int.Parse((string)owner.Call(HttpMethod.Post, "gig/create/{uid}", "name", name, "comedy_club_id", club, "date", date.ToString("yyyy-MM-dd"),
                 "start_time", "19:30", "end_time", "22:00")["GigId"]);
-            owner.Call(HttpMethod.Post, "spot/create/{uid}", "gigId", gig.ToString(), "spotType", "10");
+            owner.Call(HttpMethod.Post, "spot/create/{uid}", "gigId", gig.ToString(), "spotType", "3");
             var store = Service.Store;
             store.Applications.Add(new Server.Data.Application { Id = store.NextId("application"), UserId = comedian.Id, GigId = gig, SpotId = store.Spots.Last(s => s.GigId == gig).Id,
                 DateApplied = DateTime.Now, Status = status });
