@@ -11,30 +11,6 @@ namespace RenleLia.Views
             __InitComponentRuntime();
         }
 
-        private async void GigsList_ItemAppearing(object sender, ItemVisibilityEventArgs e)
-        {
-            try
-            {
-                // Items appearing while a page is loading, or before any gigs exist, are ignored
-                // so paging cannot advance twice or index an empty list.
-                if (_isLoading || _gigs.Count == 0)
-                    return;
-
-                // Paging is triggered by the third-to-last item, so the next page starts before
-                // the user reaches the end. With fewer than three gigs the index is negative, and
-                // the resulting exception is swallowed below.
-                if (e.Item == _gigs[_gigs.Count - 3])
-                {
-                    _isLoading = true;
-                    _nextPage = _nextPage + 1;
-                    _isLoading = false;
-                }
-            }
-            catch (Exception)
-            {
-            }
-        }
-
         private static DataTemplate CreateGroupHeaderTemplate()
         {
             // Each group header shows the group's Key, with text and background colours for both
