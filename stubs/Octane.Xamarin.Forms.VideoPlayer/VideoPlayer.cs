@@ -52,11 +52,3 @@ namespace Octane.Xamarin.Forms.VideoPlayer.Constants
         Resize
     }
 }
-
-namespace Octane.Xamarin.Forms.VideoPlayer.Events
-{
-    /// <summary>The player's events carry this; the app imports the namespace only.</summary>
-    public class VideoPlayerEventArgs : System.EventArgs
-    {
-    }
-}

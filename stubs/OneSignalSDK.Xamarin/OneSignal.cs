@@ -24,14 +24,3 @@ namespace OneSignalSDK.Xamarin
         public string pushToken { get; set; }
     }
 }
-
-namespace Com.OneSignal
-{
-    /// <summary>The older SDK's namespace, which the app imports only.</summary>
-    public enum OSNotificationPermission
-    {
-        NotDetermined,
-        Authorized,
-        Denied
-    }
-}

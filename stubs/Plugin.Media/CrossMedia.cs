@@ -25,7 +25,7 @@ namespace Plugin.Media
         public bool IsTakePhotoSupported => true;
         public bool IsPickPhotoSupported => true;
 
-        public Task<MediaFile> PickPhotoAsync(PickMediaOptions options = null) => Task.FromResult(Newest(ImageTypes, "[gallery] picked "));
+        public Task<MediaFile> PickPhotoAsync() => Task.FromResult(Newest(ImageTypes, "[gallery] picked "));
 
         public Task<MediaFile> PickVideoAsync() => Task.FromResult(Newest(VideoTypes, "[gallery] picked "));
 
@@ -56,12 +56,12 @@ namespace Plugin.Media.Abstractions
         bool IsCameraAvailable { get; }
         bool IsTakePhotoSupported { get; }
         bool IsPickPhotoSupported { get; }
-        Task<MediaFile> PickPhotoAsync(PickMediaOptions options = null);
+        Task<MediaFile> PickPhotoAsync();
         Task<MediaFile> PickVideoAsync();
         Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options);
     }
 
-    public class MediaFile : IDisposable
+    public class MediaFile
     {
         public MediaFile(string path)
         {
@@ -72,10 +72,6 @@ namespace Plugin.Media.Abstractions
         public string Path { get; }
 
         public Stream GetStream() => File.OpenRead(Path);
-
-        public void Dispose()
-        {
-        }
     }
 
     public enum CameraDevice
@@ -84,6 +80,7 @@ namespace Plugin.Media.Abstractions
         Front
     }
 
+    /// <summary>The app names this type only.</summary>
     public class PickMediaOptions
     {
     }
@@ -99,9 +96,5 @@ namespace Plugin.Media.Abstractions
 
     public class MediaPermissionException : Exception
     {
-        public MediaPermissionException(params string[] permissions)
-            : base(string.Join(", ", permissions) + " permission(s) are required.")
-        {
-        }
     }
 }

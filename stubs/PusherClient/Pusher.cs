@@ -33,8 +33,6 @@ namespace PusherClient
 
     public class PusherEvent
     {
-        public string EventName { get; set; }
-        public string ChannelName { get; set; }
         public string Data { get; set; }
     }
 
@@ -58,13 +56,6 @@ namespace PusherClient
     public class Channel
     {
         readonly ConcurrentDictionary<string, List<Action<PusherEvent>>> listeners = new ConcurrentDictionary<string, List<Action<PusherEvent>>>();
-
-        public Channel(string name)
-        {
-            Name = name;
-        }
-
-        public string Name { get; }
 
         public void Bind(string eventName, Action<PusherEvent> listener)
         {
@@ -169,7 +160,7 @@ namespace PusherClient
                     }
                 }
             }
-            var channel = channels.GetOrAdd(channelName, name => new Channel(name));
+            var channel = channels.GetOrAdd(channelName, _ => new Channel());
             var acknowledged = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
             subscribing[channelName] = acknowledged;
             await SendAsync("pusher:subscribe", new JObject { ["channel"] = channelName, ["auth"] = auth }).ConfigureAwait(false);
@@ -307,7 +298,7 @@ namespace PusherClient
             {
                 return;
             }
-            var pusherEvent = new PusherEvent { EventName = eventName, ChannelName = channelName, Data = dataText };
+            var pusherEvent = new PusherEvent { Data = dataText };
             foreach (var listener in channel.ListenersFor(eventName))
             {
                 try

@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.CommunityToolkit (not served here). The app imports three of its namespaces
+// Stand-in for Xamarin.CommunityToolkit (not served here). The app imports two of its namespaces
 // and uses nothing from them, so each holds one harmless type and nothing else.
 namespace Xamarin.CommunityToolkit.Extensions
 {
@@ -10,13 +10,6 @@ namespace Xamarin.CommunityToolkit.Extensions
 namespace Xamarin.CommunityToolkit.UI.Views
 {
     public static class ToolkitViewsInfo
-    {
-    }
-}
-
-namespace Xamarin.CommunityToolkit.Core
-{
-    public static class ToolkitCoreInfo
     {
     }
 }

@@ -18,24 +18,11 @@ namespace Xamarin.Essentials
 
     public static class MainThread
     {
-        public static bool IsMainThread => Phone.UiContext != null && SynchronizationContext.Current == Phone.UiContext;
-
         // Once the app is closed its late work has no main thread left to run on.
         public static void BeginInvokeOnMainThread(Action action)
         {
-            if (IsMainThread) action();
+            if (Phone.UiContext != null && SynchronizationContext.Current == Phone.UiContext) action();
             else Phone.UiContext?.Post(_ => action(), null);
-        }
-
-        public static Task InvokeOnMainThreadAsync(Func<Task> funcTask)
-        {
-            var done = new TaskCompletionSource<bool>();
-            BeginInvokeOnMainThread(async () =>
-            {
-                try { await funcTask(); done.SetResult(true); }
-                catch (Exception e) { done.SetException(e); }
-            });
-            return done.Task;
         }
     }
 
@@ -81,11 +68,8 @@ namespace Xamarin.Essentials
 
     public static class Clipboard
     {
-        public static string Text { get; private set; }
-
         public static Task SetTextAsync(string text)
         {
-            Text = text;
             Phone.Show("[clipboard] " + text);
             return Task.CompletedTask;
         }
@@ -104,19 +88,14 @@ namespace Xamarin.Essentials
         {
         }
 
-        public static string CurrentVersion => AppInfo.VersionString;
+        // The installed app's version: its head assembly's.
+        public static string CurrentVersion => (Phone.Package ?? Assembly.GetEntryAssembly() ?? typeof(VersionTracking).Assembly).GetName().Version.ToString(3);
     }
 
     public enum AppTheme { Unspecified, Light, Dark }
 
     public static class AppInfo
     {
-        static Version AppVersion => (Phone.Package ?? Assembly.GetEntryAssembly() ?? typeof(AppInfo).Assembly).GetName().Version;
-
-        public static string VersionString => AppVersion.ToString(3);
-
-        public static string BuildString => AppVersion.Revision.ToString();
-
         public static AppTheme RequestedTheme => AppTheme.Light;
     }
 

@@ -1,5 +1,5 @@
-// Stand-in for Xamarin.Essentials' permissions and location: permissions are granted, and the
-// device's location is the one the launcher was given.
+// Stand-in for Xamarin.Essentials' permissions and location: the device's location is the one the
+// launcher was given (none: location is off).
 using System;
 using System.Threading.Tasks;
 using Headless;
@@ -8,22 +8,9 @@ namespace Xamarin.Essentials
 {
     public enum PermissionStatus { Unknown, Denied, Disabled, Granted, Restricted }
 
+    /// <summary>The app imports this class only.</summary>
     public static class Permissions
     {
-        public abstract class BasePermission
-        {
-        }
-
-        public class Camera : BasePermission
-        {
-        }
-
-        public class LocationWhenInUse : BasePermission
-        {
-        }
-
-        public static Task<PermissionStatus> RequestAsync<TPermission>() where TPermission : BasePermission, new() =>
-            Task.FromResult(PermissionStatus.Granted);
     }
 
     public class Location
@@ -40,8 +27,6 @@ namespace Xamarin.Essentials
 
     public static class Geolocation
     {
-        public static Task<Location> GetLastKnownLocationAsync() => GetLocationAsync();
-
         public static Task<Location> GetLocationAsync()
         {
             if (Phone.Latitude == null || Phone.Longitude == null)
@@ -52,18 +37,14 @@ namespace Xamarin.Essentials
 
     public class FeatureNotSupportedException : NotSupportedException
     {
-        public FeatureNotSupportedException() { }
-        public FeatureNotSupportedException(string message) : base(message) { }
     }
 
     public class FeatureNotEnabledException : InvalidOperationException
     {
-        public FeatureNotEnabledException() { }
         public FeatureNotEnabledException(string message) : base(message) { }
     }
 
     public class PermissionException : UnauthorizedAccessException
     {
-        public PermissionException(string message) : base(message) { }
     }
 }

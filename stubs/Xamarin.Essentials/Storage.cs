@@ -31,16 +31,6 @@ namespace Xamarin.Essentials
 
         public static void Set(string key, int value) => Put(key, value);
 
-        public static void Remove(string key)
-        {
-            lock (Gate)
-            {
-                var values = Phone.ReadStore(Store);
-                values.Remove(key);
-                Phone.WriteStore(Store, values);
-            }
-        }
-
         static void Put(string key, object value)
         {
             lock (Gate)

@@ -1,6 +1,5 @@
-// Stand-in for Xamarin.Forms.Maps (not served here): a View that keeps its pins and the region it
-// shows. No tiles are drawn; the text screen can list the pins.
-using System;
+// Stand-in for Xamarin.Forms.Maps (not served here): a View that keeps its pins. No tiles are drawn,
+// so there is no region to move; the text screen can list the pins.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -41,7 +40,6 @@ namespace Xamarin.Forms.Maps
         }
 
         public double Meters { get; }
-        public double Kilometers => Meters / 1000;
 
         public static Distance FromKilometers(double kilometers) => new Distance(kilometers * 1000);
     }
@@ -75,14 +73,10 @@ namespace Xamarin.Forms.Maps
         public bool HasZoomEnabled { get; set; } = true;
         public IList<Pin> Pins { get; } = new List<Pin>();
 
-        /// <summary>The region last moved to.</summary>
-        public MapSpan VisibleRegion { get; private set; }
-
         string Headless.IShownAsText.ScreenText => string.Join("; ", Pins.Select(p => "pin " + p.Label + " (" + p.Address + ")"));
 
         public void MoveToRegion(MapSpan mapSpan)
         {
-            VisibleRegion = mapSpan ?? throw new ArgumentNullException(nameof(mapSpan));
         }
     }
 }

@@ -17,8 +17,6 @@ namespace Xamarin.Forms
 {
     public static class Forms
     {
-        public static bool IsInitialized { get; private set; }
-
         public static void Init(global::Android.App.Activity activity, global::Android.OS.Bundle bundle)
         {
             Device.PlatformServices = new HeadlessPlatformServices();
@@ -28,7 +26,6 @@ namespace Xamarin.Forms
             Ticker.SetDefault(new HeadlessTicker());
             DependencyService.RegisterSingleton<ISystemResourcesProvider>(new HeadlessResources());
             DependencyService.RegisterSingleton<IDeserializer>(new HeadlessDeserializer());
-            IsInitialized = true;
         }
     }
 

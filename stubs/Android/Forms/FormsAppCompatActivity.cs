@@ -124,7 +124,7 @@ namespace Headless
         /// <summary>The page on top (a modal page or the app's MainPage), then each page shown inside it.</summary>
         public IEnumerable<Page> ShownPages()
         {
-            for (var page = Top(); page != null; page = (page as IPageContainer<Page>)?.CurrentPage ?? (page as FlyoutPage)?.Detail)
+            for (var page = Top(); page != null; page = (page as IPageContainer<Page>)?.CurrentPage)
                 yield return page;
         }
 

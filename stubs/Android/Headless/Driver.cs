@@ -10,7 +10,7 @@ using Xamarin.Forms;
 
 namespace Headless
 {
-    public sealed class Driver : IDisposable
+    public sealed class Driver
     {
         readonly List<Exception> crashes = new List<Exception>();
         readonly List<string> shown = new List<string>();
@@ -31,7 +31,7 @@ namespace Headless
         internal global::Android.App.Activity Activity { get; set; }
 
         /// <summary>How long a step may keep the app busy.</summary>
-        public TimeSpan Timeout { get; set; } = TimeSpan.FromSeconds(30);
+        public TimeSpan Timeout { get; } = TimeSpan.FromSeconds(30);
 
         /// <summary>Whether an exception the app did not catch fails the next step (tests) or is only shown (text screen).</summary>
         public bool ThrowOnCrash { get; set; } = true;
@@ -89,9 +89,6 @@ namespace Headless
                         return;
                     case Switch toggle:
                         toggle.IsToggled = !toggle.IsToggled;
-                        return;
-                    case CheckBox check:
-                        check.IsChecked = !check.IsChecked;
                         return;
                     case InputView _:
                     case Picker _:
@@ -151,24 +148,15 @@ namespace Headless
             element.Unfocus();
         });
 
-        /// <summary>Taps row N of a list (row N of group G if grouped), or picks item N of a picker.</summary>
+        /// <summary>Taps row N of a list (row N of group G if grouped).</summary>
         public void Select(string name, int row, int group = 0) => Do(() =>
         {
-            switch (FindItem(name).Element)
-            {
-                case ListView list:
-                    ITemplatedItemsList<Cell> rows = list.TemplatedItems;
-                    rows = list.IsGroupingEnabled ? rows.GetGroup(group) : rows;
-                    if (row < 0 || row >= rows.Count)
-                        throw new ArgumentException(name + " has no row " + row + ".");
-                    TapRow(list, rows[row]);
-                    break;
-                case Picker picker:
-                    picker.SelectedIndex = row >= 0 && row < picker.Items.Count ? row : throw new ArgumentException(name + " has no item " + row + ".");
-                    break;
-                default:
-                    throw new ArgumentException("\"" + name + "\" is not a list.");
-            }
+            var list = FindItem(name).Element as ListView ?? throw new ArgumentException("\"" + name + "\" is not a list.");
+            ITemplatedItemsList<Cell> rows = list.TemplatedItems;
+            rows = list.IsGroupingEnabled ? rows.GetGroup(group) : rows;
+            if (row < 0 || row >= rows.Count)
+                throw new ArgumentException(name + " has no row " + row + ".");
+            TapRow(list, rows[row]);
         });
 
         /// <summary>Pulls a list down, as a finger does to refresh it.</summary>
@@ -258,8 +246,6 @@ namespace Headless
                     throw new ArgumentException("Commands: tap NAME|TEXT, type NAME TEXT, pick NAME VALUE, select NAME N, pull NAME, answer TEXT, back, screen, quit.");
             }
         }
-
-        public void Dispose() => Launcher.Stop();
 
         internal void Detach() => Phone.Shown -= OnShown;
 

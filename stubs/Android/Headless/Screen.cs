@@ -120,9 +120,6 @@ namespace Headless
                 case Switch toggle:
                     Add(toggle, "switch", name, toggle.IsToggled ? "on" : "off", depth);
                     return;
-                case CheckBox check:
-                    Add(check, "checkbox", name, check.IsChecked ? "checked" : "unchecked", depth);
-                    return;
                 case Picker picker:
                     Add(picker, "picker", name, (picker.SelectedIndex >= 0 && picker.SelectedIndex < picker.Items.Count ? picker.Items[picker.SelectedIndex] : "(" + picker.Title + ")")
                         + " [" + string.Join("|", picker.Items) + "]", depth);

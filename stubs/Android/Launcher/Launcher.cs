@@ -26,7 +26,7 @@ namespace Headless
     {
         const string Usage = "Options: --pref key=value (repeatable), --data DIR, --pictures DIR, --camera TEXT, --location LAT,LNG";
 
-        public static Driver Current { get; private set; }
+        static Driver Current { get; set; }
 
         // The user's own HOME, before a start sets it to the app's data folder.
         static readonly string UserHome = Environment.GetEnvironmentVariable("HOME") ?? Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
