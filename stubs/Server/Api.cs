@@ -1,5 +1,6 @@
 // Shared helpers of the web-service stand-in: replies, the Bearer check, form values, dates and uploads.
 using System.Globalization;
+using System.Security.Cryptography;
 using System.Text.Json;
 using Microsoft.AspNetCore.Http;
 using Server.Data;
@@ -122,6 +123,9 @@ namespace Server
         public static string Stamp(DateTime? d) => d == null ? null : Stamp(d.Value);
 
         public static string Time(TimeSpan t) => t.ToString(@"hh\:mm\:ss", Inv);
+
+        // Tokens, ids and secrets: that many random bytes, in lower-case hex.
+        public static string RandomHex(int bytes) => Convert.ToHexString(RandomNumberGenerator.GetBytes(bytes)).ToLowerInvariant();
 
         // Keeps an uploaded file's bytes and gives the URL this server serves them back on.
         public static async Task<string> SaveUpload(WebService web, IFormFile file)

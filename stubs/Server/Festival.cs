@@ -1,6 +1,5 @@
 // Stand-in for the web service's comedy-festival endpoints: a show's registration and its entry fee, charged
 // through Billing.
-using System.Security.Cryptography;
 using Server.Data;
 
 namespace Server
@@ -79,7 +78,7 @@ namespace Server
                 {
                     return Answer("409", "This show has already been paid for");
                 }
-                var charge = new Charge { Id = "ch_" + Convert.ToHexString(RandomNumberGenerator.GetBytes(12)).ToLowerInvariant(), UserId = me.Id, ShowId = show.Id, Description = "Comedy festival registration: " + show.ShowName };
+                var charge = new Charge { Id = "ch_" + Api.RandomHex(12), UserId = me.Id, ShowId = show.Id, Description = "Comedy festival registration: " + show.ShowName };
                 store.Charges.Add(charge);
                 if (!web.Billing.Pay)
                 {

@@ -1,6 +1,5 @@
 // Stand-in for the web service's gig endpoints: gigs, spots, applications (apply, withdraw, confirm, bringer),
 // tickets and running orders.
-using System.Security.Cryptography;
 using Server.Data;
 
 namespace Server
@@ -99,12 +98,11 @@ namespace Server
                 {
                     return Api.Reply(403, "You are not an admin of this gig");
                 }
-                var club = form.ContainsKey("comedy_club_id") ? store.Club(form.Int("comedy_club_id") ?? 0) : store.Club(gig.ClubId);
-                var date = Api.ParseDate(form.Text("date") ?? Api.Date(gig.Date));
-                var start = Api.ParseTime(form.Text("start_time") ?? Api.Time(gig.StartTime));
-                var end = Api.ParseTime(form.Text("end_time") ?? Api.Time(gig.EndTime));
-                string name = form.Text("name") ?? gig.Name;
-                if (string.IsNullOrWhiteSpace(name) || club == null || date == null || start == null || end == null)
+                var club = store.Club(form.Int("comedy_club_id") ?? 0);
+                var date = Api.ParseDate(form.Text("date"));
+                var start = Api.ParseTime(form.Text("start_time"));
+                var end = Api.ParseTime(form.Text("end_time"));
+                if (string.IsNullOrWhiteSpace(form.Text("name")) || club == null || date == null || start == null || end == null)
                 {
                     return Api.Reply(400, "Please give the gig a name, a comedy club, a date and its times");
                 }
@@ -112,19 +110,13 @@ namespace Server
                 {
                     return Api.Reply(403, "You are not an admin of this comedy club");
                 }
-                gig.Name = name.Trim();
+                gig.Name = form.Text("name").Trim();
                 gig.ClubId = club.Id;
                 gig.Date = date.Value.Date;
                 gig.StartTime = start.Value;
                 gig.EndTime = end.Value;
-                if (form.ContainsKey("description"))
-                {
-                    gig.Description = form.Text("description");
-                }
-                if (form.ContainsKey("fee"))
-                {
-                    gig.Fee = form.Int("fee");
-                }
+                gig.Description = form.Text("description");
+                gig.Fee = form.Int("fee");
                 return Api.Json(new { Code = "200", Message = "Gig updated", GigId = gig.Id.ToString() });
             });
 
@@ -387,7 +379,7 @@ namespace Server
                     GigId = ticket.GigId,
                     UserId = userId,
                     ChargeId = chargeId,
-                    Token = Convert.ToHexString(RandomNumberGenerator.GetBytes(16)).ToLowerInvariant(),
+                    Token = Api.RandomHex(16),
                 });
             }
         }

@@ -18,17 +18,10 @@ namespace Server
                 gifs = JsonSerializer.Deserialize<List<Gif>>(file);
             }
 
-            object Page(IEnumerable<Gif> found, int? limit, int? offset)
+            object Page(IEnumerable<Gif> found, int? limit, int? offset) => new
             {
-                int skip = Math.Max(offset ?? 0, 0), take = Math.Clamp(limit ?? 25, 1, 50);
-                var all = found.ToList();
-                return new
-                {
-                    data = all.Skip(skip).Take(take).Select(g => Record(web.BaseUrl, g)).ToList(),
-                    pagination = new { total_count = all.Count, count = Math.Min(take, Math.Max(all.Count - skip, 0)), offset = skip },
-                    meta = new { status = 200, msg = "OK" },
-                };
-            }
+                data = found.Skip(Math.Max(offset ?? 0, 0)).Take(Math.Clamp(limit ?? 25, 1, 50)).Select(g => Record(web.BaseUrl, g)).ToList(),
+            };
 
             app.MapGet("/giphy/v1/gifs/trending", (int? limit, int? offset) => Results.Json(Page(gifs, limit, offset), Api.JsonOptions));
 

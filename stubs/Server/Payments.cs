@@ -1,6 +1,5 @@
 // Stand-in for the web service's payments (Stripe behind it): ticket sales charged through Billing, the 3-D
-// Secure page, and the clubs' connect and customer accounts.
-using System.Security.Cryptography;
+// Secure page, and the clubs' connect accounts.
 using Server.Data;
 
 namespace Server
@@ -32,7 +31,7 @@ namespace Server
                 }
                 var charge = new Charge
                 {
-                    Id = "ch_" + Convert.ToHexString(RandomNumberGenerator.GetBytes(12)).ToLowerInvariant(),
+                    Id = "ch_" + Api.RandomHex(12),
                     UserId = me.Id,
                     GigId = gig.Id,
                     TicketId = ticket.Id,
@@ -106,29 +105,8 @@ namespace Server
                 return Api.Ok("Business account set up for " + club.Name);
             });
 
-            api.MapPost("payments/stripe/customer/create/{uid}", async (HttpContext ctx) =>
-            {
-                var form = await Api.Form(ctx);
-                var me = Api.Me(ctx);
-                var club = store.Club(form.Int("comedy_club_id") ?? 0);
-                string card = form.Text("card_number")?.Replace(" ", "").Replace("-", "");
-                if (club == null || string.IsNullOrEmpty(card) || string.IsNullOrEmpty(form.Text("exp_month")) || string.IsNullOrEmpty(form.Text("exp_year")) || string.IsNullOrEmpty(form.Text("cvc")))
-                {
-                    return Api.Reply(400, "Please give a comedy club and the card's details");
-                }
-                if (store.CustomerAccounts.Any(a => a.ClubId == club.Id && a.UserId == me.Id))
-                {
-                    return Api.Reply(409, "A customer account already exists for " + club.Name);
-                }
-                store.CustomerAccounts.Add(new StripeAccount { Id = store.NextId("customer"), UserId = me.Id, ClubId = club.Id, Last4 = Last4(card) });
-                return Api.Ok("Customer account created");
-            });
-
-            api.MapGet("payments/stripe/customer/read/{clubId}/{uid}", (HttpContext ctx, int clubId) =>
-            {
-                var account = store.CustomerAccounts.FirstOrDefault(a => a.ClubId == clubId && a.UserId == Api.Me(ctx).Id);
-                return account == null ? Api.Reply(404, "No customer account") : Api.Json(new { id = account.Id, user_id = account.UserId, comedy_club_id = account.ClubId });
-            });
+            // The app never makes a customer account (its SDK's call to make one has no caller), so there is none to read.
+            api.MapGet("payments/stripe/customer/read/{clubId}/{uid}", () => Api.Reply(404, "No customer account"));
 
             api.MapGet("settings/get-stripe-accounts-for-user/{uid}", (HttpContext ctx) =>
                 Api.Json(store.ConnectAccounts.Where(a => a.UserId == Api.Me(ctx).Id).Select(a => new { id = a.Id, user_id = a.UserId, comedy_club_id = a.ClubId }).ToList()));

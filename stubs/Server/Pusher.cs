@@ -108,16 +108,10 @@ namespace Server
             {
                 using var json = JsonDocument.Parse(text);
                 name = json.RootElement.GetProperty("event").GetString();
-                if (json.RootElement.TryGetProperty("data", out var data))
+                if (json.RootElement.TryGetProperty("data", out var data) && data.ValueKind == JsonValueKind.Object)
                 {
-                    // Pusher clients send data as an object or as a JSON string.
-                    using var inner = data.ValueKind == JsonValueKind.String ? JsonDocument.Parse(data.GetString()) : null;
-                    var d = inner?.RootElement ?? data;
-                    if (d.ValueKind == JsonValueKind.Object)
-                    {
-                        channel = d.TryGetProperty("channel", out var c) ? c.GetString() : null;
-                        auth = d.TryGetProperty("auth", out var a) ? a.GetString() : null;
-                    }
+                    channel = data.TryGetProperty("channel", out var c) ? c.GetString() : null;
+                    auth = data.TryGetProperty("auth", out var a) ? a.GetString() : null;
                 }
             }
             catch (Exception e) when (e is JsonException || e is KeyNotFoundException || e is InvalidOperationException)
@@ -127,9 +121,6 @@ namespace Server
             }
             switch (name)
             {
-                case "pusher:ping":
-                    await SendAsync(connection, "pusher:pong", null, "{}");
-                    break;
                 case "pusher:subscribe":
                     if (channel != null && (!channel.StartsWith("private-") || auth == Sign(socketId, channel)))
                     {

@@ -54,7 +54,6 @@ namespace Server
         public List<Notification> Notifications { get; } = new List<Notification>();
 
         public List<StripeAccount> ConnectAccounts { get; } = new List<StripeAccount>();
-        public List<StripeAccount> CustomerAccounts { get; } = new List<StripeAccount>();
         public List<Charge> Charges { get; } = new List<Charge>();
         public List<FestivalShow> FestivalShows { get; } = new List<FestivalShow>();
 

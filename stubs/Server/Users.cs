@@ -56,7 +56,7 @@ namespace Server
                 {
                     return Api.Json(new { message = "Incorrect username or password" }, 401);
                 }
-                string token = Convert.ToHexString(RandomNumberGenerator.GetBytes(32)).ToLowerInvariant();
+                string token = Api.RandomHex(32);
                 store.Tokens[token] = user.Id;
                 return Api.Json(new { message = "true", token, user = Shapes.User(store, user) });
             });
@@ -90,7 +90,7 @@ namespace Server
                 {
                     Email = email,
                     UserId = user?.Id,
-                    Token = user == null ? null : Convert.ToHexString(RandomNumberGenerator.GetBytes(16)).ToLowerInvariant(),
+                    Token = user == null ? null : Api.RandomHex(16),
                     Requested = DateTime.Now,
                 });
                 return Api.Ok("If an account exists for that e-mail address, a password reset link has been sent.");
