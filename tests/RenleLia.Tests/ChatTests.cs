@@ -21,18 +21,6 @@ namespace RenleLia.Tests
         {
         }
 
-        // The room of these two users (made by from), and from's messages in it.
-        static int Room(Account from, Account to, params string[] messages)
-        {
-            var room = (int)from.Call(HttpMethod.Post, "chat/room/create/{uid}", "type_id", "1", "recipient_user_id", to.Id.ToString())["ChatRoom"]["id"];
-            foreach (var text in messages)
-                Say(from, room, text);
-            return room;
-        }
-
-        static void Say(Account from, int room, string text) =>
-            from.Call(HttpMethod.Post, "chat/message/create/{uid}", "chat_room_id", room.ToString(), "message", text, "chat_message_type", "1");
-
         // The chat rooms, from the Upcoming Jokes tab's messages button.
         void OpenChats() => App.Tap("message_icon.png");
 
@@ -68,8 +56,8 @@ namespace RenleLia.Tests
 
             var bob = Account.Register(Service, "Bob");
             var cy = Account.Register(Service, "Cy");
-            var bobs = Room(bob, ann, "Hi Ann", "Are you gigging?");
-            var cys = Room(cy, ann, "Newer news");
+            var bobs = bob.NewRoom(ann, "Hi Ann", "Are you gigging?");
+            var cys = cy.NewRoom(ann, "Newer news");
             var dee = Account.Register(Service, "Dee");
             App.Type("SearchBarEntry", dee.Username);
             App.Select("SearchResultsList", 0);
@@ -92,7 +80,7 @@ namespace RenleLia.Tests
             var ann = Account.Register(Service);
             var bob = Account.Register(Service, "Bob");
             var lines = Enumerable.Range(1, 30).Select(i => "Line " + i).ToArray();
-            var room = Room(bob, ann, lines);
+            var room = bob.NewRoom(ann, lines);
             SignIn(ann);
             Assert.Contains("label UnreadMessagesCountLabel: 30", App.Screen());
 
@@ -112,7 +100,7 @@ namespace RenleLia.Tests
         {
             var ann = Account.Register(Service);
             var bob = Account.Register(Service, "Bob");
-            var room = Room(ann, bob, "Gig tonight?");
+            var room = ann.NewRoom(bob, "Gig tonight?");
             bob.Call(HttpMethod.Put, "chat/room/" + room + "/mark-messages-as-read/{uid}");
             SignIn(ann);
             OpenChats();
@@ -134,7 +122,7 @@ namespace RenleLia.Tests
         {
             var ann = Account.Register(Service);
             var bob = Account.Register(Service, "Bob");
-            var room = Room(bob, ann, "Show me a GIF");
+            var room = bob.NewRoom(ann, "Show me a GIF");
             SignIn(ann);
             OpenChats();
             App.Select("AllChatRoomResults", 0);
@@ -152,7 +140,7 @@ namespace RenleLia.Tests
             Assert.Equal((ann.Id, gif, 3), (stored.UserId, stored.Message, stored.Type));
             Assert.Contains("image: " + gif, App.Screen());
 
-            Say(bob, room, "Ha, nice");
+            bob.Say(room, "Ha, nice");
             Until(() => Rows("AllChatMessageResults").FirstOrDefault() == "Ha, nice");
         }
 
@@ -161,7 +149,7 @@ namespace RenleLia.Tests
         {
             var ann = Account.Register(Service);
             var bob = Account.Register(Service, "Bob");
-            var room = Room(bob, ann, "Hello");
+            var room = bob.NewRoom(ann, "Hello");
             SignIn(ann);
             OpenChats();
             App.Select("AllChatRoomResults", 0);
@@ -169,7 +157,7 @@ namespace RenleLia.Tests
 
             bob.Call(HttpMethod.Get, "chat/message/typing/" + room + "/1/{uid}");
             Until(() => App.Screen().Contains("label TypingIndicatorLabel: Typing..."));
-            Say(bob, room, "Here is my news");
+            bob.Say(room, "Here is my news");
             Until(() => Rows("AllChatMessageResults").Count == 2);
             Assert.Equal(new[] { "Here is my news", "Hello" }, Rows("AllChatMessageResults"));
             Assert.DoesNotContain("Typing...", App.Screen());
@@ -180,7 +168,7 @@ namespace RenleLia.Tests
         {
             var ann = Account.Register(Service);
             var bob = Account.Register(Service, "Bob");
-            var room = Room(bob, ann, "Say something");
+            var room = bob.NewRoom(ann, "Say something");
             // Bob's phone, listening on the room's channel.
             var typing = new List<bool>();
             var bobsPhone = new PusherClient.Pusher("key", new PusherClient.PusherOptions { Authorizer = new PusherClient.HttpAuthorizer(Service.ApiUrl + "pusher-auth/" + bob.Id) });
@@ -221,7 +209,7 @@ namespace RenleLia.Tests
         {
             var ann = Account.Register(Service);
             var bob = Account.Register(Service, "Bob");
-            var room = Room(bob, ann, "We spoke before");
+            var room = bob.NewRoom(ann, "We spoke before");
             SignIn(ann);
             OpenChats();
 

@@ -1,9 +1,7 @@
 using System;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
-using System.Threading.Tasks;
 using Headless;
 using RenleLia.Views;
 using Xamarin.Forms;
@@ -21,9 +19,7 @@ namespace RenleLia.Tests
         // A club made through the web service, placed where a test wants it (the stand-in has no geocoder).
         int NewClub(Account owner, string name, double lat, double lng)
         {
-            var reply = owner.Call(HttpMethod.Post, "comedyclub/create/{uid}", "name", name, "email", "club@mail.example", "sl1", "The Cellar",
-                "sl2", "1 High St", "town", "Leeds", "city", "Leeds", "county", "W. Yorkshire", "country", "United Kingdom", "postcode", "LS1 1AA");
-            var id = int.Parse((string)reply["ClubId"]);
+            var id = owner.NewClub(name);
             Service.Store.Club(id).Lat = lat;
             Service.Store.Club(id).Lng = lng;
             return id;
@@ -68,20 +64,7 @@ namespace RenleLia.Tests
             // The app writes the position with its culture's decimal separator; the list still loads.
             NewClub(owner, "Next Door", 10.25, 20.25);
             var list = App.Find<ListView>("AndroidComedyClubsList");
-            App.Run(() =>
-            {
-                var culture = CultureInfo.CurrentCulture;
-                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
-                try
-                {
-                    list.BeginRefresh();
-                }
-                finally
-                {
-                    CultureInfo.CurrentCulture = culture;
-                }
-                return Task.CompletedTask;
-            });
+            InCulture("de-DE", list.BeginRefresh);
             Assert.Contains("row 0\n    label: Next Door\n    label: The Cellar,\n    label:  1 High St\n    label: 0.0mi", App.Screen().Replace("\r", ""));
             Assert.False(list.IsRefreshing);
 
@@ -264,10 +247,8 @@ namespace RenleLia.Tests
         {
             var owner = Account.Register(Service, "Bea");
             var clubId = NewClub(owner, "Ban Cellar", 60, 70);
-            var gigId = (string)owner.Call(HttpMethod.Post, "gig/create/{uid}", "name", "Ban Night", "user_id", owner.Id.ToString(), "comedy_club_id", clubId.ToString(),
-                "description", "Jokes", "date", DateTime.Today.AddDays(7).ToString("yyyy-MM-dd"), "start_time", "19:00:00", "end_time", "22:00:00")["GigId"];
-            owner.Call(HttpMethod.Post, "spot/create/{uid}", "spotType", "5", "gigId", gigId, "comedyClubId", clubId.ToString(), "applicantLimit", "3");
-            var spotId = Service.Store.Spots.Single(s => s.GigId == int.Parse(gigId)).Id.ToString();
+            var gigId = owner.NewGig(clubId, "Ban Night", DateTime.Today.AddDays(7));
+            var spotId = owner.NewSpot(gigId, 5);
             var comic = Account.Register(Service, "Rex");
             SignIn(owner);
             OpenClubOption("Comedian Bans");
@@ -283,13 +264,13 @@ namespace RenleLia.Tests
             Assert.Contains("label: " + DateTime.Today.AddDays(30).ToString("dd/MM/yyyy"), App.Screen());
             var ban = Service.Store.Bans.Single(b => b.ClubId == clubId);
             Assert.Equal((comic.Id, DateTime.Today, DateTime.Today.AddDays(30), 0, "Ran over time"), (ban.UserId, ban.BlockedFrom, ban.BlockedTo, ban.PermanentBlock, ban.ReasonForBlock));
-            var refused = Assert.Throws<InvalidOperationException>(() => comic.Call(HttpMethod.Post, "gig/apply/{uid}", "gig_id", gigId, "spot_id", spotId));
+            var refused = Assert.Throws<InvalidOperationException>(() => comic.Apply(gigId, spotId));
             Assert.Contains(": 403 ", refused.Message);
 
             App.Tap("Remove");
             App.Answer("Yes");
             Assert.Contains("label: No Comedians", App.Screen());
-            Assert.Equal("Applied for spot", (string)comic.Call(HttpMethod.Post, "gig/apply/{uid}", "gig_id", gigId, "spot_id", spotId)["Message"]);
+            Assert.Equal("Applied for spot", (string)comic.Apply(gigId, spotId)["Message"]);
         }
 
         [Fact]

@@ -21,13 +21,10 @@ namespace RenleLia.Tests
         // (2 accepted; the stand-in has no endpoint to accept an applicant).
         int Gig(Account owner, string name, DateTime date, Account comedian, int status = 2)
         {
-            var club = (string)owner.Call(HttpMethod.Post, "comedyclub/create/{uid}", "name", name + " Club", "email", "club@mail.example", "sl1", "The Cellar",
-                "sl2", "1 High St", "town", "Leeds", "city", "Leeds", "county", "W. Yorkshire", "country", "United Kingdom", "postcode", "LS1 1AA")["ClubId"];
-            var gig = int.Parse((string)owner.Call(HttpMethod.Post, "gig/create/{uid}", "name", name, "comedy_club_id", club, "date", date.ToString("yyyy-MM-dd"),
-                "start_time", "19:30", "end_time", "22:00")["GigId"]);
-            owner.Call(HttpMethod.Post, "spot/create/{uid}", "gigId", gig.ToString(), "spotType", "3");
+            var gig = owner.NewGig(owner.NewClub(name + " Club"), name, date, "19:30", "22:00", null);
+            var spot = owner.NewSpot(gig, 3);
             var store = Service.Store;
-            store.Applications.Add(new Server.Data.Application { Id = store.NextId("application"), UserId = comedian.Id, GigId = gig, SpotId = store.Spots.Last(s => s.GigId == gig).Id,
+            store.Applications.Add(new Server.Data.Application { Id = store.NextId("application"), UserId = comedian.Id, GigId = gig, SpotId = spot,
                 DateApplied = DateTime.Now, Status = status });
             return gig;
         }

@@ -74,8 +74,7 @@ namespace RenleLia.Tests
 
             var bob = Account.Register(Service, "Bob");
             bob.Call(HttpMethod.Post, "post/like/{uid}", "post_id", Stored(text).Id.ToString());
-            var room = bob.Call(HttpMethod.Post, "chat/room/create/{uid}", "type_id", "1", "recipient_user_id", ann.Id.ToString());
-            bob.Call(HttpMethod.Post, "chat/message/create/{uid}", "chat_room_id", (string)room["ChatRoom"]["id"], "message", "hi", "chat_message_type", "1");
+            bob.NewRoom(ann, "hi");
             App.Tap("Dashboard");
             App.Tap("Feed");
 

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
-using System.Threading.Tasks;
 using Headless;
 using MvvmHelpers;
 using RenleLia.Views;
@@ -28,7 +26,7 @@ namespace RenleLia.Tests
         {
             var host = Account.Register(Service, "Hal");
             var club = NewClub(host, "Bergamo");
-            host.Call(HttpMethod.Post, "payments/stripe/create/{uid}", "comedy_club_id", club.ToString(), "sortcode", "10-20-30", "accountNumber", "12345678");
+            host.NewStripeAccount(club, "10-20-30");
             var first = DateTime.Today.AddDays(3);
             SignIn(host);
             File.WriteAllBytes(Path.Combine(Phone.PicturesDir, "poster.png"), Png);
@@ -138,7 +136,7 @@ namespace RenleLia.Tests
         public void EditingAGigSavesItsNewDetailsDateAndImage()
         {
             var host = Account.Register(Service, "Jo");
-            var gig = NewGig(host, NewClub(host, "Bologna"), "Old Name");
+            var gig = host.NewGig(NewClub(host, "Bologna"), "Old Name", DateTime.Today.AddDays(6));
             var day = new DateTime(DateTime.Today.Year + 1, 3, 5);
             SignIn(host);
             File.WriteAllBytes(Path.Combine(Phone.PicturesDir, "fresh.png"), Png);
@@ -154,21 +152,7 @@ namespace RenleLia.Tests
             App.Tap("EventImagePreview");
             App.Answer("Select a photo");
             // On a phone set to US English, whose own dates put the month first.
-            var submit = App.Find<Button>("Submit");
-            App.Run(() =>
-            {
-                var culture = CultureInfo.CurrentCulture;
-                CultureInfo.CurrentCulture = new CultureInfo("en-US");
-                try
-                {
-                    submit.SendClicked();
-                }
-                finally
-                {
-                    CultureInfo.CurrentCulture = culture;
-                }
-                return Task.CompletedTask;
-            });
+            InCulture("en-US", App.Find<Button>("Submit").SendClicked);
             Assert.Equal("Your gig has been successfully updated.", App.Alerts.Single().Message);
             App.Answer("Ok");
 
@@ -187,8 +171,8 @@ namespace RenleLia.Tests
         public void EditingASpotSavesItsFeeLimitAndFlagsAndClosesApplications()
         {
             var host = Account.Register(Service, "Kit");
-            var gig = NewGig(host, NewClub(host, "Bolzano"), "Spot Night");
-            var spot = NewSpot(host, gig, 3);
+            var gig = host.NewGig(NewClub(host, "Bolzano"), "Spot Night", DateTime.Today.AddDays(6));
+            var spot = host.NewSpot(gig, 3);
             SignIn(host);
             OpenMyGig("Spot Night");
 
@@ -217,9 +201,9 @@ namespace RenleLia.Tests
         public void EditsRefusedByThePageOrByTheServerChangeNothing()
         {
             var host = Account.Register(Service, "Lou");
-            var gig = NewGig(host, NewClub(host, "Brescia"), "Busy Night");
-            var five = NewSpot(host, gig, 1);
-            var ten = NewSpot(host, gig, 3);
+            var gig = host.NewGig(NewClub(host, "Brescia"), "Busy Night", DateTime.Today.AddDays(6));
+            var five = host.NewSpot(gig, 1);
+            var ten = host.NewSpot(gig, 3);
             SignIn(host);
             OpenMyGig("Busy Night");
 
@@ -244,20 +228,9 @@ namespace RenleLia.Tests
             Assert.Equal((7, 0.0), Service.Store.Spots.Where(s => s.Id == five).Select(s => (s.Length, s.Fee)).Single());
         }
 
+        // A club of host's in that Italian province.
         static int NewClub(Account host, string province) =>
-            (int)host.Call(HttpMethod.Post, "comedyclub/create/{uid}", "name", province + " Club " + host.Id, "email", "club" + host.Id + "@club.example",
-                "sl1", "1 Via Roma", "city", province, "county", province, "country", "Italy", "postcode", "24100")["ClubId"];
-
-        static int NewGig(Account host, int club, string name) =>
-            (int)host.Call(HttpMethod.Post, "gig/create/{uid}", "name", name, "comedy_club_id", club.ToString(), "description", "Jokes",
-                "date", DateTime.Today.AddDays(6).ToString("yyyy-MM-dd"), "start_time", "19:00:00", "end_time", "22:00:00")["GigId"];
-
-        /// <summary>Adds a spot by its type's id (1 = 5 minutes, 2 = 7, 3 = 10, ...), unpaid, for 3 comedians.</summary>
-        int NewSpot(Account host, int gig, int type)
-        {
-            host.Call(HttpMethod.Post, "spot/create/{uid}", "gigId", gig.ToString(), "spotType", type.ToString(), "fee", "0", "applicantLimit", "3", "isPaid", "0");
-            return Service.Store.Spots.Last(s => s.GigId == gig).Id;
-        }
+            host.NewClub(province + " Club " + host.Id, "club" + host.Id + "@club.example", "1 Via Roma", null, null, province, province, "Italy", "24100");
 
         /// <summary>Opens the gig of that name from the Profile tab's My Gigs.</summary>
         void OpenMyGig(string name)

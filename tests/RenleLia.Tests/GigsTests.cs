@@ -25,8 +25,7 @@ namespace RenleLia.Tests
             var uma = Account.Register(Service, "Uma", comedian: false);
             // Today at midnight: before any other test's gig on the first page.
             AddGig(host, "Italy", "Agrigento", DateTime.Today, "Early Laughs " + host.Id, "00:00:00");
-            var room = (int)host.Call(HttpMethod.Post, "chat/room/create/{uid}", "recipient_user_id", uma.Id.ToString(), "type_id", "1")["ChatRoom"]["id"];
-            host.Call(HttpMethod.Post, "chat/message/create/{uid}", "chat_room_id", room.ToString(), "message", "Fancy a gig?", "chat_message_type", "1");
+            host.NewRoom(uma, "Fancy a gig?");
 
             SignIn(uma);
 
@@ -79,10 +78,10 @@ namespace RenleLia.Tests
             var host = Account.Register(Service, "Olly");
             var cal = Account.Register(Service, "Cal");
             var gig = AddGig(host, "Italy", "Aosta", DateTime.Today.AddDays(4), "Aosta Night");
-            var spot = AddSpot(host, gig, 7, "b");
-            host.Call(HttpMethod.Post, "ticket/create/{uid}", "gig_id", gig.ToString(), "ticket_title", "Early Bird", "quantity", "20", "price", "7.5", "absorb_fee", "0");
+            var spot = host.NewSpot(gig, 2, "b");
+            host.NewTicket(gig, "Early Bird", 20, 7.5);
             Service.Store.Gig(gig).Mc = "Mo Mic";
-            cal.Call(HttpMethod.Post, "gig/apply/{uid}", "gig_id", gig.ToString(), "spot_id", spot.ToString());
+            cal.Apply(gig, spot);
             SignIn(host);
             ShowOnly("🇮🇹 Italy", "Aosta");
 
@@ -106,7 +105,7 @@ namespace RenleLia.Tests
             var host = Account.Register(Service, "Olly");
             var ann = Account.Register(Service, "Ann");
             var gig = AddGig(host, "Italy", "Arezzo", DateTime.Today.AddDays(5), "Arezzo Night");
-            var spot = AddSpot(host, gig, 10, "bs");
+            var spot = host.NewSpot(gig, 3, "bs");
             SignIn(ann);
             ShowOnly("🇮🇹 Italy", "Arezzo");
             App.Tap("Arezzo Night");
@@ -131,11 +130,11 @@ namespace RenleLia.Tests
             var host = Account.Register(Service, "Olly");
             var ann = Account.Register(Service, "Ann");
             var strict = AddGig(host, "Italy", "Ascoli Piceno", DateTime.Today.AddDays(5), "Strict Night");
-            AddSpot(host, strict, 5);
+            host.NewSpot(strict, 1);
             host.Call(HttpMethod.Post, "comedyclub/applicant-requirements/create/{uid}", "comedy_club_id", Service.Store.Gig(strict).ClubId.ToString(),
                 "profile_picture", "", "performance_link", "", "number_of_gigs", "", "bio", "1");
             var bringer = AddGig(host, "Italy", "Ascoli Piceno", DateTime.Today.AddDays(6), "Bringer Night");
-            AddSpot(host, bringer, 5, "b");
+            host.NewSpot(bringer, 1, "b");
             SignIn(ann);
             ShowOnly("🇮🇹 Italy", "Ascoli Piceno");
 
@@ -161,14 +160,14 @@ namespace RenleLia.Tests
             var host = Account.Register(Service, "Olly");
             var ann = Account.Register(Service, "Ann");
             var banned = AddGig(host, "Italy", "Asti", DateTime.Today.AddDays(3), "Banned Night");
-            AddSpot(host, banned, 5);
+            host.NewSpot(banned, 1);
             host.Call(HttpMethod.Post, "comedyclub/comedian-bans/create/{uid}", "comedy_club_id", Service.Store.Gig(banned).ClubId.ToString(), "comedian_id", ann.Id.ToString(),
                 "blocked_from", DateTime.Today.ToString("yyyy-MM-dd"), "blocked_to", DateTime.Today.AddDays(30).ToString("yyyy-MM-dd"), "permanent_block", "0", "reason_for_block", "Heckling");
             var twice = AddGig(host, "Italy", "Asti", DateTime.Today.AddDays(4), "Twice Night");
-            var twiceSpot = AddSpot(host, twice, 5);
+            var twiceSpot = host.NewSpot(twice, 1);
             var today = AddGig(host, "Italy", "Asti", DateTime.Today, "Tonight Night");
-            var todaySpot = AddSpot(host, today, 5);
-            ann.Call(HttpMethod.Post, "gig/apply/{uid}", "gig_id", today.ToString(), "spot_id", todaySpot.ToString());
+            var todaySpot = host.NewSpot(today, 1);
+            ann.Apply(today, todaySpot);
             SignIn(ann);
             ShowOnly("🇮🇹 Italy", "Asti");
 
@@ -180,7 +179,7 @@ namespace RenleLia.Tests
             App.Back();
 
             App.Tap("Twice Night");
-            ann.Call(HttpMethod.Post, "gig/apply/{uid}", "gig_id", twice.ToString(), "spot_id", twiceSpot.ToString());
+            ann.Apply(twice, twiceSpot);
             App.Tap("Apply");
             App.Answer("Yes");
             Assert.Equal("409 Conflict", App.Alerts.Single().Title);
@@ -200,8 +199,8 @@ namespace RenleLia.Tests
             var host = Account.Register(Service, "Olly");
             var ann = Account.Register(Service, "Ann");
             var gig = AddGig(host, "Italy", "Avellino", DateTime.Today.AddDays(8), "Avellino Night");
-            var spot = AddSpot(host, gig, 5);
-            ann.Call(HttpMethod.Post, "gig/apply/{uid}", "gig_id", gig.ToString(), "spot_id", spot.ToString());
+            var spot = host.NewSpot(gig, 1);
+            ann.Apply(gig, spot);
             SignIn(ann);
             ShowOnly("🇮🇹 Italy", "Avellino");
             App.Tap("Avellino Night");
@@ -233,8 +232,8 @@ namespace RenleLia.Tests
             var host = Account.Register(Service, "Olly");
             var ann = Account.Register(Service, "Ann");
             var gig = AddGig(host, "Italy", "Bari", DateTime.Today.AddDays(9), "Bari Night");
-            var spot = AddSpot(host, gig, 5, "bc");
-            ann.Call(HttpMethod.Post, "gig/apply/{uid}", "gig_id", gig.ToString(), "spot_id", spot.ToString());
+            var spot = host.NewSpot(gig, 1, "bc");
+            ann.Apply(gig, spot);
             var application = Service.Store.Applications.Single(a => a.UserId == ann.Id && a.SpotId == spot);
             application.Status = 2;
             SignIn(ann);
@@ -309,11 +308,11 @@ namespace RenleLia.Tests
         {
             var host = Account.Register(Service, "Olly");
             var gig = AddGig(host, "Italy", "Benevento", DateTime.Today.AddDays(12), "Benevento Night");
-            var spot = AddSpot(host, gig, 10);
+            var spot = host.NewSpot(gig, 3);
             var acts = new[] { ("Ava", 2), ("Ben", 6), ("Cat", 2), ("Dan", 1) }.Select(a =>
             {
                 var comedian = Account.Register(Service, a.Item1);
-                comedian.Call(HttpMethod.Post, "gig/apply/{uid}", "gig_id", gig.ToString(), "spot_id", spot.ToString());
+                comedian.Apply(gig, spot);
                 Service.Store.Applications.Single(x => x.UserId == comedian.Id).Status = a.Item2;
                 return comedian;
             }).ToList();
@@ -331,21 +330,9 @@ namespace RenleLia.Tests
         }
 
         /// <summary>Makes host's club at that place, a gig there on that day, and returns the gig's id.</summary>
-        static int AddGig(Account host, string country, string county, DateTime date, string name, string start = "19:30:00")
-        {
-            var club = (int)host.Call(HttpMethod.Post, "comedyclub/create/{uid}", "name", name + " Club", "email", "host" + host.Id + "@club.example",
-                "sl1", "1 High St", "city", county + " Town", "county", county, "country", country, "postcode", "AB1")["ClubId"];
-            return (int)host.Call(HttpMethod.Post, "gig/create/{uid}", "name", name, "comedy_club_id", club.ToString(), "description", "A night of jokes",
-                "date", date.ToString("yyyy-MM-dd"), "start_time", start, "end_time", "22:00:00")["GigId"];
-        }
-
-        /// <summary>Adds a spot of that length; flags: b bringer, s stayer, c must confirm.</summary>
-        int AddSpot(Account host, int gig, int minutes, string flags = "")
-        {
-            host.Call(HttpMethod.Post, "spot/create/{uid}", "gigId", gig.ToString(), "spotType", Array.IndexOf(new[] { 0, 5, 7, 10, 15, 20, 25, 0, 0, 30 }, minutes).ToString(), "fee", "0", "applicantLimit", "3",
-                "isBringer", flags.Contains('b') ? "1" : "0", "isStayer", flags.Contains('s') ? "1" : "0", "mustConfirm", flags.Contains('c') ? "1" : "0", "isPaid", "0");
-            return Service.Store.Spots.Last(s => s.GigId == gig).Id;
-        }
+        static int AddGig(Account host, string country, string county, DateTime date, string name, string start = "19:30:00") =>
+            host.NewGig(host.NewClub(name + " Club", "host" + host.Id + "@club.example", "1 High St", null, null, county + " Town", county, country, "AB1"),
+                name, date, start, "22:00:00", "A night of jokes");
 
         /// <summary>Filters the upcoming list to one place (and from a day), as a user would.</summary>
         void ShowOnly(string country, string county, DateTime? from = null)

@@ -26,7 +26,7 @@ namespace RenleLia.Tests
         {
             var account = Account.Register(Service);
             Service.Store.User(account.Id).Instagram = "ann";
-            account.Call(HttpMethod.Post, "comedyclub/create/{uid}", "name", "Tile Club");
+            account.NewClub("Tile Club");
             SignIn(account);
             App.Tap("Profile");
 
@@ -268,11 +268,9 @@ namespace RenleLia.Tests
             fan.Call(HttpMethod.Post, "comedian/follow/{uid}", "comedian_id", me.Id.ToString());
             var post = me.Call(HttpMethod.Post, "post/create/{uid}", "type_id", "1", "text", "Hello");
             fan.Call(HttpMethod.Post, "post/comment/create/{uid}", "post_id", (string)post["Post"]["Id"], "text", "Nice");
-            var room = fan.Call(HttpMethod.Post, "chat/room/create/{uid}", "recipient_user_id", me.Id.ToString(), "type_id", "1");
-            fan.Call(HttpMethod.Post, "chat/message/create/{uid}", "chat_room_id", (string)room["ChatRoom"]["id"], "message", "Hi");
+            fan.NewRoom(me, "Hi");
             var gigId = MakeGig(me, "Nia Night", DateTime.Today.AddDays(1));
-            me.Call(HttpMethod.Post, "spot/create/{uid}", "gigId", gigId.ToString(), "spotType", "5", "applicantLimit", "3");
-            fan.Call(HttpMethod.Post, "gig/apply/{uid}", "gig_id", gigId.ToString(), "spot_id", Service.Store.Spots.Single(s => s.GigId == gigId).Id.ToString());
+            fan.Apply(gigId, me.NewSpot(gigId, 5));
             SignIn(me);
             Assert.Contains("NotificationCountLabel: 4", App.Screen());
 
@@ -329,8 +327,7 @@ namespace RenleLia.Tests
             MakeGig(host, gig, DateTime.Today, startTime: "00:00:00");
             var me = Account.Register(Service, "Dot", comedian: false);
             host.Call(HttpMethod.Post, "comedian/follow/{uid}", "comedian_id", me.Id.ToString());
-            var room = host.Call(HttpMethod.Post, "chat/room/create/{uid}", "recipient_user_id", me.Id.ToString(), "type_id", "1");
-            host.Call(HttpMethod.Post, "chat/message/create/{uid}", "chat_room_id", (string)room["ChatRoom"]["id"], "message", "Hi");
+            host.NewRoom(me, "Hi");
             SignIn(me);
             App.Tap("Dashboard");
 
@@ -372,11 +369,7 @@ namespace RenleLia.Tests
         string[] Tags() => App.Run(async () => App.CurrentPage.FindByName<FlexLayout>("tags").Children.Select(c => ((Label)((Frame)c).Content).Text).ToArray());
 
         // A gig at a new club of host's, made through the web service.
-        int MakeGig(Account host, string name, DateTime date, string club = "Test Club", string startTime = "20:00:00")
-        {
-            var clubId = (string)host.Call(HttpMethod.Post, "comedyclub/create/{uid}", "name", club)["ClubId"];
-            return int.Parse((string)host.Call(HttpMethod.Post, "gig/create/{uid}", "name", name, "comedy_club_id", clubId,
-                "date", date.ToString("yyyy-MM-dd"), "start_time", startTime, "end_time", "23:59:00")["GigId"]);
-        }
+        static int MakeGig(Account host, string name, DateTime date, string club = "Test Club", string startTime = "20:00:00") =>
+            host.NewGig(host.NewClub(club), name, date, startTime, "23:59:00", null);
     }
 }

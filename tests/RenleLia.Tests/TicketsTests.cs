@@ -21,14 +21,12 @@ namespace RenleLia.Tests
         // A club that sells tickets (its owner's business account set up) and a gig of it tomorrow with one ticket type.
         int NewTicketedGig(Account owner, string name, double price = 10, bool absorbFee = false, int quantity = 50)
         {
-            var clubId = (string)owner.Call(HttpMethod.Post, "comedyclub/create/{uid}", "name", name + " Club", "email", "club@mail.example", "sl1", "The Barn",
-                "sl2", "1 Main St", "town", "Burlington", "city", "Burlington", "county", "Vermont", "country", "United States", "postcode", "05401")["ClubId"];
-            owner.Call(HttpMethod.Post, "payments/stripe/create/{uid}", "comedy_club_id", clubId, "sortcode", "123456", "accountNumber", "12345678");
-            var gigId = (string)owner.Call(HttpMethod.Post, "gig/create/{uid}", "name", name, "comedy_club_id", clubId, "description", "Jokes",
-                "date", DateTime.Today.AddDays(1).ToString("yyyy-MM-dd"), "start_time", "19:00:00", "end_time", "22:00:00")["GigId"];
-            owner.Call(HttpMethod.Post, "ticket/create/{uid}", "gig_id", gigId, "ticket_title", "Standard", "quantity", quantity.ToString(),
-                "price", price.ToString(System.Globalization.CultureInfo.InvariantCulture), "absorb_fee", absorbFee ? "1" : "0");
-            return int.Parse(gigId);
+            var club = owner.NewClub(name + " Club", sl1: "The Barn", sl2: "1 Main St", town: "Burlington", city: "Burlington", county: "Vermont",
+                country: "United States", postcode: "05401");
+            owner.NewStripeAccount(club);
+            var gig = owner.NewGig(club, name, DateTime.Today.AddDays(1));
+            owner.NewTicket(gig, "Standard", quantity, price, absorbFee);
+            return gig;
         }
 
         // What another user bought, through the charge endpoint with the billing stand-in set to pay.
@@ -201,8 +199,7 @@ namespace RenleLia.Tests
         public void SetUpAnAccountToSellTicketsAfterGivingAPhoneNumberAndAddressThenTheRowHides()
         {
             var owner = Account.Register(Service, "Sally");
-            var clubId = int.Parse((string)owner.Call(HttpMethod.Post, "comedyclub/create/{uid}", "name", "Sally's Cellar", "email", "club@mail.example",
-                "sl1", "The Cellar", "sl2", "1 High St", "town", "Leeds", "city", "Leeds", "county", "W. Yorkshire", "country", "United Kingdom", "postcode", "LS1 1AA")["ClubId"]);
+            var clubId = owner.NewClub("Sally's Cellar");
             // Part of an address: the page asks for the rest.
             owner.Call(HttpMethod.Put, "user/update/{uid}", "sl1", "1 High St");
             SignIn(owner);
@@ -252,13 +249,12 @@ namespace RenleLia.Tests
         public void TheBankFormRefusesAShortSortcodeOrNoClubAndTheServerRefusesAClubThatSellsAlready()
         {
             var owner = Account.Register(Service, "Ada");
-            var clubId = (string)owner.Call(HttpMethod.Post, "comedyclub/create/{uid}", "name", "Busy Cellar", "email", "club@mail.example",
-                "sl1", "The Cellar", "sl2", "1 High St", "town", "Leeds", "city", "Leeds", "county", "W. Yorkshire", "country", "United Kingdom", "postcode", "LS1 1AA")["ClubId"];
+            var clubId = owner.NewClub("Busy Cellar");
             owner.Call(HttpMethod.Put, "user/update/{uid}", "phoneNumber", "+447920112233", "sl1", "1 High St", "sl2", "Headingley", "city", "Leeds",
                 "county", "West Yorkshire", "country", "United Kingdom", "postcode", "LS6 1AA");
             var coAdmin = Account.Register(Service, "Cy");
-            owner.Call(HttpMethod.Post, "comedyclub/admin/create/{uid}", "comedy_club_id", clubId, "comedian_id", coAdmin.Id.ToString());
-            coAdmin.Call(HttpMethod.Post, "payments/stripe/create/{uid}", "comedy_club_id", clubId, "sortcode", "654321", "accountNumber", "87654321");
+            owner.Call(HttpMethod.Post, "comedyclub/admin/create/{uid}", "comedy_club_id", clubId.ToString(), "comedian_id", coAdmin.Id.ToString());
+            coAdmin.NewStripeAccount(clubId, "654321", "87654321");
             SignIn(owner);
             App.Tap("Profile");
             App.Tap("SettingsFrame");

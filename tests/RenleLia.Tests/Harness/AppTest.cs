@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Threading.Tasks;
 using Headless;
@@ -69,6 +70,22 @@ namespace RenleLia.Tests
                 App.Tap("Remind me later");
             return App;
         }
+
+        /// <summary>Does a step on the UI thread as a phone set to that culture would.</summary>
+        protected void InCulture(string culture, Action step) => App.Run(() =>
+        {
+            var current = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo(culture);
+            try
+            {
+                step();
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = current;
+            }
+            return Task.CompletedTask;
+        });
 
         public void Dispose()
         {
