@@ -51,10 +51,9 @@ namespace Server
                 return gig == null ? Api.Reply(404, "Gig not found") : Api.Json(Shapes.Gig(store, gig, Api.Me(ctx)));
             });
 
-            api.MapPost("gig/create/{uid}", async (HttpContext ctx) =>
+            // What create and update both take: the name, the club (one the user runs), the description, the date and times.
+            IResult Fill(Gig gig, IFormCollection form, User me)
             {
-                var form = await Api.Form(ctx);
-                var me = Api.Me(ctx);
                 var club = store.Club(form.Int("comedy_club_id") ?? 0);
                 var date = Api.ParseDate(form.Text("date"));
                 var start = Api.ParseTime(form.Text("start_time"));
@@ -67,19 +66,27 @@ namespace Server
                 {
                     return Api.Reply(403, "You are not an admin of this comedy club");
                 }
-                var gig = new Gig
+                gig.Name = form.Text("name").Trim();
+                gig.ClubId = club.Id;
+                gig.Description = form.Text("description");
+                gig.Date = date.Value.Date;
+                gig.StartTime = start.Value;
+                gig.EndTime = end.Value;
+                return null;
+            }
+
+            api.MapPost("gig/create/{uid}", async (HttpContext ctx) =>
+            {
+                var me = Api.Me(ctx);
+                var gig = new Gig { UserId = me.Id };
+                var refused = Fill(gig, await Api.Form(ctx), me);
+                if (refused != null)
                 {
-                    Id = store.NextId("gig"),
-                    Name = form.Text("name").Trim(),
-                    UserId = me.Id,
-                    ClubId = club.Id,
-                    Description = form.Text("description"),
-                    Date = date.Value.Date,
-                    StartTime = start.Value,
-                    EndTime = end.Value,
-                };
+                    return refused;
+                }
+                gig.Id = store.NextId("gig");
                 store.Gigs.Add(gig);
-                foreach (var follower in store.ClubFollows.Where(f => f.ClubId == club.Id))
+                foreach (var follower in store.ClubFollows.Where(f => f.ClubId == gig.ClubId))
                 {
                     Notifications.Notify(store, follower.UserId, "new-gig", me.Id);
                 }
@@ -98,24 +105,11 @@ namespace Server
                 {
                     return Api.Reply(403, "You are not an admin of this gig");
                 }
-                var club = store.Club(form.Int("comedy_club_id") ?? 0);
-                var date = Api.ParseDate(form.Text("date"));
-                var start = Api.ParseTime(form.Text("start_time"));
-                var end = Api.ParseTime(form.Text("end_time"));
-                if (string.IsNullOrWhiteSpace(form.Text("name")) || club == null || date == null || start == null || end == null)
+                var refused = Fill(gig, form, Api.Me(ctx));
+                if (refused != null)
                 {
-                    return Api.Reply(400, "Please give the gig a name, a comedy club, a date and its times");
+                    return refused;
                 }
-                if (!store.RunsClub(Api.Me(ctx).Id, club.Id))
-                {
-                    return Api.Reply(403, "You are not an admin of this comedy club");
-                }
-                gig.Name = form.Text("name").Trim();
-                gig.ClubId = club.Id;
-                gig.Date = date.Value.Date;
-                gig.StartTime = start.Value;
-                gig.EndTime = end.Value;
-                gig.Description = form.Text("description");
                 gig.Fee = form.Int("fee");
                 return Api.Json(new { Code = "200", Message = "Gig updated", GigId = gig.Id.ToString() });
             });
