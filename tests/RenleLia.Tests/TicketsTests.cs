@@ -61,6 +61,20 @@ namespace RenleLia.Tests
             App.Tap("Tickets");
         }
 
+        // A tap whose payment the bank takes: the billing stand-in is set to pay for this tap only.
+        void TapPaid(string target)
+        {
+            Service.Billing.Pay = true;
+            try
+            {
+                App.Tap(target);
+            }
+            finally
+            {
+                Service.Billing.Pay = false;
+            }
+        }
+
         void TypeCard(string number, string expiry, string cvc)
         {
             App.Type("CardNumberEntry", number);
@@ -91,15 +105,7 @@ namespace RenleLia.Tests
             Assert.Equal("ic_visa.png", CardPicture());
             Assert.Equal("4242-4242-4242-4242", App.Find<Entry>("CardNumberEntry").Text);
 
-            Service.Billing.Pay = true;
-            try
-            {
-                App.Tap("Pay");
-            }
-            finally
-            {
-                Service.Billing.Pay = false;
-            }
+            TapPaid("Pay");
 
             Assert.Contains("[button] Payment Complete", App.Shown);
             Assert.IsType<GigPage>(App.CurrentPage);
@@ -182,15 +188,7 @@ namespace RenleLia.Tests
             Assert.Contains("label RunningTotal: £50.00", App.Screen());
             App.Tap("Go to checkout");
             TypeCard("4242424242424242", "1229", "123");
-            Service.Billing.Pay = true;
-            try
-            {
-                App.Tap("Pay");
-            }
-            finally
-            {
-                Service.Billing.Pay = false;
-            }
+            TapPaid("Pay");
             Assert.Equal("Something went wrong", App.Alerts.Single().Message);
             Assert.DoesNotContain(Service.Store.TicketsIssued, t => t.GigId == gigId);
         }
@@ -320,15 +318,7 @@ namespace RenleLia.Tests
             App.Answer("Ok");
             Assert.False(show.Paid);
 
-            Service.Billing.Pay = true;
-            try
-            {
-                App.Tap("ProcessPaymentButton");
-            }
-            finally
-            {
-                Service.Billing.Pay = false;
-            }
+            TapPaid("ProcessPaymentButton");
             Assert.Contains("[button] ✓ Payment Complete", App.Shown);
             Assert.True(show.Paid);
             Assert.IsType<DashboardPage>(App.CurrentPage);
