@@ -23,12 +23,14 @@ namespace RenleLia.Views
 
         private void loadRunningOrder()
         {
+            var firstSection = _sdk.createRunningOrder(_gig.id, 1);
             // The organiser's first look makes the order from the comedians on the bill.
-            if (_gig.isGigOwnedByUserOrAdmin && _sdk.createRunningOrder(_gig.id, 1).Count == 0)
+            if (_gig.isGigOwnedByUserOrAdmin && firstSection.Count == 0)
             {
                 _sdk.createRunningOrder(_gig.id);
+                firstSection = _sdk.createRunningOrder(_gig.id, 1);
             }
-            FirstSectionResults.ItemsSource = _sdk.createRunningOrder(_gig.id, 1);
+            FirstSectionResults.ItemsSource = firstSection;
             var secondSection = _sdk.createRunningOrder(_gig.id, 2);
             SecondSectionResults.ItemsSource = secondSection;
             // The second section's list, hidden as built, shows once it has comedians.
