@@ -20,6 +20,9 @@ namespace RenleLia.Views
         ISDKInterface _sdk = DependencyService.Get<ISDKInterface>();
         public ObservableCollection<ChatRoom> _chatRooms = new ObservableCollection<ChatRoom>(); //variable to store user chatrooms
         SQLiteAsyncConnection _localDBConnection = new SQLiteAsyncConnection(Global.localDBPath);//local DB connection for storing user chatrooms
+        // The page loads its rooms twice when it opens (from the constructor and OnAppearing), so
+        // one cache write waits for the other rather than dropping the table under it.
+        System.Threading.SemaphoreSlim _storing = new System.Threading.SemaphoreSlim(1);
         //constructor for chatroom page
         public ChatRooms()
         {
@@ -202,6 +205,7 @@ namespace RenleLia.Views
         //function to store chatrooms to db
         private async void storeToDB()
         {
+            await _storing.WaitAsync();
             try
             {
                 // The table is dropped and recreated so the cache holds exactly the latest server
@@ -231,6 +235,10 @@ namespace RenleLia.Views
             catch (Exception err)
             {
                 await DisplayAlert("Local DB Creation Error", err.ToString(), "Ok");
+            }
+            finally
+            {
+                _storing.Release();
             }
         }
         //function to load chat rooms locally
