@@ -104,7 +104,7 @@ namespace Server
             });
 
             api.MapGet("post/comment/all/{postId}/{uid}", (HttpContext ctx, int postId) =>
-                Api.Json(store.Comments.Where(c => c.PostId == postId).OrderBy(c => c.Id).Select(c => Shapes.Comment(store, c, Api.Me(ctx))).ToList()));
+                Api.Json(store.Comments.Where(c => c.PostId == postId).OrderByDescending(c => c.Id).Select(c => Shapes.Comment(store, c, Api.Me(ctx))).ToList()));
 
             api.MapPost("post/comment/create/{uid}", async (HttpContext ctx) =>
             {

@@ -131,7 +131,8 @@ namespace RenleLia.Tests
             Assert.IsType<GifSelectorPage>(App.CurrentPage);
             Assert.Equal(12, App.Screen().Split('\n').Count(l => l.StartsWith("image (tap): " + Service.BaseUrl + "giphy/media/")));
             App.Type("SearchBarEntry", "applause");
-            Assert.Equal(new[] { "rl03.gif", "rl10.gif" }, App.Screen().Split('\n').Where(l => l.StartsWith("image (tap)")).Select(l => l.Trim().Substring(l.LastIndexOf('/') + 1)));
+            IEnumerable<string> Gifs() => App.Screen().Split('\n').Where(l => l.StartsWith("image (tap)")).Select(l => l.Trim().Substring(l.LastIndexOf('/') + 1));
+            Assert.Equal(new[] { "rl03.gif", "rl10.gif" }, Gifs());
             App.Tap("image#2");
 
             Assert.IsType<ChatMessagePage>(App.CurrentPage);
@@ -142,6 +143,9 @@ namespace RenleLia.Tests
 
             bob.Say(room, "Ha, nice");
             Until(() => Rows("AllChatMessageResults").FirstOrDefault() == "Ha, nice");
+            // The page is kept for the room: opened again, it shows each GIF once.
+            App.Tap("_gifButton");
+            Assert.Equal(new[] { "rl03.gif", "rl10.gif" }, Gifs());
         }
 
         [Fact]

@@ -158,29 +158,31 @@ namespace RenleLia.Tests
             var bob = Account.Register(Service, "Bob");
             var text = Post(bob, "Comment on me");
             bob.Call(HttpMethod.Post, "post/comment/create/{uid}", "post_id", Stored(text).Id.ToString(), "text", "First!");
+            bob.Call(HttpMethod.Post, "post/comment/create/{uid}", "post_id", Stored(text).Id.ToString(), "text", "Second!");
             var ann = Account.Register(Service);
             SignIn(ann);
             App.Tap("Feed");
 
             App.Tap("CommentButton#" + Row(text).Number);
             Assert.IsType<CommentOnPostPage>(App.CurrentPage);
-            Assert.Contains("label: First!", App.Screen());
+            // Row 0 shows at the bottom, next to the composer: the newest.
+            Assert.Contains("label: Second!", App.Screen().Split("row 1")[0]);
             App.Tap("LikeButton");
-            var first = Service.Store.Comments.Single(c => c.Text == "First!");
-            Assert.Equal(new[] { ann.Id }, first.Likes);
+            var second = Service.Store.Comments.Single(c => c.Text == "Second!");
+            Assert.Equal(new[] { ann.Id }, second.Likes);
             App.Tap("LikeButton");
-            Assert.Empty(first.Likes);
+            Assert.Empty(second.Likes);
 
             var reply = new string('a', 120);
             App.Type("CommentText", reply);
             Assert.Equal("0", App.Find<Label>("CommentTextCharacterCount").Text);
             App.Tap("CreateCommentButton");
-            Assert.Equal(reply.Substring(0, 100), Service.Store.Comments.Last(c => c.PostId == first.PostId && c.UserId == ann.Id).Text);
+            Assert.Equal(reply.Substring(0, 100), Service.Store.Comments.Last(c => c.PostId == second.PostId && c.UserId == ann.Id).Text);
             Assert.Contains("label: " + reply.Substring(0, 100) + Environment.NewLine, App.Screen().Split("row 1")[0]);
 
             App.Tap("Cancel");
             App.Pull("Feed");
-            Assert.Contains("imagebutton CommentButton: comment60.png" + Environment.NewLine + "    label: 2", Row(text).Lines);
+            Assert.Contains("imagebutton CommentButton: comment60.png" + Environment.NewLine + "    label: 3", Row(text).Lines);
         }
 
         [Fact]

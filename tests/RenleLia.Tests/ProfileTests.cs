@@ -69,6 +69,9 @@ namespace RenleLia.Tests
             var url = Service.Store.User(account.Id).ProfilePicture;
             Assert.Equal(Png, Service.Store.Uploads.Single(u => u.Url == url).Bytes);
             Assert.IsType<StreamImageSource>(App.Find<Image>("AndroidProfilePictureThumbnail").Source);
+            App.Tap("Feed");
+            App.Tap("Profile");
+            Assert.Contains("image AndroidProfilePictureThumbnail: " + url, App.Screen());
         }
 
         [Fact]
@@ -229,7 +232,6 @@ namespace RenleLia.Tests
         {
             var account = Account.Register(Service);
             var user = Service.Store.User(account.Id);
-            user.EmailNotifications = 0;
             SignIn(account);
             App.Tap("Profile");
             App.Tap("SettingsFrame");
@@ -237,10 +239,12 @@ namespace RenleLia.Tests
 
             App.Tap("Notifications");
             Assert.Contains("switch PushNotificationsSwitch: on", App.Screen());
-            Assert.Contains("switch EmailNotificationsSwitch: off", App.Screen());
+            Assert.Contains("switch EmailNotificationsSwitch: on", App.Screen());
+            // Reading the settings writes nothing back, not even the half-set pair (1, 0).
+            Assert.Equal((1, 1), (user.PushNotifications, user.EmailNotifications));
             App.Tap("EmailNotificationsSwitch");
             App.Tap("PushNotificationsSwitch");
-            Assert.Equal((0, 1), (user.PushNotifications, user.EmailNotifications));
+            Assert.Equal((0, 0), (user.PushNotifications, user.EmailNotifications));
 
             App.Back();
             App.Tap("Ticket QR Scanner");

@@ -89,11 +89,8 @@ namespace RenleLia.Views
                     // Reset on every render so each new result set starts in the first column.
                     _lastAddedStack = "GridStack2";
                     //Add Gifs to page
-                    if (DeviceInfo.Platform == DevicePlatform.iOS)
-                    {
-                        GifsGrid1.Children.Clear();
-                        GifsGrid2.Children.Clear();
-                    }
+                    GifsGrid1.Children.Clear();
+                    GifsGrid2.Children.Clear();
 
                     StackLayout StackLayout1 = new StackLayout();
                     StackLayout StackLayout2 = new StackLayout();

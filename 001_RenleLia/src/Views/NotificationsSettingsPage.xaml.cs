@@ -22,6 +22,8 @@ namespace RenleLia.Views {
         private PermissionStatus _locationStatus;
 
         private bool _isPushEnabled;
+        // True while readSettings sets the switches from the server.
+        private bool _readingSettings;
 
         private ISDKInterface _sdk = DependencyService.Get<ISDKInterface>();
         public NotificationsSettingsPage() {
@@ -56,11 +58,12 @@ namespace RenleLia.Views {
         /// </summary>
         public async void readSettings() {
             UserSettings us = await _sdk.readSettings();
+            _readingSettings = true;
 
             // Any value other than 1 is treated as off.
             if (us.PushNotifcationsEnabled == 1) {
-                // Setting IsToggled raises Toggled, which calls updateSettings, so loading
-                // settings also writes them back.
+                // Setting IsToggled raises Toggled; updateSettings ignores it while reading, as
+                // the other switch isn't set yet.
                 PushNotificationsSwitch.IsToggled = true;
             }
             else {
@@ -73,6 +76,7 @@ namespace RenleLia.Views {
             else {
                 EmailNotificationsSwitch.IsToggled = false;
             }
+            _readingSettings = false;
         }
 
         /// <summary>
@@ -80,6 +84,8 @@ namespace RenleLia.Views {
         /// settings.
         /// </summary>
         public async void updateSettings(object sender, ToggledEventArgs e) {
+            if (_readingSettings)
+                return;
             UserSettings us = new UserSettings();
 
             us.PushNotifcationsEnabled = PushNotificationsSwitch.IsToggled ? 1 : 0;

@@ -419,6 +419,9 @@ namespace RenleLia.Views
                 httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", Global.token);
                 var response = await httpClient.PostAsync(uri, form);
                 var postResponse = await response.Content.ReadAsStringAsync();
+                // Kept, so that buildProfilePage shows the new picture when the tab reappears.
+                if (response.IsSuccessStatusCode)
+                    GlobalUser.ProfilePicture = GlobalUser.ProfilePictureThumbnail = JsonConvert.DeserializeObject<User>(postResponse).ProfilePicture;
             }
             catch(Exception ex) {
                 await DisplayAlert("Oops!", "Issue saving profile picture", "Ok");
