@@ -184,7 +184,8 @@ namespace Server.Data
         public string County { get; set; }
         public string Country { get; set; }
         public string Postcode { get; set; }
-        // No geocoder stands in here: a club sits at 0,0 until a test places it.
+        // A stand-in for geocoding: no position is worked out from the address, so a club sits at 0,0
+        // (until a test places it) and "near" distances and map pins measure from there.
         public double Lat { get; set; }
         public double Lng { get; set; }
         public DateTime? DeletedAt { get; set; }

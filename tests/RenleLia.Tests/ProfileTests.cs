@@ -90,6 +90,30 @@ namespace RenleLia.Tests
         }
 
         [Fact]
+        public void ALoginAfterALogoutFromASavedLoginShowsTheHomeTabsGigsAndAsksForABio()
+        {
+            var host = Account.Register(Service, "Olly");
+            host.Call(HttpMethod.Put, "user/update/{uid}", "bio", "Dry wit", "numberOfGigs", "40");
+            host.NewGig(host.NewClub("Again Club"), "Again Night", DateTime.Today.AddDays(1));
+            var account = Account.Register(Service);
+            SignIn(host);
+            Launcher.Stop();
+            Launch();
+            App.Tap("Profile");
+            App.Tap("Logout");
+            App.Answer("Yes");
+            App.Tap("Not You? Tap Here");
+
+            App.Type("Username", account.Username);
+            App.Type("Password", account.Password);
+            App.Tap("submitLogin");
+            Assert.IsType<AddBioPage>(App.CurrentPage);
+            while (!(App.CurrentPage?.Parent is MainTabbedPage))
+                App.Tap("Remind me later");
+            Assert.NotEmpty((System.Collections.IEnumerable)App.Find<ListView>("UpcomingGigs").ItemsSource);
+        }
+
+        [Fact]
         public void EditProfileSavesAndTheProfileShowsTheNewValues()
         {
             var account = Account.Register(Service);
@@ -293,6 +317,23 @@ namespace RenleLia.Tests
             App.Back();
             App.Back();
             Assert.DoesNotContain("NotificationCountLabel", App.Screen());
+        }
+
+        [Fact]
+        public void ANotificationArchivedFromItsRowLeavesTheListAndTheStore()
+        {
+            var me = Account.Register(Service, "Nia");
+            Account.Register(Service, "Fay").Call(HttpMethod.Post, "comedian/follow/{uid}", "comedian_id", me.Id.ToString());
+            SignIn(me);
+            App.Tap("notification_icon.png");
+            Assert.Contains("list AllNotificationsResults: 1 rows", App.Screen());
+
+            App.Tap("Archive");
+            Assert.Contains("list AllNotificationsResults: 0 rows", App.Screen());
+            Assert.True(Service.Store.Notifications.Single(n => n.UserId == me.Id).Archived);
+            App.Back();
+            App.Tap("notification_icon.png");
+            Assert.DoesNotContain("Started following you", App.Screen());
         }
 
         [Fact]

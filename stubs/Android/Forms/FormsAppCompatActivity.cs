@@ -313,10 +313,13 @@ namespace Headless
             App.MainPage?.SendDisappearing();
         }
 
+        // The app raises no DescendantAdded for a new MainPage: its renderers come here.
         void OnAppChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == nameof(Application.MainPage))
-                App.MainPage?.SendAppearing();
+            if (e.PropertyName != nameof(Application.MainPage))
+                return;
+            Attach(App);
+            App.MainPage?.SendAppearing();
         }
 
         void OnFocusChangeRequested(object sender, VisualElement.FocusRequestArgs e)
