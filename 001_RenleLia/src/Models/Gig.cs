@@ -90,9 +90,13 @@ namespace RenleLia.Models
         {
             get
             {
-                // Needs a parseable date, because DateTime.Parse throws on null or empty. True
+                // A null or empty date yields false; any other date must be parseable. True
                 // only when the date falls within the last seven days. A date with no time counts
                 // from midnight.
+                if (string.IsNullOrEmpty(date))
+                {
+                    return false;
+                }
                 if (DateTime.Parse(date) < DateTime.Now)
                 {
                     if (DateTime.Parse(date) > DateTime.Now.AddDays(-7))
@@ -146,10 +150,10 @@ namespace RenleLia.Models
         {
             get
             {
-                // If the creator check passes, the rest is skipped. Otherwise comedy_club and its
-                // admin list must be non-null. created_user_id is a string, so Id is compared as
+                // If the creator check passes, the rest is skipped. Otherwise a null comedy_club or
+                // admin list counts as no match. created_user_id is a string, so Id is compared as
                 // text.
-                if (user_id == GlobalUser.Id || comedy_club.comedy_club_admins.Where(x => x.UserId == GlobalUser.Id).Count() > 0 || comedy_club.created_user_id == GlobalUser.Id.ToString())
+                if (user_id == GlobalUser.Id || comedy_club?.comedy_club_admins?.Where(x => x.UserId == GlobalUser.Id).Count() > 0 || comedy_club?.created_user_id == GlobalUser.Id.ToString())
                 {
                     return true;
                 }
