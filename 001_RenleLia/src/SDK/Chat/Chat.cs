@@ -312,9 +312,9 @@ namespace RenleLia.SDK.Chat
                     {
                         var createRoomResponse = JsonConvert.DeserializeObject<Response>(await createRoomResult.Content.ReadAsStringAsync());
 
-                        // This compares against the room-creation text, so a response is passed
-                        // back only when the server replies with that exact message.
-                        if (createRoomResponse.Message == "New chat room created")
+                        // A parsed reply to a successful request is passed back as the server sent
+                        // it.
+                        if (createRoomResponse != null)
                         {
                             try
                             {
