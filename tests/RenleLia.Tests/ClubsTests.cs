@@ -61,7 +61,7 @@ namespace RenleLia.Tests
             Assert.Contains("row 0\n    label: Near Cellar\n    label: The Cellar,\n    label:  1 High St\n    label: 6.8mi", screen.Replace("\r", ""));
             Assert.Contains("row 1\n    label: Far Cellar", screen.Replace("\r", ""));
 
-            // The app writes the position with its culture's decimal separator; the list still loads.
+            // Under a culture with a decimal comma the list still loads.
             NewClub(owner, "Next Door", 10.25, 20.25);
             var list = App.Find<ListView>("AndroidComedyClubsList");
             InCulture("de-DE", list.BeginRefresh);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
@@ -34,10 +35,9 @@ namespace RenleLia.SDK.ComedyClubs
                 {
                     DateTime currentDate = DateTime.Today;
 
-                    // lat and lng go into the path through ToString() with the current culture.
-                    // Under a culture whose decimal separator is a comma, 51.5 becomes "51,5" and
-                    // the path changes.
-                    Uri uri = new Uri(Global.baseDomain + "comedyclub/near/" + lat.ToString() + "/" + lng.ToString());
+                    // lat and lng go into the path through ToString() with the invariant culture,
+                    // so the decimal separator is always a point whatever the device culture.
+                    Uri uri = new Uri(Global.baseDomain + "comedyclub/near/" + lat.ToString(CultureInfo.InvariantCulture) + "/" + lng.ToString(CultureInfo.InvariantCulture));
 
                     // This request is sent through httpClient, which carries the bearer token. The
                     // client in the using block is disposed without sending anything, and
