@@ -66,7 +66,7 @@ namespace RenleLia.SDK.RenleLiaPusher
             catch(ChannelUnauthorizedException e)
             {
                 // Only this failure is shown to the user; the other errors are swallowed.
-                await Application.Current.MainPage.DisplayAlert("Chat Error", "ChannelUnauthorizedException", "Ok");
+                MainThread.BeginInvokeOnMainThread(async () => await Application.Current.MainPage.DisplayAlert("Chat Error", "ChannelUnauthorizedException", "Ok"));
             }
             catch (ChannelAuthorizationFailureException e)
             {
