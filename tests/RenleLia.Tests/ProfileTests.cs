@@ -342,6 +342,7 @@ namespace RenleLia.Tests
             var name = "Zq" + Guid.NewGuid().ToString("N").Substring(0, 6);
             var host = Account.Register(Service, name);
             MakeGig(host, name + " Night", DateTime.Today.AddDays(2), name + " Club");
+            host.Call(HttpMethod.Put, "user/update/{uid}", "stageName", name + " Who?");
             SignIn(Account.Register(Service, comedian: false));
             App.Tap("Clubs");
             App.Tap("feather/search.png");
@@ -354,6 +355,8 @@ namespace RenleLia.Tests
             Opens(name + " Night", typeof(GigPage));
             Opens(name + " Club", typeof(ComedyClubPage));
 
+            App.Type("SearchBarEntry", name + " Who?");
+            Assert.Contains("label: " + name + " Tester", App.Screen());
             App.Type("SearchBarEntry", name + "-none");
             Assert.Contains("label: No results.", App.Screen());
             App.Type("SearchBarEntry", "");

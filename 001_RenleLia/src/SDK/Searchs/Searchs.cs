@@ -23,9 +23,8 @@ namespace RenleLia.SDK.Searchs
             {
                 try
                 {
-                    // The query goes into the path unescaped, so a "/" or "?" in it changes the
-                    // route that is called.
-                    Uri u = new Uri(Global.baseDomain + "search/" + query + "/" + GlobalUser.Id.ToString());
+                    // The query is escaped so that a "/" or "?" in it stays within its path segment.
+                    Uri u = new Uri(Global.baseDomain + "search/" + Uri.EscapeDataString(query) + "/" + GlobalUser.Id.ToString());
 
                     // This second client is the one that sends the request and it is not disposed;
                     // the outer client only sets the disposal scope.
