@@ -121,7 +121,7 @@ namespace RenleLia.Tests
             OpenTickets(buyer, "Declined Night");
             App.Tap("Go to checkout");
 
-            TypeCard("378282246310005", "1229", "123");
+            TypeCard("424242424242424", "1229", "123");
             App.Tap("Pay");
             Assert.Equal("Card Number Too Short", App.Alerts.Single().Title);
             App.Answer("Ok");
@@ -136,7 +136,7 @@ namespace RenleLia.Tests
             App.Answer("Ok");
             Assert.DoesNotContain(Service.Store.Charges, c => c.UserId == buyer.Id);
 
-            TypeCard("5555555555554444", "1229", "123");
+            TypeCard("378282246310005", "1229", "1234");
             App.Tap("Pay");
             Assert.Contains("[button] Card Declined!", App.Shown);
             Assert.IsType<CheckoutPage>(App.CurrentPage);

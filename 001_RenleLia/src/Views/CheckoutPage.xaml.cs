@@ -158,13 +158,13 @@ namespace RenleLia.Views
                 // "2027". With no slash the year is just "20".
                 var year = "20" + (splitList.Count > 1 ? splitList[1] : string.Empty);
 
-                // Only 16-digit numbers pass, so 15-digit Amex and 14-digit Diners numbers are
-                // rejected here. Empty entries have null Text and fall to the
+                // 16-digit numbers pass, as do 15-digit Amex and 14-digit Diners numbers, and
+                // Amex takes a 4-digit CVC. Empty entries have null Text and fall to the
                 // NullReferenceException handler.
-                if (cardNumber.Length != 16) { await DisplayAlert("Card Number Too Short", "Card number must be 16 characters long.", "Ok"); return; }
+                if (cardNumber.Length != 16 && !(cardNumber.Length == 15 && amexRegex.IsMatch(cardNumber)) && !(cardNumber.Length == 14 && dinnersRegex.IsMatch(cardNumber))) { await DisplayAlert("Card Number Too Short", "Card number must be 16 characters long.", "Ok"); return; }
                 // Five characters is the full "MM/YY" mask including the slash.
                 if (ExpriyDateEntry.Text.Length != 5) { await DisplayAlert("Expiry Date Too Short", "Expiry Date must be 4 characters long.", "Ok"); return; }
-                if (CVCEntry.Text.Length != 3) { await DisplayAlert("CVC Too Short", "CVC must be 3 characters long.", "Ok"); return; }
+                if (CVCEntry.Text.Length != 3 && !(CVCEntry.Text.Length == 4 && amexRegex.IsMatch(cardNumber))) { await DisplayAlert("CVC Too Short", "CVC must be 3 characters long.", "Ok"); return; }
 
                 card.cardNumber = cardNumber;
                 card.expMonth = month;
