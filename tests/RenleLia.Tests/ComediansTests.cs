@@ -83,6 +83,8 @@ namespace RenleLia.Tests
             App.Tap(picture);
             Assert.IsType<PostImageFullViewPage>(App.CurrentPage);
             App.Back();
+            // The gallery is built again as the profile reappears, once.
+            Assert.Equal(2, App.Screen().Split("image (tap): " + picture).Length);
 
             App.Tap("feather/smile.png");
             Assert.Contains("Friday Laughs", App.Screen());

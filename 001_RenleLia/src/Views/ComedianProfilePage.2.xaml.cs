@@ -20,6 +20,8 @@ namespace RenleLia.Views
             try
             {
                 _medias = _sdk.getMediaForComedian(_comedian.Id);
+                ComedianImageGalleryGrid.Children.Clear();
+                ComedianImageGalleryGrid.RowDefinitions.Clear();
                 if (_medias.Count > 0)
                 {
                     NoImages.IsVisible = false;
