@@ -230,10 +230,11 @@ namespace RenleLia.Views
 
                 }
 
-                // Tag buttons are appended without clearing tags.Children first, so each
-                // OnAppearing adds the same tags again.
+                // Existing tag buttons are cleared first, so each OnAppearing shows the tags once.
+                tags.Children.Clear();
                 if (activeProfile.Tags.Count > 0)
                 {
+                    TagsStack.IsVisible = true;
                     foreach (Tag tag in activeProfile.Tags)
                     {
                         System.Diagnostics.Debug.WriteLine("BYEEEEEE> " + tag);
