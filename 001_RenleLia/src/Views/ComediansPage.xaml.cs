@@ -57,7 +57,7 @@ namespace RenleLia.Views
                                 _comedians = JsonConvert.DeserializeObject<ObservableCollection<User>>(await tasks.Result.Content.ReadAsStringAsync());
                                 // The continuation runs outside the UI thread, so every view
                                 // change is marshalled onto the main thread.
-                                Device.BeginInvokeOnMainThread(async () =>
+                                await Device.InvokeOnMainThreadAsync(async () =>
                                 {
                                     
                                     // An empty list from the server shows the "0 Comedians" text
@@ -169,21 +169,21 @@ namespace RenleLia.Views
                                     {
                                         _comedians.Clear();
                                         NoComedians.IsVisible = true;
-                                        AndroidNoComedians.IsVisible = false;
+                                        AndroidNoComedians.IsVisible = true;
                                     }
                                     
                                 });
                             }
                             else if (tasks.Result.StatusCode == HttpStatusCode.BadRequest)
                             {
-                                await DisplayAlert("Bad Request", "There was an issue getting comedians", "Ok");
+                                await Device.InvokeOnMainThreadAsync(() => DisplayAlert("Bad Request", "There was an issue getting comedians", "Ok"));
 
                             }
                             else
                             {
-                                await DisplayAlert("Error", "There was an error getting comedians", "Ok");
+                                await Device.InvokeOnMainThreadAsync(() => DisplayAlert("Error", "There was an error getting comedians", "Ok"));
                             };
-                        });
+                        }).Unwrap();
                     }
                     catch (Exception e)
                     {
