@@ -75,7 +75,8 @@ namespace RenleLia.Views
             }
             catch(Exception ex)
             {
-                await DisplayAlert("Oops!", "There was a problem while loading your chat rooms. If this issue continues please contact support", "Ok");
+                AdminsActivityStack.IsVisible = false;
+                await DisplayAlert("Oops!", "There was a problem while loading the club admins. If this issue continues please contact support", "Ok");
             }
             
         }
