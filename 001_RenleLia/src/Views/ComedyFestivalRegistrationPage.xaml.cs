@@ -60,7 +60,8 @@ namespace RenleLia.Views
                 if (validateFormFields())
                 {
                     // The submit button is hidden while the request runs, so it cannot be pressed
-                    // again during the await. It is shown again only when the response is null.
+                    // again during the await. It is shown again when the response is null or the
+                    // request fails.
                     SumbitShow.IsVisible = false;
                     CreatingShowFrame.IsVisible = true;
 
@@ -109,7 +110,10 @@ namespace RenleLia.Views
             }
             catch (Exception)
             {
+                await DisplayAlert("Oops!", "Something went wrong while registering your show", "Ok");
 
+                SumbitShow.IsVisible = true;
+                CreatingShowFrame.IsVisible = false;
             }
         }
 
