@@ -38,7 +38,7 @@ namespace RenleLia.Views
             {
                 // Runs on every OnAppearing, replacing _comments. createComment relies on this
                 // having set _comments first.
-                _comments = _sdk.getAllCommentsForPost(_post.Id).Result;
+                _comments = await _sdk.getAllCommentsForPost(_post.Id);
                 if (_comments.Count > 0)
                 {
                     CommentsList.ItemsSource = _comments;
@@ -75,11 +75,24 @@ namespace RenleLia.Views
                 CreateCommentButtonStack.IsVisible = false;
                 CreatingPostStack.IsVisible = true;
                 await Task.Delay(500); //pause for effect
-                bool createCommentResult = _sdk.createComment(_post.Id, CommentText.Text).Result;
+                bool createCommentResult = false;
+                try
+                {
+                    createCommentResult = await _sdk.createComment(_post.Id, CommentText.Text);
+                }
+                catch (Exception)
+                {
+                    createCommentResult = false;
+                }
                 if (createCommentResult)
                 {
                     // On the first reply, the "No Comments" placeholder is swapped for the list,
                     // which the load left hidden.
+                    if (_comments == null)
+                    {
+                        _comments = new ObservableCollection<Comment>();
+                        CommentsList.ItemsSource = _comments;
+                    }
                     if (_comments.Count < 1)
                     {
                         NoComments.IsVisible = false;
@@ -120,6 +133,12 @@ namespace RenleLia.Views
                     // The new reply goes into the same collection as ItemsSource, so it has a cell
                     // that ScrollTo can bring into view.
                     CommentsList.ScrollTo(comment, ScrollToPosition.MakeVisible, true);
+                }
+                else
+                {
+                    CreateCommentButtonStack.IsVisible = true;
+                    CreatingPostStack.IsVisible = false;
+                    await DisplayAlert("Oops!", "Something went wrong posting this comment.", "Ok");
                 }
 
 
