@@ -88,12 +88,11 @@ namespace RenleLia.Views
 
                 var file = await CrossMedia.Current.PickPhotoAsync();
 
-                // Stored before the null check, so cancelling the picker clears an earlier pick
-                // while its preview stays visible.
-                _file = file;
-
-                if (_file == null)
+                if (file == null)
                     return;
+
+                // Stored only when a photo was picked, so cancelling the picker keeps an earlier pick.
+                _file = file;
 
                 // Display a photo preview
                 PostImagePreview.Source = Xamarin.Forms.ImageSource.FromStream(() =>
@@ -128,12 +127,11 @@ namespace RenleLia.Views
 
                 var file = await CrossMedia.Current.PickVideoAsync();
 
-                // Cancelling clears the earlier video but leaves its preview and the disabled
-                // photo button.
-                this._videoFile = file;
-
-                if (this._videoFile == null)
+                if (file == null)
                     return;
+
+                // Stored only when a video was picked, so cancelling keeps the earlier video.
+                this._videoFile = file;
 
                 // Display the Post Video Preview Frame
                 this.PostVideoPreview.Source = this._videoFile.Path;
@@ -156,8 +154,7 @@ namespace RenleLia.Views
 
             if (isFormValid)
             {
-                // Swaps the Post button for a spinner; it is never swapped back, so a failed send
-                // leaves it showing.
+                // Swaps the Post button for a spinner; a failed send swaps it back.
                 this.CreatePostButtonStack.IsVisible = false;
                 this.CreatingPostStack.IsVisible = true;
 
@@ -183,18 +180,30 @@ namespace RenleLia.Views
                 }
 
                 await Task.Delay(500);
-                // Blocks on the task with .Result inside an async handler; the UI thread waits
-                // until the service returns, so the spinner shown above does not animate
-                // meanwhile.
-                CreatePostResponse results = this._sdk.createPost(postTypeId, this.PostText.Text, this._file, this._videoFile).Result;
+                // Awaits the service so the UI thread stays free and the spinner animates.
+                CreatePostResponse results = null;
+                try
+                {
+                    results = await this._sdk.createPost(postTypeId, this.PostText.Text, this._file, this._videoFile);
+                }
+                catch (Exception)
+                {
+                    results = null;
+                }
 
-                // Success is recognised only by this exact message text; any other reply leaves
-                // the spinner showing and the page open.
-                if (results.Message == "New post created")
+                // Success is recognised only by this exact message text; any other reply restores
+                // the Post button and reports the failure.
+                if (results != null && results.Message == "New post created")
                 {
                     // Send this new post to the Home Page
                     MessagingCenter.Send<Page, Post>(this, "CreatePostPageClosed", results.Post);
                     await this.Navigation.PopModalAsync();
+                }
+                else
+                {
+                    this.CreatingPostStack.IsVisible = false;
+                    this.CreatePostButtonStack.IsVisible = true;
+                    await this.DisplayAlert("Oops", "Your post could not be created, please try again", "Ok");
                 }
             }
         }
