@@ -78,9 +78,14 @@ namespace RenleLia.Views
                 return false;
             }
 
-            // float.Parse throws on text like "abc" or "1,5" under an invariant-style culture,
+            // float.TryParse rejects text like "abc" or "1,5" under an invariant-style culture,
             // since the numeric keyboard does not guarantee a parsable number.
-            float price = float.Parse(Price.Text);
+            float price;
+            if (!float.TryParse(Price.Text, out price))
+            {
+                DisplayAlert("Oops", "Please enter a valid price", "Ok");
+                return false;
+            }
 
             // A price of 0 always passes, so free tickets are allowed even when can_sell_tickets
             // is 0.
