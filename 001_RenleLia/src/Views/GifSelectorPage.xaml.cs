@@ -59,16 +59,17 @@ namespace RenleLia.Views
                     CancellationTokenSource source = new CancellationTokenSource();
                     CancellationToken token = source.Token;
 
-                    // ConfigureAwait(false) means the code after this await may run off the main
-                    // thread, so any UI work that follows has to be marshalled back to it.
-                    var response = await client.GetAsync(uri, token).ConfigureAwait(false);
+                    // The code after this await resumes on the captured main-thread context,
+                    // so the UI work that follows runs on the main thread.
+                    var response = await client.GetAsync(uri, token).ConfigureAwait(true);
 
                     if (response.IsSuccessStatusCode)
                     {
                         var gifResults = await response.Content.ReadAsStringAsync();
-                        // Trending results are only stored here. They are drawn by renderGifs from
-                        // OnAppearing, which may run before or after this request finishes.
+                        // Trending results are stored and drawn here, since OnAppearing may run
+                        // before or after this request finishes.
                         _giphyData = JsonConvert.DeserializeObject<GiphyData>(gifResults);
+                        await renderGifs();
                     }
                 }
                 catch (Exception ex)
@@ -156,11 +157,11 @@ namespace RenleLia.Views
                                 });
                                 _lastAddedStack = "GridStack2";
                             }
-
-                            //Add stacks to display
-                            GifsGrid1.Children.Add(StackLayout1);
-                            GifsGrid2.Children.Add(StackLayout2);
                         }
+
+                        //Add stacks to display
+                        GifsGrid1.Children.Add(StackLayout1);
+                        GifsGrid2.Children.Add(StackLayout2);
                     }
                     catch (Exception ex)
                     {
@@ -214,10 +215,9 @@ namespace RenleLia.Views
                                 CancellationTokenSource source = new CancellationTokenSource();
                                 CancellationToken token = source.Token;
 
-                                // Because of ConfigureAwait(false), the lines after this await,
-                                // including the resets of IsBusy and the indicator, may run off
-                                // the main thread.
-                                var response = await client.GetAsync(uri, token).ConfigureAwait(false);
+                                // The lines after this await, including the resets of IsBusy and
+                                // the indicator, resume on the captured main-thread context.
+                                var response = await client.GetAsync(uri, token).ConfigureAwait(true);
 
                                 if (response.IsSuccessStatusCode)
                                 {
