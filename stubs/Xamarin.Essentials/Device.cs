@@ -24,6 +24,17 @@ namespace Xamarin.Essentials
             if (Phone.UiContext != null && SynchronizationContext.Current == Phone.UiContext) action();
             else Phone.UiContext?.Post(_ => action(), null);
         }
+
+        public static Task InvokeOnMainThreadAsync(Func<Task> funcTask)
+        {
+            var done = new TaskCompletionSource<bool>();
+            BeginInvokeOnMainThread(async () =>
+            {
+                try { await funcTask(); done.SetResult(true); }
+                catch (Exception e) { done.SetException(e); }
+            });
+            return done.Task;
+        }
     }
 
     public enum BrowserLaunchMode { SystemPreferred, External }

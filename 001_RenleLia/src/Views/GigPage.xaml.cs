@@ -20,9 +20,9 @@ namespace RenleLia.Views
         {
             try
             {
-				// The UI work is queued on the main thread, so this method returns before the rows
-				// exist.
-				MainThread.BeginInvokeOnMainThread(async () =>
+				// The UI work is queued on the main thread and awaited, so the rows exist when this
+				// method returns.
+				await MainThread.InvokeOnMainThreadAsync(async () =>
                 {
 
 					SpotsActivityIndicator.IsVisible = true;
@@ -435,8 +435,8 @@ namespace RenleLia.Views
 							applyButtonText.TextColor = Color.FromHex("#FFFFFF");
 						}
 
-						// The date must be exactly yyyy-MM-dd. Any other format throws inside the
-						// queued work.
+						// The date must be exactly yyyy-MM-dd. Any other format throws, and the
+						// catch below shows the alert.
 						DateTime gigdate = DateTime.ParseExact(_gig.date, "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
 						
 						// Only dates before today hide the list, so a gig dated today still shows
