@@ -295,12 +295,14 @@ namespace RenleLia.Tests
             var fan = Account.Register(Service, "Fay");
             fan.Call(HttpMethod.Post, "comedian/follow/{uid}", "comedian_id", me.Id.ToString());
             var post = me.Call(HttpMethod.Post, "post/create/{uid}", "type_id", "1", "text", "Hello");
-            fan.Call(HttpMethod.Post, "post/comment/create/{uid}", "post_id", (string)post["Post"]["Id"], "text", "Nice");
+            // 21 comments: the notifications come in two pages.
+            for (var i = 0; i < 21; i++)
+                fan.Call(HttpMethod.Post, "post/comment/create/{uid}", "post_id", (string)post["Post"]["Id"], "text", "Nice");
             fan.NewRoom(me, "Hi");
             var gigId = MakeGig(me, "Nia Night", DateTime.Today.AddDays(1));
             fan.Apply(gigId, me.NewSpot(gigId, 5));
             SignIn(me);
-            Assert.Contains("NotificationCountLabel: 4", App.Screen());
+            Assert.Contains("NotificationCountLabel: 24", App.Screen());
 
             App.Tap("notification_icon.png");
             var screen = App.Screen();
@@ -311,7 +313,7 @@ namespace RenleLia.Tests
             var gus = Account.Register(Service, "Gus");
             gus.Call(HttpMethod.Post, "comedian/follow/{uid}", "comedian_id", me.Id.ToString());
             App.Run(async () => App.CurrentPage.FindByName<ListView>("AllNotificationsResults").BeginRefresh());
-            Assert.Contains("list AllNotificationsResults: 5 rows", App.Screen());
+            Assert.Contains("list AllNotificationsResults: 25 rows", App.Screen());
             App.Tap("tap#2");
             Assert.Equal("Gus Tester", App.Find<Label>("ComediansName").Text);
             App.Back();

@@ -48,17 +48,25 @@ namespace RenleLia.Views
                     // The continuation adds to whatever collection _notifications holds when it
                     // runs. After a refresh, that is the new list, and any rows it adds end up
                     // there.
-                    await _sdk.allNotificationsForUser(GlobalUser.Id, _nextPage).ContinueWith(task =>
+                    try
                     {
-                        foreach (Notification n in task.Result)
+                        await _sdk.allNotificationsForUser(GlobalUser.Id, _nextPage).ContinueWith(task =>
                         {
-                            _notifications.Add(n);
-                        }
-                    });
+                            foreach (Notification n in task.Result)
+                            {
+                                _notifications.Add(n);
+                            }
+                        }, TaskScheduler.FromCurrentSynchronizationContext());
 
-                    _nextPage++;
-
-                    _isLoading = false;
+                        _nextPage++;
+                    }
+                    catch (Exception)
+                    {
+                    }
+                    finally
+                    {
+                        _isLoading = false;
+                    }
                 }
             }; 
         }
@@ -74,6 +82,7 @@ namespace RenleLia.Views
                     // A new collection replaces the old one, so it has to be assigned to
                     // ItemsSource again. Rows added to the old collection no longer show.
                     _notifications = list;
+                    _nextPage = page + 1;
                     if (_notifications.Count > 0)
                     {
                         AllNotificationsResults.ItemsSource = _notifications;
@@ -185,8 +194,8 @@ namespace RenleLia.Views
 
         public async void RefreshNotifications(System.Object sender, EventArgs e)
         {
-            // Pull-to-refresh loads page 1 again but leaves _nextPage where it is, so scrolling
-            // goes on from the page reached before the refresh.
+            // Pull-to-refresh loads page 1 again and sets _nextPage back, so scrolling
+            // goes on from page 2.
             await getAllNotifications(0, 1);
             // The ListView keeps its spinner on until IsRefreshing is set back to false.
             AllNotificationsResults.IsRefreshing = false;
