@@ -121,14 +121,14 @@ namespace RenleLia.Views
                         {
                             this.ProfilePictureThumbnail.IsVisible = true;
                             this.ProfilePictureThumbnail.WidthRequest = 100;
-                            this.ProfilePictureThumbnail.HeightRequest = firstHeight > 0 ? (100 * firstWidth / firstHeight) : 100;
+                            this.ProfilePictureThumbnail.HeightRequest = firstWidth > 0 ? (100 * firstHeight / firstWidth) : 100;
                             this.ProfilePictureThumbnail.Source = ImageSource.FromStream(() => this.imageStream);
                         }
                         else
                         {
                             this.AndroidProfilePictureThumbnail.IsVisible = true;
                             this.AndroidProfilePictureThumbnail.WidthRequest = 100;
-                            this.AndroidProfilePictureThumbnail.HeightRequest = firstHeight > 0 ? (100 * firstWidth / firstHeight) : 100;
+                            this.AndroidProfilePictureThumbnail.HeightRequest = firstWidth > 0 ? (100 * firstHeight / firstWidth) : 100;
                             this.AndroidProfilePictureThumbnail.Source = ImageSource.FromStream(() => this.imageStream);
                         }
                     });
