@@ -55,7 +55,7 @@ namespace RenleLia.Tests
         }
 
         [Fact]
-        public void APictureFromTheGalleryIsUploadedAndShown()
+        public void APictureFromTheGalleryOrTheCameraIsUploadedAndShown()
         {
             var account = Account.Register(Service);
             SignIn(account);
@@ -72,6 +72,11 @@ namespace RenleLia.Tests
             App.Tap("Feed");
             App.Tap("Profile");
             Assert.Contains("image AndroidProfilePictureThumbnail: " + url, App.Screen());
+
+            App.Tap("AndroidProfilePictureThumbnail");
+            App.Answer("Take photo");
+            Assert.Contains("[camera] took me.png", App.Shown);
+            Assert.NotEqual(url, Service.Store.User(account.Id).ProfilePicture);
         }
 
         [Fact]

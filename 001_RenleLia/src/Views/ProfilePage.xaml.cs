@@ -161,8 +161,8 @@ namespace RenleLia.Views
          * ---------- */
         public async Task buildProfilePage()
         {
-            // Logged-in state is judged here by Username not being null.
-            if (GlobalUser.Username != null)
+            // Logged-in state is judged here by Username being neither null nor empty.
+            if (!string.IsNullOrEmpty(GlobalUser.Username))
             {
                 ProfilePictureThumbnail.Source = GlobalUser.ProfilePictureThumbnail;
                 AndroidProfilePictureThumbnail.Source = GlobalUser.ProfilePictureThumbnail;
@@ -340,8 +340,7 @@ namespace RenleLia.Views
                 ProfilePictureThumbnail.HeightRequest = 100;
                 ProfilePictureThumbnail.Aspect = Aspect.AspectFill;
 
-                // Only the gallery path uploads. The camera path below updates the thumbnail and
-                // stops there.
+                // Both the gallery path and the camera path below upload the new photo.
                 await postComedyClubImage(_file);
             }
             catch (Plugin.Media.Abstractions.MediaPermissionException mediaPermissionEx)
@@ -395,6 +394,8 @@ namespace RenleLia.Views
                 ProfilePictureThumbnail.WidthRequest = 100;
                 ProfilePictureThumbnail.HeightRequest = 100;
                 ProfilePictureThumbnail.Aspect = Aspect.AspectFill;
+
+                await postComedyClubImage(_file);
             }
             catch(Exception ex) {
                 await App.Current.MainPage.DisplayAlert("Oops!", "Please allow this app use your camera within your device settings.", "Ok");
