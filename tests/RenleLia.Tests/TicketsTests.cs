@@ -198,13 +198,14 @@ namespace RenleLia.Tests
         {
             var owner = Account.Register(Service, "Sally");
             var clubId = owner.NewClub("Sally's Cellar");
-            // Part of an address: the page asks for the rest.
-            owner.Call(HttpMethod.Put, "user/update/{uid}", "sl1", "1 High St");
+            // Part of an address and a cleared phone number: the page asks for the rest.
+            owner.Call(HttpMethod.Put, "user/update/{uid}", "sl1", "1 High St", "phoneNumber", "");
             SignIn(owner);
             App.Tap("Profile");
             App.Tap("SettingsFrame");
             App.Tap("Setup Account To Sell Tickets");
             Assert.Contains("entry Sl1: \"1 High St\"", App.Screen());
+            Assert.Contains("entry PhoneNumber", App.Screen());
             Assert.DoesNotContain("Sortcode", App.Screen());
 
             App.Type("PhoneNumber", "07920112233");

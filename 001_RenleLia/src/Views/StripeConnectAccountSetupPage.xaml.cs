@@ -52,9 +52,9 @@ namespace RenleLia.Views
         private async void checkHasValidPhoneNumber()
         {
 
-            // An empty phone number is left alone, so _hasValidPhoneNumber stays false and the
-            // bank details section stays hidden. A null number passes this test and then fails
-            // IsPhoneNbr, which opens the phone input.
+            // An empty phone number opens the phone input, so _hasValidPhoneNumber stays false and
+            // the bank details section stays hidden until a number is saved. A null number passes
+            // this test and then fails IsPhoneNbr, which opens the phone input.
             if (GlobalUser.PhoneNumber != "")
             {
                     // user already has a phone number, if valid validate, if not force user to change..
@@ -68,6 +68,10 @@ namespace RenleLia.Views
                     _hasValidPhoneNumber = true;
                 }
 
+            }
+            else
+            {
+                PhoneNumberStack.IsVisible = true;
             }
         }
 
@@ -97,6 +101,7 @@ namespace RenleLia.Views
             else
             {
                 _hasValidAddress = true;
+                buildAddressForm();
             }         
         }
 
