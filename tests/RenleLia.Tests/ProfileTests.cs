@@ -232,10 +232,13 @@ namespace RenleLia.Tests
             App.Tap("Dark");
             App.Tap("Musical");
             App.Tap("Musical");
+            App.Tap("Improv");
+            App.Tap("Improv");
+            App.Tap("Improv");
             App.Tap("Done");
 
-            Assert.Equal(new[] { 7 }, Service.Store.User(account.Id).TagIds);
-            Assert.Equal(new[] { "Clean" }, Tags());
+            Assert.Equal(new[] { 6, 7 }, Service.Store.User(account.Id).TagIds.OrderBy(id => id));
+            Assert.Equal(new[] { "Clean", "Improv" }, Tags().OrderBy(name => name));
         }
 
         [Fact]

@@ -32,9 +32,9 @@ namespace RenleLia.Views
             Button button = (Button)sender;
             
             if (button.Text == "LGBTQ"){
-                // An entry for the id counts as present whatever its Direction, so after a tag's
-                // first tap every later tap takes the else branch.
-                if (_tags.FindIndex(t => t.TagId == 1) < 0){
+                // Only the latest entry for the id decides: none, or a Remove, means the tag is
+                // not chosen, so the tap adds it.
+                if (_tags.FindLastIndex(t => t.TagId == 1) < 0 || _tags.FindLast(t => t.TagId == 1).Direction == "Remove"){
                     // The filled orange look marks a tag as chosen.
                     _tags.Add(new UserTag(){TagId = 1, Direction = "Add"});
                     tagStyling(sender, false);
@@ -47,7 +47,7 @@ namespace RenleLia.Views
                     tagStyling(sender, true);
                 }
             }else if(button.Text == "Slapstic"){
-                if (_tags.FindIndex(t => t.TagId == 2) < 0){
+                if (_tags.FindLastIndex(t => t.TagId == 2) < 0 || _tags.FindLast(t => t.TagId == 2).Direction == "Remove"){
                     _tags.Add(new UserTag(){TagId = 2, Direction = "Add"});
                     tagStyling(sender, false);
                 }else{
@@ -55,7 +55,7 @@ namespace RenleLia.Views
                     tagStyling(sender, true);    
                 }                
             }else if(button.Text == "Dark"){
-                if (_tags.FindIndex(t => t.TagId == 3) < 0){
+                if (_tags.FindLastIndex(t => t.TagId == 3) < 0 || _tags.FindLast(t => t.TagId == 3).Direction == "Remove"){
                     _tags.Add(new UserTag(){TagId = 3, Direction = "Add"});
                     tagStyling(sender, false);
                 }else{
@@ -63,7 +63,7 @@ namespace RenleLia.Views
                     tagStyling(sender, true);
                 }
             }else if(button.Text == "Self Deprecating"){
-                if (_tags.FindIndex(t => t.TagId == 4) < 0){
+                if (_tags.FindLastIndex(t => t.TagId == 4) < 0 || _tags.FindLast(t => t.TagId == 4).Direction == "Remove"){
                     _tags.Add(new UserTag(){TagId = 4, Direction = "Add"});
                     tagStyling(sender, false);
                 }else{
@@ -71,7 +71,7 @@ namespace RenleLia.Views
                     tagStyling(sender, true);
                 }
             }else if(button.Text == "Romantic"){
-                if (_tags.FindIndex(t => t.TagId == 5) < 0){
+                if (_tags.FindLastIndex(t => t.TagId == 5) < 0 || _tags.FindLast(t => t.TagId == 5).Direction == "Remove"){
                     _tags.Add(new UserTag(){TagId = 5, Direction = "Add"});
                     tagStyling(sender, false);
                 }else{
@@ -79,7 +79,7 @@ namespace RenleLia.Views
                     tagStyling(sender, true);    
                 }                
             }else if(button.Text == "Improv"){
-                if (_tags.FindIndex(t => t.TagId == 6) < 0){
+                if (_tags.FindLastIndex(t => t.TagId == 6) < 0 || _tags.FindLast(t => t.TagId == 6).Direction == "Remove"){
                     _tags.Add(new UserTag(){TagId = 6, Direction = "Add"});
                     tagStyling(sender, false);
                 }else{
@@ -88,7 +88,7 @@ namespace RenleLia.Views
                 }
             }
             else if(button.Text == "Clean"){
-                if (_tags.FindIndex(t => t.TagId == 7) < 0){
+                if (_tags.FindLastIndex(t => t.TagId == 7) < 0 || _tags.FindLast(t => t.TagId == 7).Direction == "Remove"){
                     _tags.Add(new UserTag(){TagId = 7, Direction = "Add"});
                     tagStyling(sender, false);
                 }else{
@@ -97,7 +97,7 @@ namespace RenleLia.Views
                 }
             }
             else if(button.Text == "One Liners"){
-                if (_tags.FindIndex(t => t.TagId == 8) < 0){
+                if (_tags.FindLastIndex(t => t.TagId == 8) < 0 || _tags.FindLast(t => t.TagId == 8).Direction == "Remove"){
                     _tags.Add(new UserTag(){TagId = 8, Direction = "Add"});
                     tagStyling(sender, false);
                 }else{
@@ -106,18 +106,18 @@ namespace RenleLia.Views
                 }
             }
             else if(button.Text == "Story Telling"){
-                if (_tags.FindIndex(t => t.TagId == 9) < 0){
+                if (_tags.FindLastIndex(t => t.TagId == 9) < 0 || _tags.FindLast(t => t.TagId == 9).Direction == "Remove"){
                     _tags.Add(new UserTag(){TagId = 9, Direction = "Add"});
                     tagStyling(sender, false);
                 }else{
-                    // Unlike the other branches, this one changes the Direction of the first entry
-                    // for id 9 in place, so this tag keeps a single entry.
-                    _tags.Find(t => t.TagId == 9).Direction = "Remove";
+                    // Unlike the other branches, this one changes the Direction of the latest entry
+                    // for id 9 in place.
+                    _tags.FindLast(t => t.TagId == 9).Direction = "Remove";
                     tagStyling(sender, true);
                 }
             }
             else if(button.Text == "Deadpan"){
-                if (_tags.FindIndex(t => t.TagId == 10) < 0){
+                if (_tags.FindLastIndex(t => t.TagId == 10) < 0 || _tags.FindLast(t => t.TagId == 10).Direction == "Remove"){
                     _tags.Add(new UserTag(){TagId = 10, Direction = "Add"});
                     tagStyling(sender, false);
                 }else{
@@ -126,7 +126,7 @@ namespace RenleLia.Views
                 }
             }
             else if(button.Text == "Political"){
-                if (_tags.FindIndex(t => t.TagId == 11) <0){
+                if (_tags.FindLastIndex(t => t.TagId == 11) < 0 || _tags.FindLast(t => t.TagId == 11).Direction == "Remove"){
                     _tags.Add(new UserTag(){TagId = 11, Direction = "Add"});
                     tagStyling(sender, false);
                 }else{
@@ -135,7 +135,7 @@ namespace RenleLia.Views
                 }
             }
             else if(button.Text == "Musical"){
-                if (_tags.FindIndex(t => t.TagId == 12) < 0){
+                if (_tags.FindLastIndex(t => t.TagId == 12) < 0 || _tags.FindLast(t => t.TagId == 12).Direction == "Remove"){
                     _tags.Add(new UserTag(){TagId = 12, Direction = "Add"});
                     tagStyling(sender, false);
                 }else{
