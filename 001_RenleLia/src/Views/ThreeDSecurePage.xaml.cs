@@ -11,6 +11,7 @@ namespace RenleLia.Views
     public partial class ThreeDSecurePage : ContentPage
     {
         CheckoutPage _checkoutPage;
+        bool _paymentHandled;
 
         public ThreeDSecurePage(string URL, CheckoutPage checkoutPage)
         {
@@ -28,7 +29,7 @@ namespace RenleLia.Views
             }
             else
             {
-                await Navigation.PopAsync();
+                await Navigation.PopModalAsync();
             }
         }
 
@@ -64,8 +65,9 @@ namespace RenleLia.Views
 
             if (finalResponse != null && finalResponse.Message != null)
             {
-                if (finalResponse.Message.Contains("Payment take successfully and tickets issued."))
+                if (finalResponse.Message.Contains("Payment take successfully and tickets issued.") && !_paymentHandled)
                 {
+                    _paymentHandled = true;
                     _checkoutPage._3dsPaymentStatus = "Payment Success";
                     await Navigation.PopModalAsync();
                 }
