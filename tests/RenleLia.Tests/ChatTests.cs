@@ -14,7 +14,7 @@ using Xunit;
 
 namespace RenleLia.Tests
 {
-    /// <summary>Issue 9: chat between two users: rooms, paged messages, read marks, text and GIF, live messages and typing.</summary>
+    /// <summary>Chat between two users: rooms, paged messages, read marks, text and GIF, live messages and typing.</summary>
     public class ChatTests : AppTest
     {
         public ChatTests(ServiceFixture fixture) : base(fixture)

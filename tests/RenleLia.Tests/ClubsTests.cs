@@ -9,7 +9,7 @@ using Xunit;
 
 namespace RenleLia.Tests
 {
-    /// <summary>Issue 6: comedy clubs: nearest clubs, the club page, create, edit, admins, bans and my clubs.</summary>
+    /// <summary>Comedy clubs: nearest clubs, the club page, create, edit, admins, bans and my clubs.</summary>
     public class ClubsTests : AppTest
     {
         public ClubsTests(ServiceFixture fixture) : base(fixture)

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace RenleLia.Tests
 {
-    /// <summary>Issue 7: comedians: the list, a profile, follows, posts and media, messages and a club's reviews.</summary>
+    /// <summary>Comedians: the list, a profile, follows, posts and media, messages and a club's reviews.</summary>
     public class ComediansTests : AppTest
     {
         public ComediansTests(ServiceFixture fixture) : base(fixture)

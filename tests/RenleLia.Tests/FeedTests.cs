@@ -11,7 +11,7 @@ using Xunit;
 
 namespace RenleLia.Tests
 {
-    /// <summary>Issue 8: the feed and its posts: browse, create, like, comment, delete, report, share, full view.</summary>
+    /// <summary>The feed and its posts: browse, create, like, comment, delete, report, share, full view.</summary>
     public class FeedTests : AppTest
     {
         static readonly byte[] Png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg==");

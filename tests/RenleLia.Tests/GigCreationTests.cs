@@ -12,7 +12,7 @@ using Gig = RenleLia.Models.Gig;
 
 namespace RenleLia.Tests
 {
-    /// <summary>Issue 5: creating a gig with its spots and ticket, editing a gig and its image, editing a spot.</summary>
+    /// <summary>Creating a gig with its spots and ticket, editing a gig and its image, editing a spot.</summary>
     public class GigCreationTests : AppTest
     {
         static readonly byte[] Png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg==");

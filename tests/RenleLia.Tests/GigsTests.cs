@@ -11,7 +11,7 @@ using Gig = RenleLia.Models.Gig;
 
 namespace RenleLia.Tests
 {
-    /// <summary>Issue 4: upcoming gigs, the filter, a gig's page, applying, withdrawing, confirming, cancelling, my gigs and the running order.</summary>
+    /// <summary>Upcoming gigs, the filter, a gig's page, applying, withdrawing, confirming, cancelling, my gigs and the running order.</summary>
     public class GigsTests : AppTest
     {
         public GigsTests(ServiceFixture fixture) : base(fixture)

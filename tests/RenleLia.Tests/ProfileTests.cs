@@ -11,7 +11,7 @@ using Xunit;
 
 namespace RenleLia.Tests
 {
-    /// <summary>Issue 10: the user's own pages: profile, settings, notifications, search and dashboard.</summary>
+    /// <summary>The user's own pages: profile, settings, notifications, search and dashboard.</summary>
     public class ProfileTests : AppTest
     {
         // A 1x1 PNG: what the phone's gallery holds.

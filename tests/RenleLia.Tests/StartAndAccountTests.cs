@@ -8,7 +8,7 @@ using Xunit;
 
 namespace RenleLia.Tests
 {
-    /// <summary>Issue 2: the program starts, checks its version, registers, logs in and remembers the login.</summary>
+    /// <summary>The program starts, checks its version, registers, logs in and remembers the login.</summary>
     public class StartAndAccountTests : AppTest
     {
         public StartAndAccountTests(ServiceFixture fixture) : base(fixture)

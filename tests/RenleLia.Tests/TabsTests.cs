@@ -5,7 +5,7 @@ using Xunit;
 
 namespace RenleLia.Tests
 {
-    /// <summary>Issue 3: every tab of MainTabbedPage opens on the running app.</summary>
+    /// <summary>Every tab of MainTabbedPage opens on the running app.</summary>
     public class TabsTests : AppTest
     {
         public TabsTests(ServiceFixture fixture) : base(fixture)

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace RenleLia.Tests
 {
-    /// <summary>Issue 11: tickets, payments, selling accounts, door scanning and the comedy festival.</summary>
+    /// <summary>Tickets, payments, selling accounts, door scanning and the comedy festival.</summary>
     public class TicketsTests : AppTest
     {
         public TicketsTests(ServiceFixture fixture) : base(fixture)
