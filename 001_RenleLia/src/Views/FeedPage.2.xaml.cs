@@ -16,7 +16,7 @@ namespace RenleLia.Views {
     
     public partial class FeedPage : global::Xamarin.Forms.ContentPage {
 
-        private sealed partial class wy {
+        private sealed partial class PostTemplate {
 
             internal FeedPage root;
 

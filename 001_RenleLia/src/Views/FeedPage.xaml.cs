@@ -42,7 +42,7 @@ public partial class FeedPage : global::Xamarin.Forms.ContentPage
     public FeedPage()
     {
         InitializeComponent();
-        Feed.ItemTemplate = new DataTemplate(() => new wy { root = this }.LoadDataTemplate());
+        Feed.ItemTemplate = new DataTemplate(() => new PostTemplate { root = this }.LoadDataTemplate());
         platformSpecificStyle();
 
         Feed.ItemAppearing += async (sender, e) => {

@@ -74,7 +74,7 @@ namespace RenleLia.Views
         /// </summary>
         private Task buildPubTile(Gig gig)
         {
-            return GetCC(gig);
+            return GetComedyClub(gig);
         }
 
         public async void goToRunningOrder(object sender, EventArgs e)
@@ -111,7 +111,7 @@ namespace RenleLia.Views
             #endregion
         }
 
-        private async Task GetCC(Gig gig)
+        private async Task GetComedyClub(Gig gig)
         {
             #region try
             try

@@ -6,7 +6,7 @@ namespace RenleLia.Views
 	
 	public partial class NearestComedyClubs : ContentPage
 	{
-		private sealed partial class fz
+		private sealed partial class ClubTemplate
 		{
 			internal object LoadDataTemplate()
 			{

@@ -26,7 +26,7 @@ namespace RenleLia.Views
             if (ComedyClubsList != null)
                 ComedyClubsList.ItemTemplate = CreateClubItemTemplate();
             if (AndroidComedyClubsList != null)
-                AndroidComedyClubsList.ItemTemplate = new DataTemplate(new fz().LoadDataTemplate);
+                AndroidComedyClubsList.ItemTemplate = new DataTemplate(new ClubTemplate().LoadDataTemplate);
         }
 
         protected override async void OnAppearing()

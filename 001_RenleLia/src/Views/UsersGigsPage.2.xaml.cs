@@ -23,13 +23,13 @@ namespace RenleLia.Views
             GigsList.ItemTemplate = LoadDataTemplate();
             // Called both here and on every status change, so whatever it does must tolerate
             // running more than once.
-            OpenGagsPage();
-            GigStatisticsTapped();
+            ShowGigsOfStatus();
+            HighlightStatusButtons();
         }
 
         private void WhenTypeChanges(string status)
         {
-            OpenGagsPage();
+            ShowGigsOfStatus();
         }
 
         /// <summary>
@@ -39,13 +39,13 @@ namespace RenleLia.Views
         public UsersGigsPage(ObservableCollection<Gig> gigs) : this()
         {
             (BindingContext as UsersGigsViewModel).Gigs = gigs ?? new ObservableCollection<Gig>();
-            OpenGagsPage();
+            ShowGigsOfStatus();
         }
 
         /// <summary>
         /// Shows the gigs of the chosen kind: upcoming ones soonest first, past ones latest first.
         /// </summary>
-        private void OpenGagsPage()
+        private void ShowGigsOfStatus()
         {
             var viewModel = BindingContext as UsersGigsViewModel;
             var today = DateTime.Today;
@@ -60,7 +60,7 @@ namespace RenleLia.Views
         /// <summary>
         /// Marks which of the two lists is open on the Upcoming / Past Gigs buttons.
         /// </summary>
-        private void GigStatisticsTapped()
+        private void HighlightStatusButtons()
         {
             bool upcoming = (BindingContext as UsersGigsViewModel).Status != "Past";
             FilterUpcoming.BackgroundColor = upcoming ? (Color)Application.Current.Resources["Primary"] : Color.FromHex("#FFD8BC");
@@ -72,13 +72,13 @@ namespace RenleLia.Views
         public void filterGigsUpcoming(object sender, EventArgs e)
         {
             (BindingContext as UsersGigsViewModel).Status = "Upcoming";
-            GigStatisticsTapped();
+            HighlightStatusButtons();
         }
 
         public void filterGigsPassed(object sender, EventArgs e)
         {
             (BindingContext as UsersGigsViewModel).Status = "Past";
-            GigStatisticsTapped();
+            HighlightStatusButtons();
         }
 
         public async void GigsList_ItemSelected(object sender, SelectedItemChangedEventArgs e)
