@@ -23,7 +23,7 @@ namespace RenleLia.Views
 					HeightRequest = 80.0
 				};
 
-				var cachedImage = new CachedImage
+				var logoImage = new CachedImage
 				{
 					Aspect = Aspect.AspectFit,
 					WidthRequest = 110.0,
@@ -33,14 +33,14 @@ namespace RenleLia.Views
 				};
 				// The logo comes from the row item's "logo" property; until it loads, or if it is
 				// empty, only the placeholder shows.
-				cachedImage.SetBinding(CachedImage.SourceProperty, new Binding("logo"));
+				logoImage.SetBinding(CachedImage.SourceProperty, new Binding("logo"));
 
-				var stackLayout = new StackLayout { Spacing = 0.0 };
-				stackLayout.Children.Add(image);
+				var imageStack = new StackLayout { Spacing = 0.0 };
+				imageStack.Children.Add(image);
 				// Added after the placeholder, so the logo sits on top of it; the -80 top margin
 				// equals the placeholder's 80 height, pulling the logo up over the image rather
 				// than below it.
-				stackLayout.Children.Add(cachedImage);
+				imageStack.Children.Add(logoImage);
 
 				// Padding 0 and IsClippedToBounds make the 10-unit corner radius cut both stacked
 				// images, which share the frame's 110x80 size.
@@ -54,43 +54,43 @@ namespace RenleLia.Views
 					IsClippedToBounds = true,
 					VerticalOptions = LayoutOptions.CenterAndExpand,
 					HorizontalOptions = LayoutOptions.Start,
-					Content = stackLayout
+					Content = imageStack
 				};
 
-				var label = new Label
+				var nameLabel = new Label
 				{
 					FontSize = 16.0,
 					FontAttributes = FontAttributes.Bold,
 					VerticalTextAlignment = TextAlignment.Start
 				};
-				label.SetBinding(Label.TextProperty, new Binding("name"));
-				label.SetAppThemeColor(Label.TextColorProperty, lightText, darkText);
+				nameLabel.SetBinding(Label.TextProperty, new Binding("name"));
+				nameLabel.SetAppThemeColor(Label.TextColorProperty, lightText, darkText);
 
-				var label1 = new Label { FontSize = 12.0 };
+				var sl1Label = new Label { FontSize = 12.0 };
 				// The comma after the first address line and the leading space in the second give,
 				// for example, "12 Main St, Springfield" on one line.
-				label1.SetBinding(Label.TextProperty, new Binding("sl1", stringFormat: "{0},"));
-				label1.SetAppThemeColor(Label.TextColorProperty, lightText, darkText);
+				sl1Label.SetBinding(Label.TextProperty, new Binding("sl1", stringFormat: "{0},"));
+				sl1Label.SetAppThemeColor(Label.TextColorProperty, lightText, darkText);
 
-				var label2 = new Label { FontSize = 12.0 };
-				label2.SetBinding(Label.TextProperty, new Binding("sl2", stringFormat: " {0}"));
-				label2.SetAppThemeColor(Label.TextColorProperty, lightText, darkText);
+				var sl2Label = new Label { FontSize = 12.0 };
+				sl2Label.SetBinding(Label.TextProperty, new Binding("sl2", stringFormat: " {0}"));
+				sl2Label.SetAppThemeColor(Label.TextColorProperty, lightText, darkText);
 
-				var stackLayout2 = new StackLayout
+				var addressStack = new StackLayout
 				{
 					Spacing = 0.0,
 					Orientation = StackOrientation.Horizontal,
 					Margin = new Thickness(0.0, 10.0, 0.0, 10.0)
 				};
-				stackLayout2.Children.Add(label1);
-				stackLayout2.Children.Add(label2);
+				addressStack.Children.Add(sl1Label);
+				addressStack.Children.Add(sl2Label);
 
-				var label3 = new Label { FontSize = 12.0 };
+				var distanceLabel = new Label { FontSize = 12.0 };
 				// No space before "mi", so a distance of 2.5 shows as "2.5mi".
-				label3.SetBinding(Label.TextProperty, new Binding("distance", stringFormat: "{0}mi"));
-				label3.SetAppThemeColor(Label.TextColorProperty, lightText, darkText);
+				distanceLabel.SetBinding(Label.TextProperty, new Binding("distance", stringFormat: "{0}mi"));
+				distanceLabel.SetAppThemeColor(Label.TextColorProperty, lightText, darkText);
 
-				var stackLayout1 = new StackLayout
+				var detailsStack = new StackLayout
 				{
 					Spacing = 0.0,
 					Orientation = StackOrientation.Vertical,
@@ -98,29 +98,29 @@ namespace RenleLia.Views
 					HorizontalOptions = LayoutOptions.StartAndExpand,
 					Padding = new Thickness(5, 30, 0, 0)
 				};
-				stackLayout1.Children.Add(label);
-				stackLayout1.Children.Add(stackLayout2);
-				stackLayout1.Children.Add(label3);
+				detailsStack.Children.Add(nameLabel);
+				detailsStack.Children.Add(addressStack);
+				detailsStack.Children.Add(distanceLabel);
 
-				var stackLayout3 = new StackLayout
+				var rowStack = new StackLayout
 				{
 					Orientation = StackOrientation.Horizontal,
 					VerticalOptions = LayoutOptions.FillAndExpand
 				};
-				stackLayout3.Children.Add(frame);
-				stackLayout3.Children.Add(stackLayout1);
+				rowStack.Children.Add(frame);
+				rowStack.Children.Add(detailsStack);
 
 				// The fixed 130 height keeps every row the same size whatever the text length.
-				var stackLayout4 = new StackLayout
+				var paddedRow = new StackLayout
 				{
 					Spacing = 0.0,
 					Padding = new Thickness(15, 0, 15, 0),
 					HeightRequest = 130.0
 				};
-				stackLayout4.Children.Add(stackLayout3);
+				paddedRow.Children.Add(rowStack);
 
 				var viewCell = new ViewCell();
-				viewCell.View = stackLayout4;
+				viewCell.View = paddedRow;
 				return viewCell;
 			}
 		}
