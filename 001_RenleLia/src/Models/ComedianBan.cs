@@ -35,7 +35,7 @@ namespace RenleLia.Models
             }
             // Setting this stores the raw value, so a read gives it back reformatted as
             // dd/MM/yyyy.
-            set { this.BlockedFrom = (string)value; }
+            set { this.BlockedFrom = value; }
         }
 
         public string BlockedToFormatted
@@ -47,7 +47,7 @@ namespace RenleLia.Models
                 else
                     return "";
             }
-            set { this.BlockedTo = (string)value; }
+            set { this.BlockedTo = value; }
         }
 
         public bool ShowPermanentBan

@@ -38,7 +38,7 @@ namespace RenleLia.Views
             InitializeComponent();
             BindingContext = new CreditCardPageViewModel();
             _gig = gig;
-            EventImage.Source = (ImageSource)gig.image_medium;
+            EventImage.Source = gig.image_medium;
             GigName.Text = _gig.name;
             GigDate.Text = _gig.formattedDate + ", " + _gig.start_time + "-" +_gig.end_time;
             _purchaseTickets = purchaseTickets;

@@ -14,7 +14,7 @@ namespace RenleLia.Views {
     using RenleLia.CustomControls;
     
     
-    public partial class FeedPage : global::Xamarin.Forms.ContentPage {
+    public partial class FeedPage : ContentPage {
 
         private sealed partial class PostTemplate {
 

@@ -15,7 +15,7 @@ using Xamarin.Essentials;
 using System.Net.Http.Headers;
 using OneSignalSDK.Xamarin;
 
-public partial class FeedPage : global::Xamarin.Forms.ContentPage
+public partial class FeedPage : ContentPage
 {
     ISDKInterface _sdk = DependencyService.Get<ISDKInterface>();
     /// <summary>

@@ -91,7 +91,7 @@ namespace RenleLia.Views
             #region try
             try
             {
-                EventImage.Source = (ImageSource)gig.image_medium;
+                EventImage.Source = gig.image_medium;
                 TitleLabel.Text = gig.name;
                 DateLabel.Text = gig.formattedDate;
                 TimeLabel.Text = gig.start_time + " - " + gig.end_time;
@@ -117,7 +117,7 @@ namespace RenleLia.Views
             try
             {
                 ComedyClubName.Text = gig.comedy_club.name;
-                ComedyClubCover.Source = (ImageSource)gig.comedy_club.logo;
+                ComedyClubCover.Source = gig.comedy_club.logo;
                 ComedyClubCity.Text = gig.comedy_club.city;
             }
             #endregion

@@ -111,7 +111,7 @@ namespace RenleLia.SDK.RenleLiaPusher
         {
             try
             {
-                Console.WriteLine("Pusher error: " + ((object)error).ToString());
+                Console.WriteLine("Pusher error: " + error.ToString());
             }
             catch (Exception ex)
             {
