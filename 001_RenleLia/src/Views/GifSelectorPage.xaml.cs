@@ -51,7 +51,6 @@ namespace RenleLia.Views
                 try
                 {
                     GifsGrid1.Children.Clear(); GifsGrid2.Children.Clear();
-                    var currentDateTime = DateTime.Today;
 
                     Uri uri = new Uri($"{_giphyUrl}trending?api_key=YOUR_GIPHY_API_KEY&limit=25&rating=g");
 
@@ -205,8 +204,6 @@ namespace RenleLia.Views
                         {
                             try
                             {
-                                var currentDateTime = DateTime.Today;
-
                                 // The query is escaped so spaces and symbols reach the service as
                                 // a single q parameter.
                                 Uri uri = new Uri($"{_giphyUrl}search?api_key=YOUR_GIPHY_API_KEY&q={Uri.EscapeDataString(query ?? "")}&limit=25&offset=0&rating=r&lang=en");
