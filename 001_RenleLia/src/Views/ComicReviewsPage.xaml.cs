@@ -41,7 +41,7 @@ namespace RenleLia.Views
         {
             // With no logged-in user there is no Id for the request URI, so nothing is fetched and
             // the passed-in list stays on screen.
-            if (GlobalUser.Username == null)
+            if (string.IsNullOrEmpty(GlobalUser.Username))
             {
                 return;
             }

@@ -28,7 +28,7 @@ namespace RenleLia.Views
             // and then told to log in.
             if (answer == false) return;
 
-            if(GlobalUser.Username == null)
+            if(string.IsNullOrEmpty(GlobalUser.Username))
             {
                 await DisplayAlert("Oops!", "You must be logged in to apply for spots at gigs.", "Ok");
                 return;
@@ -302,7 +302,7 @@ namespace RenleLia.Views
         /// </summary>
         public async Task getAppliedComedians()
         {
-            if (GlobalUser.Username == null) return;
+            if (string.IsNullOrEmpty(GlobalUser.Username)) return;
             using (var client = new HttpClient())
             {
                 try
