@@ -319,6 +319,7 @@ namespace RenleLia.Tests
             App.Answer("Ok");
             Assert.False(show.Paid);
 
+            TypeCard("378282246310005", "1229", "1234");
             TapPaid("ProcessPaymentButton");
             Assert.Contains("[button] ✓ Payment Complete", App.Shown);
             Assert.True(show.Paid);

@@ -127,7 +127,9 @@ namespace RenleLia.Views
                 string expiryYear = "20" + ExpiryDateList[1];
 
                 //Additional Checks
-                if (formatedCard.Length != 16)
+                // 15-digit Amex and 14-digit Diners numbers pass as well as 16-digit ones, and Amex
+                // takes a 4-digit CVC.
+                if (formatedCard.Length != 16 && !(formatedCard.Length == 15 && amexRegex.IsMatch(formatedCard)) && !(formatedCard.Length == 14 && dinnersRegex.IsMatch(formatedCard)))
                 {
                     await DisplayAlert("Card Number Too Short", "Card number must be 16 characters long.", "Ok");
                     return;
@@ -140,7 +142,7 @@ namespace RenleLia.Views
                     return;
                 }
 
-                if (this.CVCEntry.Text.Length != 3)
+                if (this.CVCEntry.Text.Length != 3 && !(this.CVCEntry.Text.Length == 4 && amexRegex.IsMatch(formatedCard)))
                 {
                     await DisplayAlert("CVC Too Short", "CVC must be 3 characters long.", "Ok");
                     return;
