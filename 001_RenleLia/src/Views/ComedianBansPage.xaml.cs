@@ -78,7 +78,8 @@ namespace RenleLia.Views
             }
             catch (Exception ex) 
             {
-                await DisplayAlert("Oops!", @"There was a problem while loading your chat rooms. If this issue continues please contact support", "Ok");
+                BannedComediansActivityStack.IsVisible = false;
+                await DisplayAlert("Oops!", @"There was a problem while loading the banned comedians. If this issue continues please contact support", "Ok");
                 return;
             }
         }
