@@ -154,6 +154,12 @@ namespace RenleLia.Tests
 
             App.Tap("tap");
             App.Answer("Select a photo");
+            // A second pick, cancelled (no pictures to pick from), keeps the first.
+            var logo = Path.Combine(Phone.PicturesDir, "logo.png");
+            File.Move(logo, logo + ".away");
+            App.Tap("tap");
+            App.Answer("Select a photo");
+            File.Move(logo + ".away", logo);
             App.Type("Name", "Cara's Cellar");
             App.Type("Email", "cara@mail.example");
             App.Type("Sl1", "The Vaults");

@@ -270,14 +270,14 @@ namespace RenleLia.Views
             {
                 await CrossMedia.Current.Initialize();
 
-                // If the pick is cancelled, _file becomes null, which drops any photo chosen
-                // earlier.
-                _file = await CrossMedia.Current.PickPhotoAsync();
+                // A cancelled pick returns null and keeps any photo chosen earlier.
+                var file = await CrossMedia.Current.PickPhotoAsync();
 
 
 
-                if (_file == null)
+                if (file == null)
                     return;
+                _file = file;
 
                 // The stream is opened lazily, each time the image source needs it. The same
                 // MediaFile is read again later for the upload.
@@ -310,9 +310,8 @@ namespace RenleLia.Views
                     return;
                 }else{
 
-                    // As with picking, a cancelled capture sets _file to null, which drops any
-                    // earlier photo.
-                    _file = await CrossMedia.Current.TakePhotoAsync(new Plugin.Media.Abstractions.StoreCameraMediaOptions
+                    // As with picking, a cancelled capture keeps any earlier photo.
+                    var file = await CrossMedia.Current.TakePhotoAsync(new Plugin.Media.Abstractions.StoreCameraMediaOptions
                     {
                         Directory = "Sample",
                         Name = "test1.jpeg",
@@ -321,8 +320,9 @@ namespace RenleLia.Views
                         SaveMetaData = false
                     });
 
-                    if (_file == null)
+                    if (file == null)
                         return;
+                    _file = file;
 
                     EventImagePreview.Source = ImageSource.FromStream(() =>
                     {

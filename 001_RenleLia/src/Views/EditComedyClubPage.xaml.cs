@@ -254,12 +254,12 @@ namespace RenleLia.Views
             try
             {
                 await CrossMedia.Current.Initialize();
-                _file = await CrossMedia.Current.PickPhotoAsync();
+                var file = await CrossMedia.Current.PickPhotoAsync();
 
-                // A cancelled pick returns null, leaving the preview unchanged. In that case _file
-                // has already been reset to null, so no image is uploaded on submit.
-                if (_file == null)
+                // A cancelled pick returns null, leaving the preview and _file unchanged.
+                if (file == null)
                     return;
+                _file = file;
 
                 // The stream is opened lazily from _file whenever the image is loaded. Picking
                 // another photo replaces _file, and that new file is then used both for the
@@ -293,7 +293,7 @@ namespace RenleLia.Views
 
                 // AllowCropping, the front camera and SaveMetaData=false apply to the captured
                 // photo. Directory and Name set where the plugin stores the file.
-                _file = await CrossMedia.Current.TakePhotoAsync(new Plugin.Media.Abstractions.StoreCameraMediaOptions
+                var file = await CrossMedia.Current.TakePhotoAsync(new Plugin.Media.Abstractions.StoreCameraMediaOptions
                 {
                     Directory = "Sample",
                     Name = "test1.jpeg",
@@ -302,8 +302,9 @@ namespace RenleLia.Views
                     SaveMetaData = false,
                 });
 
-                if (_file == null)
+                if (file == null)
                     return;
+                _file = file;
 
                 EventImagePreview.Source = ImageSource.FromStream(() =>
                 {

@@ -254,12 +254,13 @@ namespace RenleLia.Views
 
                 await CrossMedia.Current.Initialize();
 
-                // PickPhotoAsync returns null when the user backs out, leaving _file null and the
-                // preview as it was.
-                _file = await CrossMedia.Current.PickPhotoAsync();
+                // PickPhotoAsync returns null when the user backs out, leaving _file and the
+                // preview as they were.
+                var file = await CrossMedia.Current.PickPhotoAsync();
 
-                if (_file == null)
+                if (file == null)
                     return;
+                _file = file;
 
                 // The factory may be called more than once by the image loader, so it asks _file
                 // for a new stream each time instead of reusing one stream that would already be
@@ -294,7 +295,7 @@ namespace RenleLia.Views
 
                 // Cropping is allowed and the front camera is asked for first; the file is written
                 // under the Sample directory with this fixed name.
-                _file = await CrossMedia.Current.TakePhotoAsync(new Plugin.Media.Abstractions.StoreCameraMediaOptions
+                var file = await CrossMedia.Current.TakePhotoAsync(new Plugin.Media.Abstractions.StoreCameraMediaOptions
                 {
                     Directory = "Sample",
                     Name = "test1.jpeg",
@@ -303,8 +304,9 @@ namespace RenleLia.Views
                     SaveMetaData = false
                 });
 
-                if (_file == null)
+                if (file == null)
                     return;
+                _file = file;
 
 
                 this.EventImagePreview.Source = ImageSource.FromStream(() =>

@@ -323,10 +323,10 @@ namespace RenleLia.Views
                 }
 
                 var file = await CrossMedia.Current.PickPhotoAsync();
-                _file = file;
                 // A null file means the user cancelled the picker.
-                if (_file == null)
+                if (file == null)
                     return;
+                _file = file;
 
                 // The lambda reads _file each time the image loads the stream, so it always uses
                 // the latest picked file, not the one current when this line ran.
@@ -378,11 +378,11 @@ namespace RenleLia.Views
                     SaveMetaData = false
                 });
 
-                _file = file;
                 // A null file means the user cancelled the camera, so the current thumbnail is
                 // kept.
-                if (_file == null)
+                if (file == null)
                     return;
+                _file = file;
 
 
                 ProfilePictureThumbnail.Source = ImageSource.FromStream(() =>

@@ -432,13 +432,12 @@ namespace RenleLia.Views.Partials
 
                 var file = await CrossMedia.Current.PickPhotoAsync();
 
-                _imageFile = file;
-
-                // PickPhotoAsync returns null when the user cancels. In that case _imageSelected
-                // is left unchanged.
-                if (_imageFile == null)
+                // PickPhotoAsync returns null when the user cancels. In that case _imageFile and
+                // _imageSelected are left unchanged.
+                if (file == null)
                     return;
 
+                _imageFile = file;
                 _imageSelected = true;
             }
             catch (Exception ex)
