@@ -216,10 +216,9 @@ namespace RenleLia.Views
                     {
                         if (await DisplayAlert("Wait!", "Are you sure you want to delete this post?", "Yes", "No"))
                         {
-                            // .Result blocks this handler until the delete call finishes, and the
-                            // post leaves _posts only when the service answers with code "200".
-                            var x = _sdk.deletePost(post.Id);
-                            if (x.Result.Code == "200")
+                            // The post leaves _posts only when the service answers with code "200".
+                            var x = await _sdk.deletePost(post.Id);
+                            if (x.Code == "200")
                             {
                                 _posts.Remove(post);
                             }

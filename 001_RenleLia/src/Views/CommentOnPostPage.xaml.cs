@@ -168,7 +168,7 @@ namespace RenleLia.Views
                     if (comment != null)
                     {
                         await Task.Delay(200); // pause for effect..
-                        var likeResult = _sdk.likeComment(_post.Id, comment.Id).Result;
+                        var likeResult = await _sdk.likeComment(_post.Id, comment.Id);
                         if (!likeResult)
                         {
                             await DisplayAlert("Oops!", "Something went wrong liking this comment.", "Ok");
@@ -191,7 +191,7 @@ namespace RenleLia.Views
                     if (comment != null)
                     {
                         await Task.Delay(200);
-                        var unlikeResult = _sdk.unlikeComment(_post.Id, comment.Id).Result;
+                        var unlikeResult = await _sdk.unlikeComment(_post.Id, comment.Id);
                         if (!unlikeResult)
                         {
                             await DisplayAlert("Oops!", "Something went wrong liking this post.", "Ok");

@@ -292,7 +292,7 @@ public partial class FeedPage : ContentPage
                         {
                             // Removing the post from _feed drops its row only after the server
                             // reports code "200".
-                            var response = _sdk.deletePost(post.Id).Result;
+                            var response = await _sdk.deletePost(post.Id);
                             if (response.Code == "200")
                             {
                                     this._feed.Remove(post);

@@ -97,10 +97,9 @@ namespace RenleLia.Views
                 bool answer2 = await Application.Current.MainPage.DisplayAlert("Ok and another thing", "This gig requires you to say til the end, do you agree to stay to the end of the gig?", "Yes", "No");
                 if (answer2 == false) return; ;
             }
-            // Blocks on the SDK call until it finishes. Success is recognised only by this exact
-            // message text, so any other wording from the server falls through to the status-code
-            // branches below.
-            response = _sdk.applyForSpot(_gig, spot).Result;
+            // Success is recognised only by this exact message text, so any other wording from the
+            // server falls through to the status-code branches below.
+            response = await _sdk.applyForSpot(_gig, spot);
             if (response.Message == "Applied for spot")
             {
                 _applied = true;

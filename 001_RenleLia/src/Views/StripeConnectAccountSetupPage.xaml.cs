@@ -438,9 +438,9 @@ namespace RenleLia.Views
                         SumbitBankAccountDetails.IsVisible = false;
                         SubmittingBankAccountDetailsFrame.IsVisible = true;
 
-                        // .Result blocks the UI thread until each request finishes. Clubs are
-                        // processed one at a time in the order they were selected.
-                        Response createStripeConnectAccountResponse = _sdk.createStripeConnectAccount(comedyClub.id, Sortcode.Text, AccountNumber.Text).Result;
+                        // Each request is awaited, so clubs are processed one at a time in the
+                        // order they were selected.
+                        Response createStripeConnectAccountResponse = await _sdk.createStripeConnectAccount(comedyClub.id, Sortcode.Text, AccountNumber.Text);
 
                         if (createStripeConnectAccountResponse.Code =="200")
                         {
