@@ -99,7 +99,7 @@ namespace RenleLia.Views
                             {
                                 topOfListActivity.IsVisible = false;
                             }
-                        });
+                        }, TaskScheduler.FromCurrentSynchronizationContext());
                         loadMore();
 
                         // The page number only advances after a fetch has finished, so each page
@@ -110,6 +110,7 @@ namespace RenleLia.Views
                 }
                 catch (Exception)
                 {
+                    _isLoading = false;
                 }
             };
         }

@@ -48,7 +48,7 @@ public partial class FeedPage : ContentPage
         Feed.ItemAppearing += async (sender, e) => {
             try{
             // _isLoading keeps concurrent ItemAppearing events from fetching the same page twice;
-            // it is only cleared after loadMore and the page increment.
+            // it is cleared after loadMore and the page increment, or when the fetch fails.
             if (_isLoading)
             {
                 return;
@@ -78,13 +78,14 @@ public partial class FeedPage : ContentPage
                     {
                             bottomOfListActivity.IsVisible = false;
                     }
-                });
+                }, TaskScheduler.FromCurrentSynchronizationContext());
 
                     loadMore();
                 _nextPage++;
                 _isLoading = false;
             }
             }catch(Exception){
+                _isLoading = false;
             }
         };
     }
