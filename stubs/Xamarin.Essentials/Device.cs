@@ -25,16 +25,8 @@ namespace Xamarin.Essentials
             else Phone.UiContext?.Post(_ => action(), null);
         }
 
-        public static Task InvokeOnMainThreadAsync(Func<Task> funcTask)
-        {
-            var done = new TaskCompletionSource<bool>();
-            BeginInvokeOnMainThread(async () =>
-            {
-                try { await funcTask(); done.SetResult(true); }
-                catch (Exception e) { done.SetException(e); }
-            });
-            return done.Task;
-        }
+        // Xamarin.Forms' Device does the same on the same UI loop.
+        public static Task InvokeOnMainThreadAsync(Func<Task> funcTask) => Xamarin.Forms.Device.InvokeOnMainThreadAsync(funcTask);
     }
 
     public enum BrowserLaunchMode { SystemPreferred, External }
