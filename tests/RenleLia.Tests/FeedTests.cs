@@ -87,12 +87,15 @@ namespace RenleLia.Tests
         {
             SignIn(Account.Register(Service));
             App.Tap("Feed");
+            App.Tap("New Post");
+            App.Tap("Cancel");
 
             App.Tap("New Post");
             App.Type("PostText", "Just words");
             App.Tap("CreatePostButton");
             Assert.IsType<FeedPage>(App.CurrentPage);
             Assert.Equal("Just words", Feed()[0]);
+            Assert.Single(Feed(), text => text == "Just words");
 
             File.WriteAllBytes(Path.Combine(Phone.PicturesDir, "stage.png"), Png);
             App.Tap("New Post");

@@ -118,7 +118,7 @@ public partial class FeedPage : ContentPage
             {
                     _feed.Clear();
                     _feed = task.Result;
-            });
+            }, TaskScheduler.FromCurrentSynchronizationContext());
 
             // ItemsSource is assigned on both branches so an empty result also replaces the
             // previously shown posts; only the NoPosts placeholder differs.
@@ -397,7 +397,9 @@ public partial class FeedPage : ContentPage
     {
             // One-shot subscription: the new post is inserted at the top of the feed and the
             // handler then unsubscribes itself. The short delay gives the modal time to close
-            // before the list changes.
+            // before the list changes. One left by an earlier visit that made no post is dropped
+            // first, so the post is inserted once.
+            MessagingCenter.Unsubscribe<Page, Post>(this, "CreatePostPageClosed");
             MessagingCenter.Subscribe<Page, Post>(this, "CreatePostPageClosed", async (Page sender2, Post arg) =>
             {
                 await Task.Delay(500);
@@ -412,6 +414,7 @@ public partial class FeedPage : ContentPage
         {
             // Uses the same one-shot CreatePostPageClosed subscription as launchCreatePostPage, so
             // a post created while on the messages page is also prepended to the feed.
+            MessagingCenter.Unsubscribe<Page, Post>(this, "CreatePostPageClosed");
             MessagingCenter.Subscribe<Page, Post>(this, "CreatePostPageClosed", async (Page sender2, Post arg) =>
             {
                 await Task.Delay(500);
@@ -437,7 +440,7 @@ public partial class FeedPage : ContentPage
             {
                     _feed.Clear();
                     _feed = task.Result;
-            });
+            }, TaskScheduler.FromCurrentSynchronizationContext());
 
             if (_feed.Count > 0)
             {
