@@ -189,6 +189,11 @@ namespace RenleLia.Tests
             App.Tap("MyComedyClubFrame");
             Assert.IsType<UsersComedyClubsPage>(App.CurrentPage);
             Assert.Contains("label: Cara's Cellar", App.Screen());
+
+            // Deleted meanwhile: a refresh empties the list.
+            owner.Call(HttpMethod.Delete, "comedyclub/delete/" + club.Id + "/{uid}");
+            App.Pull("ComedyClubsList");
+            Assert.DoesNotContain("label: Cara's Cellar", App.Screen());
         }
 
         [Fact]

@@ -50,8 +50,9 @@ namespace RenleLia.Views
                             // no longer the one on screen.
                             this._comedyClubs = JsonConvert.DeserializeObject<ObservableCollection<ComedyClub>>(await response.Content.ReadAsStringAsync());
 
-                            // An empty result leaves the previous items displayed.
-                            if (_comedyClubs.Count > 0)
+                            // An empty result empties the list; only a null body leaves the
+                            // previous items displayed.
+                            if (_comedyClubs != null)
                             {    
                                 this.ComedyClubsList.ItemsSource = this._comedyClubs;
                             }
