@@ -133,6 +133,36 @@ namespace RenleLia.Tests
         }
 
         [Fact]
+        public void ASpotTheServerRefusesLeavesTheDoneButtonWhenTicketsAreSkipped()
+        {
+            var host = Account.Register(Service, "Jo");
+            NewClub(host, "Brindisi");
+            SignIn(host);
+            App.Tap("Profile");
+            App.Tap("CreateGigFrame");
+            App.Type("Name", "Refused Night");
+            App.Type("GigDescription", "No spots");
+            App.Pick("Date", DateTime.Today.AddDays(2).ToString("yyyy-MM-dd"));
+            App.Pick("StartTime", "20:00");
+            App.Pick("EndTime", "21:00");
+            App.Tap("Add Date");
+            App.Tap("Next");
+            App.Type("Fee", "0");
+            App.Type("ApplicantLimit", "2");
+            App.Tap("Create Spot");
+            App.Answer("No");
+            // The gig about to be made already has a 5 minute spot in the service, which refuses the page's.
+            Service.Store.Spots.Add(new Server.Data.Spot { Id = Service.Store.NextId("spot"), GigId = Service.Store.NextId("gig") + 1, Length = 5 });
+            App.Tap("Skip");
+
+            Assert.Equal("403 Forbidden", App.Alerts.Single().Title);
+            App.Answer("Ok");
+            Assert.Contains("label CreatingSpotsLabel: Issue Creating Spots", App.Screen());
+            App.Tap("Done");
+            Assert.IsType<ProfilePage>(App.CurrentPage);
+        }
+
+        [Fact]
         public void EditingAGigSavesItsNewDetailsDateAndImage()
         {
             var host = Account.Register(Service, "Jo");

@@ -32,7 +32,8 @@ namespace RenleLia.Views
             _createGigDetails = createGigDetails;
             _gigImage = gigImage;
             _createSpotDetails = createSpotDetails;
-            _createTicketDetails = createTicketDetails;
+            // Without ticket details the ticket step is skipped.
+            _createTicketDetails = createTicketDetails ?? new CreateTicketDetails { skip = true };
             _gigDateTimes = gigDateTimes;
             startCreatingMultipleGigs();
         }
@@ -140,13 +141,14 @@ namespace RenleLia.Views
                 }
                 else
                 {
-                    CreatingGigActivity.IsVisible = false;
+                    CreatingSpotsActivity.IsVisible = false;
                     CreatingSpotsFrame.IsVisible = true;
                     CreatingSpotsFrame.BackgroundColor = Color.Red;
                     CreatingSpotsLabel.Text = "Issue Creating Spots";
 
                     // Ticket creation is still tried even though spots failed. On this path the
-                    // page never navigates by itself; the Done button is shown instead.
+                    // page never navigates by itself; the Done button is shown instead, also when
+                    // tickets are skipped.
                     if (_createTicketDetails.skip == false)
                     {
                         if (await startCreateTicket() == true)
@@ -176,6 +178,10 @@ namespace RenleLia.Views
                                 FinishedStack.IsVisible = true;
                             }
                         }
+                    }
+                    else if (_gigDateTimes.Count == index)
+                    {
+                        FinishedStack.IsVisible = true;
                     }
                 }
             }
