@@ -90,6 +90,7 @@ namespace RenleLia.Views
             }
             catch (Exception e) //catches any errors
             {
+                ChatRoomsActivityIndicatorStack.IsVisible = false;
                 await DisplayAlert("Oops!", "There was a problem while loading your chat rooms. If this issue continues please contact support", "Ok");
             }
         }
