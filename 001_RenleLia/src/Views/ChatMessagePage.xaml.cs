@@ -163,6 +163,7 @@ namespace RenleLia.Views
                     // This replaces the collection rather than filling it, so ItemsSource has to
                     // be set again below.
                     _chatMessages = result;
+                    _nextPage = 2;
 
                     // Fewer than 25 messages on page 1 is treated as the whole history, so the top
                     // spinner is hidden at once.
