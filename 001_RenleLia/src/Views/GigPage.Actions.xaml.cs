@@ -593,11 +593,12 @@ namespace RenleLia.Views
         /// </summary>
         public ComedyClubApplicantRequirement getComedyClubApplicantRequirements()
         {
-            ComedyClubApplicantRequirement comedyClubRequirements = _gig.comedy_club.comedy_club_applicant_requirements;
-            if(comedyClubRequirements.ProfilePicture == 1||
-                comedyClubRequirements.PerformanceLink == 1||
-                comedyClubRequirements.NumberOfGigs == 1||
-                comedyClubRequirements.Bio == 1)
+            // A gig without a club, or a club without requirements, requires nothing.
+            ComedyClubApplicantRequirement comedyClubRequirements = _gig.comedy_club?.comedy_club_applicant_requirements;
+            if(comedyClubRequirements?.ProfilePicture == 1||
+                comedyClubRequirements?.PerformanceLink == 1||
+                comedyClubRequirements?.NumberOfGigs == 1||
+                comedyClubRequirements?.Bio == 1)
             {
                 return comedyClubRequirements;
             }
