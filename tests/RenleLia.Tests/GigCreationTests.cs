@@ -97,13 +97,7 @@ namespace RenleLia.Tests
             App.Tap("Next");
             Assert.Equal("Please enter the name of your gig", App.Alerts.Single().Message);
             App.Answer("Ok");
-            App.Type("Name", "Careful Night");
-            App.Type("GigDescription", "Checked twice");
-            App.Pick("Date", DateTime.Today.AddDays(2).ToString("yyyy-MM-dd"));
-            App.Pick("StartTime", "20:00");
-            App.Pick("EndTime", "21:00");
-            App.Tap("Add Date");
-            App.Tap("Next");
+            FillOneEveningGig("Careful Night", "Checked twice");
             App.Tap("Create Spot");
             Assert.Equal("Please enter a fee, if unpaid put 0", App.Alerts.Single().Message);
             App.Answer("Ok");
@@ -140,13 +134,7 @@ namespace RenleLia.Tests
             SignIn(host);
             App.Tap("Profile");
             App.Tap("CreateGigFrame");
-            App.Type("Name", "Refused Night");
-            App.Type("GigDescription", "No spots");
-            App.Pick("Date", DateTime.Today.AddDays(2).ToString("yyyy-MM-dd"));
-            App.Pick("StartTime", "20:00");
-            App.Pick("EndTime", "21:00");
-            App.Tap("Add Date");
-            App.Tap("Next");
+            FillOneEveningGig("Refused Night", "No spots");
             App.Type("Fee", "0");
             App.Type("ApplicantLimit", "2");
             App.Tap("Create Spot");
@@ -256,6 +244,18 @@ namespace RenleLia.Tests
             App.Answer("Ok");
             Assert.IsType<EditSpotPage>(App.CurrentPage);
             Assert.Equal((7, 0.0), Service.Store.Spots.Where(s => s.Id == five).Select(s => (s.Length, s.Fee)).Single());
+        }
+
+        /// <summary>On CreateGigPage: the gig's name and description, one date two days on from 20:00 to 21:00, then Next.</summary>
+        void FillOneEveningGig(string name, string description)
+        {
+            App.Type("Name", name);
+            App.Type("GigDescription", description);
+            App.Pick("Date", DateTime.Today.AddDays(2).ToString("yyyy-MM-dd"));
+            App.Pick("StartTime", "20:00");
+            App.Pick("EndTime", "21:00");
+            App.Tap("Add Date");
+            App.Tap("Next");
         }
 
         // A club of host's in that Italian province.
